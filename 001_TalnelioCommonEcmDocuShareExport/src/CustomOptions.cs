@@ -25,7 +25,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
         /// <summary>
         /// Specifies the Database type
         /// </summary>
-        public Talnelio.Common.DbHandler.DbProviders DBProvider = Talnelio.Common.DbHandler.DbProviders.SqlServer;
+        public Talnelio.Common.DbHandler.DbProviders DBProvider = Talnelio.Common.DbHandler.DbProviders.MicrosoftSqlServer;
 
         /// <summary>
         /// The Docushare Server Instance Name
@@ -299,7 +299,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
         public CustomOptions()
         {
             // Only some fields are assigned here; the rest keep their declared initializers or CLR
-            // defaults. After construction every bool field is false, DBProvider is SqlServer and
+            // defaults. After construction every bool field is false, DBProvider is MicrosoftSqlServer and
             // both duplicate options are Duplicate. Strings not assigned here, such as DBPassword,
             // DBServerInstance and TimeZoneInfoId, are null rather than empty.
             this.UseProxy = false;
@@ -350,10 +350,10 @@ namespace Talnelio.Common.EcmDocuShareExporter
         public string ConnectionString()
         {
             string connectionString;
-            // Only Custom switches to SQL login; any other AuthenticationType value takes the
+            // Only SQL switches to SQL login; any other AuthenticationType value takes the
             // integrated-security branch. DBProvider is not consulted, so the same keyword format
             // is produced whatever provider is set.
-            if (this.DBAuthenticationType == Talnelio.Common.DbHandler.AuthenticationType.Custom)
+            if (this.DBAuthenticationType == Talnelio.Common.DbHandler.AuthenticationType.SQL)
             {
                 // Field values are joined exactly as they are. With DBServerInstance "srv01",
                 // DBDatabaseName "dsdb", DBUsername "exporter" and DBPassword "pw" the result is

@@ -413,7 +413,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 {
                     // Impersonation starts before Open so the connection is opened under the
                     // configured Windows account.
-                    if (_customOptions.DBAuthenticationType == AuthenticationType.WindowsUser)
+                    if (_customOptions.DBAuthenticationType == AuthenticationType.Windows)
                     {
                         if (_impersonator == null)
                             _impersonator = new UserImpersonation();
