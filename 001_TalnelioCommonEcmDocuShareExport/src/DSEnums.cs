@@ -138,8 +138,50 @@ namespace Talnelio.Common.EcmDocuShareExporter
         /// <summary>
         /// The wiki page.
         /// </summary>
-		WikiPage = 19
+		WikiPage = 19,
+
+        /// <summary>
+        /// The access (subscribers) collection.
+        /// </summary>
+		Access = 20
 	}
+
+    /// <summary>
+    /// Type numbers the repository's API reports as TypeNum and BaseTypeNum; the DB handler maps
+    /// its class ids onto them so both exporters describe items alike.
+    /// </summary>
+    public enum DocushareApiTypes
+    {
+        User = 1,
+        Folder = 2,
+        File = 3,
+        FileVersion = 4,
+        Calendar = 5,
+        BulletinBoard = 6,
+        URL = 7,
+        Bulletin = 8,
+        Event = 10,
+        CollectionOfSubscribers = 12,
+        WeblogEntry = 14,
+        Mail = 19,
+        Workspace = 20,
+        WikiLanding = 21,
+        Weblog = 22,
+        WikiPage = 34
+    }
+
+    /// <summary>
+    /// Repeat intervals of calendar events, as GetRepeatType reads them from their stored text.
+    /// </summary>
+    public static class DocushareRepeatInterval
+    {
+        public const int None = 0;
+        public const int Daily = 1;
+        public const int Weekly = 2;
+        public const int BiWeekly = 3;
+        public const int Monthly = 4;
+        public const int Yearly = 5;
+    }
 
     /// <summary>
     /// DocuShare predefined global properties.

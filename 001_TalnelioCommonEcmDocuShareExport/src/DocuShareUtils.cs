@@ -175,7 +175,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (ThreadAbortException tae)
             {
-                Log.WriteLine(LogLevel.DEBUG, "Thread - caught ThreadAbortException - resetting.", tae);
+                Log.WriteLine(LogLevel.Debug, "Thread - caught ThreadAbortException - resetting.", tae);
                 System.Threading.Thread.ResetAbort();
             }
 
@@ -190,7 +190,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.DEBUG, "GatewayHandler is null or not in success state.", ex);
+                Log.WriteLine(LogLevel.Debug, "GatewayHandler is null or not in success state.", ex);
             }
         }
 
@@ -216,7 +216,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 if (k == null) continue;
                 var val = k.GetValue("", "").ToString().ToLower();
 #if DEBUG
-                Log.WriteLine(LogLevel.INFO, val);
+                Log.WriteLine(LogLevel.Info, val);
 #endif
                 foreach (string file in filesFromDSClient)
                 {
@@ -294,14 +294,14 @@ namespace Talnelio.Common.EcmDocuShareExporter
 
         private static string GetHostNameOrIPAddress(string url)
         {
-            Log.WriteLine(LogLevel.DEBUG, "DocuShareUtils", "Trying to retrieve Hostname/IP from serve address '{0}'", url);
+            Log.WriteLine(LogLevel.Debug, "DocuShareUtils", "Trying to retrieve Hostname/IP from serve address '{0}'", url);
 
             try
             {
                 Uri uri;
                 if (System.Uri.TryCreate(url, UriKind.RelativeOrAbsolute, out uri) && uri.IsAbsoluteUri)
                 {
-                    Log.WriteLine(LogLevel.DEBUG, "DocuShareUtils", "Hostname/IP using Uri: '{0}'", uri.Host);
+                    Log.WriteLine(LogLevel.Debug, "DocuShareUtils", "Hostname/IP using Uri: '{0}'", uri.Host);
                     return uri.Host;
                 }
 
@@ -310,12 +310,12 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 string match = pattern.Match(url).Value;
                 string substring = match.Substring(match.LastIndexOf('/') + 1);
                 substring = substring.Substring(0, substring.LastIndexOf(':'));
-                Log.WriteLine(LogLevel.DEBUG, "DocuShareUtils", "Hostname/IP using Regex: '{0}'", substring);
+                Log.WriteLine(LogLevel.Debug, "DocuShareUtils", "Hostname/IP using Regex: '{0}'", substring);
                 return substring;
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.DEBUG, "DocuShareUtils", "Failed retrieving Hostname/IP from serve address '{0}'", url, ex);
+                Log.WriteLine(LogLevel.Debug, "DocuShareUtils", "Failed retrieving Hostname/IP from serve address '{0}'", url, ex);
                 return string.Empty; //safe bet;
             }
         }

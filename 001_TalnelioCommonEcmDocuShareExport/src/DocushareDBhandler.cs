@@ -188,7 +188,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
         /// string.Format; sorting by creation date makes the first row the oldest folder that links
         /// to the item.
         /// </summary>
-        string InitialParentQuery = $"select (handle_id)  from {{0}}DSObject_table where handle_id in (select source_id from {{0}}Link_table where destination_id = {{1}} and linkType = {(int)LinkType.folder}) order by Object_create_date";
+        string InitialParentQuery = $"select (handle_id)  from {{0}}DSObject_table where handle_id in (select source_id from {{0}}Link_table where destination_id = {{1}} and linkType = {(int)LinkType.Containment}) order by Object_create_date";
 
         // List of columns
         //Handle(just_number&class_id) = Handle_id
@@ -239,12 +239,12 @@ namespace Talnelio.Common.EcmDocuShareExporter
         string DocRepoForContainerQuery = "select  c.originalName, c.content_size, c.contentRepoHandle, version_id, version_number, handle_id" +
                                           " from {0}CE_table c right join (select version_id,prefVerLink.destination_id as prefer_version_id, version_number, handle_id " +
                                           " from {0}Link_table prefVerLink right join (select versLink.destination_id as version_id, ob.Version_version_number as version_number, versLink.source_id as handle_id from {0}Link_table versLink" +
-                                          " right join {0}DSObject_table ob on versLink.destination_id = ob.handle_id inner join (select destination_id from {0}Link_table parentLink where parentLink.linkType = " + (int)LinkType.folder +
-                                          " and parentLink.source_id = {1}) childLinkTable on childLinkTable.destination_id = versLink.source_id and versLink.linkType = " + (int)LinkType.version +
-                                          ") versionLinkTable on  prefVerLink.source_id = versionLinkTable.version_id and prefVerLink.linkType = " + (int)LinkType.preferenceVerHandle +
+                                          " right join {0}DSObject_table ob on versLink.destination_id = ob.handle_id inner join (select destination_id from {0}Link_table parentLink where parentLink.linkType = " + (int)LinkType.Containment +
+                                          " and parentLink.source_id = {1}) childLinkTable on childLinkTable.destination_id = versLink.source_id and versLink.linkType = " + (int)LinkType.Version +
+                                          ") versionLinkTable on  prefVerLink.source_id = versionLinkTable.version_id and prefVerLink.linkType = " + (int)LinkType.PreferredVersion +
                                           ") preferVersionTable on c.ce_key = preferVersionTable.prefer_version_id" +
                                           " union all select  c.originalName, c.content_size, c.contentRepoHandle, null as version_id, null as version_number, childLinkTable.destination_id as handle_id" +
-                                          "  from {0}CE_table  c inner join (select destination_id from {0}Link_table parentLink where parentLink.linkType = " + (int)LinkType.folder +
+                                          "  from {0}CE_table  c inner join (select destination_id from {0}Link_table parentLink where parentLink.linkType = " + (int)LinkType.Containment +
                                           " and parentLink.source_id = {1}) childLinkTable on c.ce_key = childLinkTable.destination_id";
 
         /// <summary>
@@ -279,7 +279,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
         /// </summary>
         string GroupUsersQuery = $"select user_username as username, (select stringval from {{0}}dsprop_table where propname = 'email' and  handle_id = a.handle_id) as email, object_title, object_description, a.handle_index" +
                                  $" from {{0}}DSObject_table a right join {{0}}Link_table b on b.destination_id = a.handle_id where (a.handle_class = {(int)DocushareDefaultClasses.Group} or a.handle_class = {(int)DocushareDefaultClasses.User})" +
-                                 $" and b.source_id = {{1}} and b.linkType = {(int)LinkType.containment}";
+                                 $" and b.source_id = {{1}} and b.linkType = {(int)LinkType.Containment}";
         #endregion
 
         /// <summary>
@@ -347,8 +347,8 @@ namespace Talnelio.Common.EcmDocuShareExporter
             "select  c.originalName, c.content_size, c.contentRepoHandle, version_id, version_number, handle_id" +
             " from {0}CE_table c right join (select version_id, prefVerLink.destination_id as prefer_version_id, version_number, handle_id " +
             " from {0}Link_table prefVerLink inner join (select versLink.destination_id as version_id, ob.Version_version_number as version_number, versLink.source_id as handle_id from {0}Link_table versLink" +
-            " inner join {0}DSObject_table ob on versLink.destination_id = ob.handle_id and versLink.linkType = " + (int)LinkType.version + " and versLink.source_id = {1} and ob.Version_version_number = {2}" +
-            ") versionLinkTable on  prefVerLink.source_id = versionLinkTable.version_id and prefVerLink.linkType = " + (int)LinkType.preferenceVerHandle +
+            " inner join {0}DSObject_table ob on versLink.destination_id = ob.handle_id and versLink.linkType = " + (int)LinkType.Version + " and versLink.source_id = {1} and ob.Version_version_number = {2}" +
+            ") versionLinkTable on  prefVerLink.source_id = versionLinkTable.version_id and prefVerLink.linkType = " + (int)LinkType.PreferredVersion +
             ") preferVersionTable on c.ce_key = preferVersionTable.prefer_version_id";
 
         /// <summary>
@@ -404,7 +404,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             errorMessage = "";
             try
             {
-                Log.WriteLine(LogLevel.ERROR, LogName, "DB connection parameters:\r\nServer Instance: {0}\r\nDatabase Name: {1}\r\nUsername: {2}" +
+                Log.WriteLine(LogLevel.Error, LogName, "DB connection parameters:\r\nServer Instance: {0}\r\nDatabase Name: {1}\r\nUsername: {2}" +
                                                    "\r\nDatabase Scheme: {3}\r\nDB Provider: {4}\r\nAuthentication Type: {5}",
                                                    _customOptions.DBServerInstance, _customOptions.DBDatabaseName, _customOptions.DBUsername,
                                                    _customOptions.DBSchema, _customOptions.DBProvider,
@@ -427,14 +427,14 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 if (updateCache)
                     SetDocuShareClassDefination();
                 _analyzerShowHideStatus = true;
-                Log.WriteLine(LogLevel.INFO, LogName, "DB connection successfull");
+                Log.WriteLine(LogLevel.Info, LogName, "DB connection successfull");
                 ContinueExport = true;
                 return true;
             }
             catch (Exception e)
             {
                 errorMessage = "DB connection failed. Please verify DB connection parameters." + e.Message;
-                Log.WriteLine(LogLevel.INFO, LogName, "DB connection failed. Please verify DB connection parameters.", e);
+                Log.WriteLine(LogLevel.Info, LogName, "DB connection failed. Please verify DB connection parameters.", e);
                 _analyzerShowHideStatus = false;
                 ContinueExport = false;
             }
@@ -471,7 +471,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.WARN, this, "Failed running query.GetRootFolderIds(). Query: {0}", query, ex);
+                Log.WriteLine(LogLevel.Warning, this, "Failed running query.GetRootFolderIds(). Query: {0}", query, ex);
             }
             return rootFolderIds;
         }
@@ -509,7 +509,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 }
                 catch (Exception ex)
                 {
-                    Log.WriteLine(LogLevel.WARN, this, "Failed running query. GetFolderHandleIds(). Query: {0}", query, ex);
+                    Log.WriteLine(LogLevel.Warning, this, "Failed running query. GetFolderHandleIds(). Query: {0}", query, ex);
                 }
             }
             return childrenFolderIds;
@@ -545,7 +545,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.WARN, this, "Failed running query. GetAllChildrenHandleIds(). Query: {0}", query, ex);
+                Log.WriteLine(LogLevel.Warning, this, "Failed running query. GetAllChildrenHandleIds(). Query: {0}", query, ex);
             }
             return children;
         }
@@ -634,7 +634,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.WARN, this, "Failed running query. GetObjectProperties(). Query: {0}", query, ex);
+                Log.WriteLine(LogLevel.Warning, this, "Failed running query. GetObjectProperties(). Query: {0}", query, ex);
                 throw;
             }
         }
@@ -681,7 +681,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.WARN, this, "Failed running query. GetChildrenProperties(). Query: {0}", propertiesList, ex);
+                Log.WriteLine(LogLevel.Warning, this, "Failed running query. GetChildrenProperties(). Query: {0}", propertiesList, ex);
                 throw;
             }
         }
@@ -717,7 +717,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.WARN, this, "Failed running query. GetPreferredVersionId(). Query: {0}", preferredVersionQuery, ex);
+                Log.WriteLine(LogLevel.Warning, this, "Failed running query. GetPreferredVersionId(). Query: {0}", preferredVersionQuery, ex);
                 throw;
             }
         }
@@ -1048,12 +1048,12 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (DataCorruptException)
             {
-                Log.WriteLine(LogLevel.DEBUG, this, "Repo Detail not available for item. Handle:" + handle + " Sql: " + query);
+                Log.WriteLine(LogLevel.Debug, this, "Repo Detail not available for item. Handle:" + handle + " Sql: " + query);
                 throw;
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.WARN, this, "Failed running query. GetDocRepo(). Query: {0}", query, ex);
+                Log.WriteLine(LogLevel.Warning, this, "Failed running query. GetDocRepo(). Query: {0}", query, ex);
                 throw;
             }
 
@@ -1096,7 +1096,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.WARN, this, "Failed running query. SetDocRepoForFolder(). Query: {0}", sql, ex);
+                Log.WriteLine(LogLevel.Warning, this, "Failed running query. SetDocRepoForFolder(). Query: {0}", sql, ex);
                 throw;
             }
         }
@@ -1117,7 +1117,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
 
                 if (!string.IsNullOrEmpty(stagingDirectoryName))
                 {
-                    Log.WriteLine(LogLevel.INFO, LogName, "Downloading item using Repo. Main Directory: '{0}', File Path: '{1}',  Doc HandleNum: {2}",
+                    Log.WriteLine(LogLevel.Info, LogName, "Downloading item using Repo. Main Directory: '{0}', File Path: '{1}',  Doc HandleNum: {2}",
                                   documentMainDirectory, stagingDirectoryName, itemHandle);
                     File.Copy(stagingDirectoryName, physicalPath);
                 }
@@ -1125,7 +1125,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.WARN, LogName, "Downloading failed for file '{0}', Doc HandleNum: {1}", stagingDirectoryName, itemHandle, ex);
+                Log.WriteLine(LogLevel.Warning, LogName, "Downloading failed for file '{0}', Doc HandleNum: {1}", stagingDirectoryName, itemHandle, ex);
                 throw;
             }
         }
@@ -1164,7 +1164,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                         annotationString.Append(weblogProperty[DocushareGlobalPropeties.description.ToString()]?.ToString() + "</br>");
                         // owner holds a User-index value from GetDocumentUsers, resolved through
                         // GetEntityDetails; the cast requires the result to be a user.
-                        annotationString.Append(string.Format("Posted By: {0} Date: {1}</br>", ((User)GetEntityDetails(weblogProperty[DocushareGlobalPropeties.owner.ToString()].ToString())).FullName, weblogProperty[DocushareGlobalPropeties.modified_date.ToString()]));
+                        annotationString.Append(string.Format("Posted By: {0} Date: {1}</br>", ((User)GetEntityDetails(weblogProperty[DocushareGlobalPropeties.owner.ToString()].ToString())).Title, weblogProperty[DocushareGlobalPropeties.modified_date.ToString()]));
                         annotationString.Append("<hr>");
                     }
                     #endregion
@@ -1234,7 +1234,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                             }
                             catch (Exception ex)
                             {
-                                Log.WriteLine(LogLevel.WARN, LogName, "Failed adding class type on dictionary.Name:{0}, Id:{1}", className, classId, ex);
+                                Log.WriteLine(LogLevel.Warning, LogName, "Failed adding class type on dictionary.Name:{0}, Id:{1}", className, classId, ex);
                             }
                         }
                         connection.Close();
@@ -1243,19 +1243,19 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 // Lets File- handles, produced for documents and versions, convert back to numeric
                 // ids.
                 DocushareClassZeroCombinationIds.Add("File", "0002");
-                Log.WriteLine(LogLevel.DEBUG, LogName, "Available Classes:{0} ", classDetails);
+                Log.WriteLine(LogLevel.Debug, LogName, "Available Classes:{0} ", classDetails);
 
-                Log.WriteLine(LogLevel.DEBUG, LogName, "Preparing for setting class schema.");
+                Log.WriteLine(LogLevel.Debug, LogName, "Preparing for setting class schema.");
                 SetClassProperties();
                 SetDefaultPropertyMapping();
                 SetTypeMapping();
                 SetBaseTypeMapping();
                 SetRootTypeMapping();
-                Log.WriteLine(LogLevel.DEBUG, LogName, "Succeeded setting Class and their schema defination");
+                Log.WriteLine(LogLevel.Debug, LogName, "Succeeded setting Class and their schema defination");
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.WARN, this, "Failed running query.SetDocuShareClassDefination(). Query: {0}", query, ex);
+                Log.WriteLine(LogLevel.Warning, this, "Failed running query.SetDocuShareClassDefination(). Query: {0}", query, ex);
                 throw;
             }
         }
@@ -1388,7 +1388,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                         }
                                         catch (Exception e)
                                         {
-                                            Log.WriteLine(LogLevel.INFO, LogName, "Failed to add choice. Class: " + className + ", PropertyName: " + propertyName + ", Columnname: " + columnName + " Choice column Id: " + choiceId + " "
+                                            Log.WriteLine(LogLevel.Info, LogName, "Failed to add choice. Class: " + className + ", PropertyName: " + propertyName + ", Columnname: " + columnName + " Choice column Id: " + choiceId + " "
                                                 + GetResultStringOfDictionary(prop.Choices, "Existing choices", ""), e);
                                         }
                                     }
@@ -1416,7 +1416,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                 }
                                 catch (Exception e)
                                 {
-                                    Log.WriteLine(LogLevel.WARN, LogName, "Failed to add choice. Class: " + className + ", PropertyName: " + propertyName + ", Columnname: " + columnName, e);
+                                    Log.WriteLine(LogLevel.Warning, LogName, "Failed to add choice. Class: " + className + ", PropertyName: " + propertyName + ", Columnname: " + columnName, e);
                                 }
                             }
                         }
@@ -1429,7 +1429,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 {
                     if (clp.Key.Choices.Count == 0)
                     {
-                        Log.WriteLine(LogLevel.WARN, LogName, "Choice values are not in the Form of Id/Label on DB for choice property " + clp.Key.PropertyName + ". Thus Id and Label are maintained based on Possible values.");
+                        Log.WriteLine(LogLevel.Warning, LogName, "Choice values are not in the Form of Id/Label on DB for choice property " + clp.Key.PropertyName + ". Thus Id and Label are maintained based on Possible values.");
                         foreach (string v in clp.Value)
                         {
                             clp.Key.Choices[v] = v;
@@ -1498,7 +1498,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.WARN, this, "Failed running query. SetClassProperties(). Query: {0}", query, ex);
+                Log.WriteLine(LogLevel.Warning, this, "Failed running query. SetClassProperties(). Query: {0}", query, ex);
                 throw;
             }
         }
@@ -1612,7 +1612,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.WARN, this, "Failed running query. GetFirstLocation(). Query: {0}", query, ex);
+                Log.WriteLine(LogLevel.Warning, this, "Failed running query. GetFirstLocation(). Query: {0}", query, ex);
                 throw;
             }
         }
@@ -1786,7 +1786,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception e)
             {
-                Log.WriteLine(LogLevel.WARN, this, "Warning: Error while analyzing", e);
+                Log.WriteLine(LogLevel.Warning, this, "Warning: Error while analyzing", e);
             }
         }
 
@@ -1846,7 +1846,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception e)
             {
-                Log.WriteLine(LogLevel.WARN, this, "Warning: Error while analyzing folder size without version", e);
+                Log.WriteLine(LogLevel.Warning, this, "Warning: Error while analyzing folder size without version", e);
             }
             return sharedItems;
         }
@@ -1894,7 +1894,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception e)
             {
-                Log.WriteLine(LogLevel.WARN, this, "Warning: Error while finding version id", e);
+                Log.WriteLine(LogLevel.Warning, this, "Warning: Error while finding version id", e);
             }
         }
 
@@ -1929,7 +1929,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception e)
             {
-                Log.WriteLine(LogLevel.WARN, this, "Warning: Error while getting data item", e);
+                Log.WriteLine(LogLevel.Warning, this, "Warning: Error while getting data item", e);
             }
         }
 
@@ -1971,7 +1971,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception e)
             {
-                Log.WriteLine(LogLevel.WARN, this, "Warning: Error while analyzing the sub folder count", e);
+                Log.WriteLine(LogLevel.Warning, this, "Warning: Error while analyzing the sub folder count", e);
             }
         }
         #endregion
@@ -2009,7 +2009,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                 }
                                 else
                                 {
-                                    Log.WriteLine(LogLevel.WARN, this, "Failed reading permissions of entity.");
+                                    Log.WriteLine(LogLevel.Warning, this, "Failed reading permissions of entity.");
                                 }
                             }
                         }
@@ -2019,7 +2019,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception)
             {
-                Log.WriteLine(LogLevel.WARN, this, "Failed reading global ACL. GetAllSecurityEntities()");
+                Log.WriteLine(LogLevel.Warning, this, "Failed reading global ACL. GetAllSecurityEntities()");
                 return null;
             }
             return entities;
@@ -2067,7 +2067,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.WARN, this, "Failed reading Document users. GetDocumentUsers()", ex);
+                Log.WriteLine(LogLevel.Warning, this, "Failed reading Document users. GetDocumentUsers()", ex);
                 throw;
             }
         }
@@ -2128,7 +2128,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception)
             {
-                Log.WriteLine(LogLevel.WARN, this, "Failed reading permissions of entity '{0}'. DB:GetACL()", item.Href);
+                Log.WriteLine(LogLevel.Warning, this, "Failed reading permissions of entity '{0}'. DB:GetACL()", item.Href);
             }
 
             return list;
@@ -2175,7 +2175,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 }
                 catch (Exception ex)
                 {
-                    Log.WriteLine(LogLevel.WARN, this, "Error reading User/Group for group: " + handle + ". DB: GetEntityDetails()", ex);
+                    Log.WriteLine(LogLevel.Warning, this, "Error reading User/Group for group: " + handle + ". DB: GetEntityDetails()", ex);
                 }
             }
             return userGroup;
@@ -2207,7 +2207,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                         string uniqueGroupTitle = GetUniqueGroupTitle(objectTitle);
                         if (string.Compare(uniqueGroupTitle, objectTitle) != 0)
                         {
-                            Log.WriteLine(LogLevel.INFO, this, "The group '{0}' having Group Id {1} is renamed to '{2}'", objectTitle, entityHandleId, uniqueGroupTitle);
+                            Log.WriteLine(LogLevel.Info, this, "The group '{0}' having Group Id {1} is renamed to '{2}'", objectTitle, entityHandleId, uniqueGroupTitle);
                         }
 
                         userGroup = new Group(entityHandleId, uniqueGroupTitle, objectDescription);
@@ -2263,7 +2263,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                 }
                                 else
                                 {
-                                    Log.WriteLine(LogLevel.WARN, this, group.Id + " contains duplicate user/group: " + entity.Id + "."
+                                    Log.WriteLine(LogLevel.Warning, this, group.Id + " contains duplicate user/group: " + entity.Id + "."
                                                   + Environment.NewLine + " SQL : " + query);
                                 }
                             }
@@ -2273,7 +2273,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.WARN, this, "Error reading User/Group for group: " + group.Id + ". DB: AddUserGroupToSelectedGroup()", ex);
+                Log.WriteLine(LogLevel.Warning, this, "Error reading User/Group for group: " + group.Id + ". DB: AddUserGroupToSelectedGroup()", ex);
             }
         }
 

@@ -115,7 +115,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 }
                 catch(DataCorruptException)
                 {
-                    Log.WriteLine(LogLevel.ERROR, this, "Repo Detail not available for item. Handle:" + handle + " Sql: " + query, new object[0]);
+                    Log.WriteLine(LogLevel.Error, this, "Repo Detail not available for item. Handle:" + handle + " Sql: " + query, new object[0]);
                     throw;
                 }
                 catch (Exception exc)

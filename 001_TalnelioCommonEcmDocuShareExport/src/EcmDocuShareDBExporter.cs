@@ -274,7 +274,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
         {
             _psi.SignalStop();
 
-            _executionReport.AddEntry(ExecutionReportEntryType.Info, "Execution stopped by user");
+            _executionReport.AddEntry(ExecutionReportEntryType.Information, "Execution stopped by user");
 
             return _executionReport;
         }
@@ -669,7 +669,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 // Exclude drops every location but the first, Duplicate builds a full folder in
                 // every location, and DuplicateAsLink builds the folder only in the first location
                 // and a link item elsewhere.
-                if(_customOptions.DuplicateFoldersInLocations ==  DuplicateOption.Exclude && !IsFirstLocation)
+                if(_customOptions.DuplicateFoldersInLocations ==  DuplicateOption.OnlyOriginal && !IsFirstLocation)
                 {
                     return;
                 }
@@ -808,7 +808,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                             // first locations without asking the database.
                             if(Convert.ToInt32(parent.GetPropertyValue(DocuShareProperties.BaseTypeNumProperty)) != -1)
                                 IsFirstLocation = this.IsFirstLocation(handleId, parent.GetPropertyValue(DocuShareProperties.HandleNum).ToString());
-                            if (_customOptions.DuplicateItemsInLocations == DuplicateOption.Exclude && !IsFirstLocation)
+                            if (_customOptions.DuplicateItemsInLocations == DuplicateOption.OnlyOriginal && !IsFirstLocation)
                             {
                                 continue;
                             }
@@ -823,23 +823,23 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                 // lookup value of "002" becomes 2, which is compared with the
                                 // DocushareClassIds values below.
                                 var itemClass = Convert.ToInt32(_dbHandler.DocushareClassZeroCombinationIds[_dbHandler.DocushareClassOriginalName[handleStrippedOfVersion]].TrimStart('0'));
-                                if (itemClass == (int) DocushareClassIds.Document && _customOptions.ExportDocuments)
+                                if (itemClass == (int)DocushareDefaultClasses.Document && _customOptions.ExportDocuments)
                                 {
                                     // Documents can yield several items, one per exported version,
                                     // so they go into attachmentItems rather than item.
                                     attachmentItems = CreateDocuments(handleId, handle, parent);
                                 }
-                                else if (itemClass == (int) DocushareClassIds.Link && _customOptions.ExportLink)
+                                else if (itemClass == (int) DocushareDefaultClasses.URL && _customOptions.ExportLink)
                                 {
                                     item = CreateUrl(handleId, handle, parent);
                                 }
-                                else if (itemClass == (int) DocushareClassIds.Bulletin && _customOptions.ExportDiscussions)
+                                else if (itemClass == (int)DocushareDefaultClasses.Bulletin && _customOptions.ExportDiscussions)
                                 {
                                     // A bulletin yields the topic followed by its replies,
                                     // flattened into one array.
                                     attachmentItems = CreateBulletin(handleId, handle, parent);
                                 }
-                                else if (itemClass == (int) DocushareClassIds.WikiPoolPage && _customOptions.ExportWiki)
+                                else if (itemClass == (int) DocushareDefaultClasses.WikiPage && _customOptions.ExportWiki)
                                 {
                                     // Wiki pages become either an aspx document with the page text
                                     // in properties, or a data item with attachments, depending on
@@ -853,15 +853,15 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                         item = CreateWikiPage(handleId, handle, parent);
                                     }
                                 }
-                                else if (itemClass == (int) DocushareClassIds.WeblogEntry && _customOptions.ExportWeblog)
+                                else if (itemClass == (int)DocushareDefaultClasses.WeblogEntry && _customOptions.ExportWeblog)
                                 {
                                     item = CreateWeblogEntry(handleId, handle, parent);
                                 }
-                                else if (itemClass == (int) DocushareClassIds.Event && _customOptions.ExportCalendars)
+                                else if (itemClass == (int)DocushareDefaultClasses.Event && _customOptions.ExportCalendars)
                                 {
                                     item = CreateEvent(handleId, handle, parent);
                                 }
-                                else if (itemClass == (int) DocushareClassIds.Event && _customOptions.ExportCalendars)
+                                else if (itemClass == (int)DocushareDefaultClasses.Event && _customOptions.ExportCalendars)
                                 {
                                     item = CreateMailMessage(handleId, handle, parent);
                                 }
@@ -943,7 +943,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 var itemBaseType = Convert.ToInt32(item.GetPropertyValue(DocuShareProperties.BaseTypeNumProperty));
                 var itemType = (int)_dbHandler.GetDBObjectTypeFromAPIBasedTypeId(itemBaseType);
 
-                if (itemType == (int)DocushareClassIds.Link)
+                if (itemType == (int)DocushareDefaultClasses.URL)
                 {
 					string linkFile = Path.Combine(destinationPath, filename);
                     // Only the text before the first ", " is kept, so a value "A, B" writes A as
@@ -987,7 +987,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 // The wiki page text itself is not written to the file. ExportAsAspx stored it in
                 // the WikiField or PageContent property, and the file only provides the page shell
                 // for the chosen library type.
-                if (itemType == (int)DocushareClassIds.WikiPoolPage && _customOptions.ExportWikiPageAsAspx)
+                if (itemType == (int)DocushareDefaultClasses.WikiPage && _customOptions.ExportWikiPageAsAspx)
                 {
 					string tempPath = Path.Combine(destinationPath, filename);
                     if (_customOptions.ExportedWikiPageLibraryList == LibraryType.WikiPageLibrary)
@@ -999,9 +999,9 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 Log.WriteLine(LogLevel.Normal, LOG_NAME, "Downloading item '{0}' (Handle: {1}). Type: {2}.", item.Name, item.Href, itemType);
                 switch (itemType)
                 {
-                    case (int)DocushareClassIds.Document:
-                    case (int)DocushareClassIds.WikiPage:
-                    case (int)DocushareClassIds.WeblogEntryAttachment:
+                    case (int)DocushareDefaultClasses.Document:
+                    case (int)DocushareDefaultClasses.WikiPage:
+                    case (int)DocushareDefaultClasses.WeblogEntry:
                         DownloadDocumentToGivenPhysicalPath(destinationPath, filename, item.Href);
                         return true;
                 }
@@ -1352,7 +1352,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
 
                 if(force)
                 {
-                    properties[DocushareGlobalPropeties.base_class_id.ToString()] = 7;   // DocushareClassIds.URL
+                    properties[DocushareGlobalPropeties.base_class_id.ToString()] = 7;   // DocushareApiTypes.URL
                     properties[DocushareGlobalPropeties.url.ToString()] = properties[DocushareGlobalPropeties.item_url.ToString()] + ", " + name;
                 }
 
@@ -2067,7 +2067,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                         PropertySet originalClassPropertyset;
                         if (!DocuSharePropertySets.AllPropertySets.TryGetValue(origininalClassName, out originalClassPropertyset))
                             continue;
-                        propertySet = new PropertySet(folderType, "Properties for items of type " + folderType, originalClassPropertyset.ForFolder);
+                        propertySet = new PropertySet(folderType, "Properties for items of type " + folderType, originalClassPropertyset.IsFolderSet);
                         propertySet.AddProperties(originalClassPropertyset.Properties);
                         propertySet.DisplayNameProperty = originalClassPropertyset.DisplayNameProperty;
                         DocuSharePropertySets.AllPropertySets[folderType] = propertySet;

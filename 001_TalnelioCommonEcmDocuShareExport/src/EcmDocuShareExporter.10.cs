@@ -350,13 +350,13 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 else if (lRet != (long)DSERRORCODE.NOT_SUPPORTED_ON_OBJTYPE)
                 {
                     Log.WriteLine(
-                        LogLevel.WARN,
+                        LogLevel.Warning,
                         "DocuShare Exporter",
                         "Failed loading of children of  {0}. Error code: {1}",
                         objItem.Title,
                         lRet.ToString());
                     _executionReport.AddEntry(
-                        ExecutionReportEntryType.WARNING,
+                        ExecutionReportEntryType.Warning,
                         "Failed loading children of {0}. Error code: {1}",
                         objItem.Title,
                         lRet.ToString());
@@ -365,9 +365,9 @@ namespace Talnelio.Common.EcmDocuShareExporter
             catch (Exception ex)
             {
                 Log.WriteLine(
-                    LogLevel.WARN, "DocuShare Exporter", "Failed reading child of Weblog-{0}", weblogHandleNum, ex);
+                    LogLevel.Warning, "DocuShare Exporter", "Failed reading child of Weblog-{0}", weblogHandleNum, ex);
                 _executionReport.AddEntry(
-                    ExecutionReportEntryType.WARNING,
+                    ExecutionReportEntryType.Warning,
                     "Failed reading child of Weblog-{0}. See logs for details.",
                     weblogHandleNum);
             }
@@ -431,13 +431,13 @@ namespace Talnelio.Common.EcmDocuShareExporter
                     // NOT_SUPPORTED_ON_OBJTYPE included, is logged and reported, and the builder
                     // is returned empty.
                     Log.WriteLine(
-                        LogLevel.WARN,
+                        LogLevel.Warning,
                         "DocuShare Exporter",
                         "Failed of reading comment of comment {0}. Error code: {1}",
                         objItem.Title,
                         lRet);
                     _executionReport.AddEntry(
-                        ExecutionReportEntryType.WARNING,
+                        ExecutionReportEntryType.Warning,
                         "Failed of reading comment of comment of {0}. Error code: {1}",
                         objItem.Title,
                         lRet);
@@ -448,9 +448,9 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 // Failures are reported with the weblog message and the entry's handle number, and
                 // the method returns whatever the builder already held.
                 Log.WriteLine(
-                    LogLevel.WARN, "DocuShare Exporter", "Failed reading child of Weblog-{0}", weblogHandleNum, ex);
+                    LogLevel.Warning, "DocuShare Exporter", "Failed reading child of Weblog-{0}", weblogHandleNum, ex);
                 _executionReport.AddEntry(
-                    ExecutionReportEntryType.WARNING,
+                    ExecutionReportEntryType.Warning,
                     "Failed reading child of Weblog-{0}. See logs for details.",
                     weblogHandleNum);
             }
@@ -499,7 +499,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                         try
                         {
                             Log.WriteLine(
-                                LogLevel.INFO,
+                                LogLevel.Info,
                                 "DocuShare Exporter",
                                 "Testing mapped server '{0}'.",
                                 server.DocuShareAddress);
@@ -518,11 +518,11 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                     _server = server;
 
                                     _executionReport.AddEntry(
-                                        ExecutionReportEntryType.DEBUG,
+                                        ExecutionReportEntryType.Debug,
                                         "Successfully retrieved mapped server '{0}'.",
                                         server.DocuShareAddress);
                                     Log.WriteLine(
-                                        LogLevel.INFO,
+                                        LogLevel.Info,
                                         "DocuShare Exporter",
                                         "Successfully retrieved mapped server '{0}'.",
                                         server.DocuShareAddress);
@@ -531,12 +531,12 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                 }
 
                                 _executionReport.AddEntry(
-                                    ExecutionReportEntryType.DEBUG,
+                                    ExecutionReportEntryType.Debug,
                                     "Failed to log on to the retrieved mapped server '{0}'.",
                                     server.DocuShareAddress);
 
                                 Log.WriteLine(
-                                    LogLevel.WARN,
+                                    LogLevel.Warning,
                                     "DocuShare Exporter",
                                     "Failed to log on to the retrieved mapped server '{0}'.",
                                     server.DocuShareAddress);
@@ -552,11 +552,11 @@ namespace Talnelio.Common.EcmDocuShareExporter
                             // An error while testing one server is reported, and the loop goes on
                             // to the next entry.
                             _executionReport.AddEntry(
-                                ExecutionReportEntryType.INFO,
+                                ExecutionReportEntryType.Information,
                                 "Could not test mapped server '{0}'. See logs for details",
                                 server.DocuShareAddress);
                             Log.WriteLine(
-                                LogLevel.WARN,
+                                LogLevel.Warning,
                                 "DocuShare Exporter",
                                 "Could not test mapped server '{0}'",
                                 server.DocuShareAddress,
@@ -571,10 +571,10 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 catch (Exception ex)
                 {
                     _executionReport.AddEntry(
-                        ExecutionReportEntryType.WARNING,
+                        ExecutionReportEntryType.Warning,
                         "Failed to get mapped server. Mail messages cannot be extracted in MSG format. See logs for details.");
                     Log.WriteLine(
-                        LogLevel.WARN,
+                        LogLevel.Warning,
                         "DocuShare Exporter",
                         "Failed to get mapped server. Mail messages cannot be extracted in MSG format.",
                         ex);
@@ -649,7 +649,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
 
             Folder folder = null;
             Log.WriteLine(
-                LogLevel.DEBUG, "DocuShare Exporter", "Retrieving folder '{0}' by id '{1}'", folderPath, folderId);
+                LogLevel.Debug, "DocuShare Exporter", "Retrieving folder '{0}' by id '{1}'", folderPath, folderId);
             IItemObj discovery = null;
             try
             {
@@ -769,7 +769,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
 
                             sb.AppendLine("Handle: " + discovery.Handle);
 
-                            Log.WriteLine(LogLevel.WARN, "DocuShare Exporter", sb.ToString());
+                            Log.WriteLine(LogLevel.Warning, "DocuShare Exporter", sb.ToString());
 
                             return null;
                         }
@@ -780,7 +780,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                         // to return folder. It is still null unless the failure came after the
                         // assignment, as in the weblog branch.
                         Log.WriteLine(
-                            LogLevel.WARN,
+                            LogLevel.Warning,
                             "DocuShare Exporter",
                             "Failed getting folder {0} by id {1}",
                             folderPath,
@@ -792,7 +792,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             catch (Exception ex)
             {
                 Log.WriteLine(
-                    LogLevel.ERROR,
+                    LogLevel.Error,
                     "DocuShare Exporter",
                     "Failed getting folder '{0}' by id '{1}'",
                     folderPath,

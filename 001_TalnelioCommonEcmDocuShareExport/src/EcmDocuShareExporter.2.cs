@@ -183,7 +183,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
 						msg.AppendLine("BaseType: " + objChildItem.BaseType);
 					}
 					msg.AppendLine("Handle: " + objChildItem.Handle);
-					Log.WriteLine(LogLevel.INFO, "DocuShare Exporter", msg.ToString());
+					Log.WriteLine(LogLevel.Info, "DocuShare Exporter", msg.ToString());
 					return;//Avoid creating links of unknown TypeNums
 				}
 				else if (isAddedOnUniqueList)// only remove for folders or entires where it's set to true initially
@@ -354,9 +354,9 @@ namespace Talnelio.Common.EcmDocuShareExporter
 				// the warning branch below.
 				if (errorCode != 0)
 				{
-					Log.WriteLine(LogLevel.INFO, "DocuShare Exporter", "Error Code = " + errorCode);
+					Log.WriteLine(LogLevel.Info, "DocuShare Exporter", "Error Code = " + errorCode);
 					//The problem is inherient with DocuShare source, but in here we could solve it by restarting the gateway object, and get children for the problematic folder again 
-					Log.WriteLine(LogLevel.INFO, "DocuShare Exporter", "Re-initializing gateway object...");
+					Log.WriteLine(LogLevel.Info, "DocuShare Exporter", "Re-initializing gateway object...");
 					NAR(parentContainer);
 					if (parentTypeNum == 1)
 					{
@@ -371,7 +371,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
 					errorCode = parentContainer.DSLoadChildren();
 					if (errorCode != 0)
 					{
-						Log.WriteLine(LogLevel.INFO, "DocuShare Exporter", "Failed re-initializing gateway with error code = " + errorCode);
+						Log.WriteLine(LogLevel.Info, "DocuShare Exporter", "Failed re-initializing gateway with error code = " + errorCode);
 					}
 				}
 				if (errorCode == 0)
@@ -404,15 +404,15 @@ namespace Talnelio.Common.EcmDocuShareExporter
 				}
 				else if (errorCode != 259)	//Warn incase of other errors codes
 				{
-					Log.WriteLine(LogLevel.INFO, "DocuShare Exporter", "Failed reading child items of {0}. Error code: {1}", parent.Href, errorCode);
-					_executionReport.AddEntry(ExecutionReportEntryType.WARNING, "Failed reading child items of {0}. Error code: {1}", parent.Href, errorCode);
+					Log.WriteLine(LogLevel.Info, "DocuShare Exporter", "Failed reading child items of {0}. Error code: {1}", parent.Href, errorCode);
+					_executionReport.AddEntry(ExecutionReportEntryType.Warning, "Failed reading child items of {0}. Error code: {1}", parent.Href, errorCode);
 				}
 			}
 			catch (Exception e)
 			{
-				Log.WriteLine(LogLevel.ERROR, "DocuShare Exporter", "Failed reading items of collection {0}", parent.Href, e);
+				Log.WriteLine(LogLevel.Error, "DocuShare Exporter", "Failed reading items of collection {0}", parent.Href, e);
 
-				_executionReport.AddEntry(ExecutionReportEntryType.WARNING, "Failed reading items of collection {0}. Error source: {1}. Descriptions: {2}.", parent.Href, e.Source, e.Message);
+				_executionReport.AddEntry(ExecutionReportEntryType.Warning, "Failed reading items of collection {0}. Error source: {1}. Descriptions: {2}.", parent.Href, e.Source, e.Message);
 				return outItems.ToArray();
 			}
 			finally
@@ -543,7 +543,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
 							}
 							if (!IsKnownObjectType(objChildItem.BaseTypeNum))
 							{
-								Log.WriteLine(LogLevel.INFO, "DocuShare Exporter", "Unhandled DocuShare object type: {0}", objChildItem.BaseTypeNum);
+								Log.WriteLine(LogLevel.Info, "DocuShare Exporter", "Unhandled DocuShare object type: {0}", objChildItem.BaseTypeNum);
 							}
 							return;
 					}
@@ -573,8 +573,8 @@ namespace Talnelio.Common.EcmDocuShareExporter
 
 				// Failures are reported for this child alone, so the enumeration in GetFolderItems
 				// carries on with the next child.
-				Log.WriteLine(LogLevel.ERROR, "DocuShare Exporter", "Failed reading item (Handle {0}) '{1}' of collection {2}", objChildItem.Handle, objChildItem.Title, parent.Href, e);
-				_executionReport.AddEntry(ExecutionReportEntryType.WARNING, "Failed reading item of collection {0}. See logs for details.", parent.Href, e.Source, e.Message);
+				Log.WriteLine(LogLevel.Error, "DocuShare Exporter", "Failed reading item (Handle {0}) '{1}' of collection {2}", objChildItem.Handle, objChildItem.Title, parent.Href, e);
+				_executionReport.AddEntry(ExecutionReportEntryType.Warning, "Failed reading item of collection {0}. See logs for details.", parent.Href, e.Source, e.Message);
 			}
 			finally
 			{
@@ -644,7 +644,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
 							baseName = FileUtil.GetValidFileSystemName(itemTitle);
 							if (!IsValidFileName(baseName, excludeExtension))
 							{
-								Log.WriteLine(LogLevel.WARN, "DocuShare Exporter", string.Format("No parameters found for creating valid name. Filename: {0} Name: {1} ValidateFileName:{2} Title:{3}. Generating title based on handle.", itemFileName, itemName, itemValidatedFileName, itemTitle));
+								Log.WriteLine(LogLevel.Warning, "DocuShare Exporter", string.Format("No parameters found for creating valid name. Filename: {0} Name: {1} ValidateFileName:{2} Title:{3}. Generating title based on handle.", itemFileName, itemName, itemValidatedFileName, itemTitle));
 								// The extension comes from the last candidate tried; for example,
 								// handle "H1" with an invalid title candidate "x.docx" and
 								// excludeExtension false gives "Untitled_H1.docx".
@@ -656,10 +656,10 @@ namespace Talnelio.Common.EcmDocuShareExporter
 			}
 			catch (Exception e)
 			{
-				Log.WriteLine(LogLevel.WARN, "DocuShare Exporter", "Failed generating valid name for title: '{0}' with handle : '{1}'", itemTitle, handle, e);
+				Log.WriteLine(LogLevel.Warning, "DocuShare Exporter", "Failed generating valid name for title: '{0}' with handle : '{1}'", itemTitle, handle, e);
 				// An exception anywhere in the chain gives the same handle-based fallback.
 				baseName = "Untitled_" + handle + (excludeExtension ? String.Empty : Path.GetExtension(baseName));
-				Log.WriteLine(LogLevel.WARN, "DocuShare Exporter", "Base name generated for  item '{0}' with handle '{1}' is '{2}'", itemTitle, handle, baseName, e);
+				Log.WriteLine(LogLevel.Warning, "DocuShare Exporter", "Base name generated for  item '{0}' with handle '{1}' is '{2}'", itemTitle, handle, baseName, e);
 			}
 
 			// The chosen base goes through GetValidName, and GetUnusedName then keeps it from
@@ -766,7 +766,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
 				}
 				int tn = (int)item.GetPropertyValue(DocuShareProperties.TypeNumProperty);
 				int rtn = (int)item.GetPropertyValue(DocuShareProperties.RootTypeNumProperty);
-				Log.WriteLine(LogLevel.INFO, "DocuShare Exporter", @"Downloading item '{0}' (Handle: {1}). Type: {2}. RootType: {3}. ", item.Name, item.Href, tn, rtn);;
+				Log.WriteLine(LogLevel.Info, "DocuShare Exporter", @"Downloading item '{0}' (Handle: {1}). Type: {2}. RootType: {3}. ", item.Name, item.Href, tn, rtn);;
 
 				// Only Document and MailMessage root types are downloaded; any other root type
 				// gets a warning, but the method still returns true at the end.
@@ -782,8 +782,8 @@ namespace Talnelio.Common.EcmDocuShareExporter
 
 					if (ret != 0)
 					{
-						Log.WriteLine(LogLevel.INFO, "DocuShare Exporter", "Failed downloading item {0}. Error code: {1}", item.Name, ret, new Exception("Failed to download an item."));
-						_executionReport.AddEntry(ExecutionReportEntryType.WARNING, "Failed downloading item {0}. Error code: {1}", item.Name, ret);
+						Log.WriteLine(LogLevel.Info, "DocuShare Exporter", "Failed downloading item {0}. Error code: {1}", item.Name, ret, new Exception("Failed to download an item."));
+						_executionReport.AddEntry(ExecutionReportEntryType.Warning, "Failed downloading item {0}. Error code: {1}", item.Name, ret);
 						return false;
 					}
 
@@ -797,7 +797,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
 					}
 					catch (Exception e)
 					{
-						Log.WriteLine(LogLevel.INFO, "DocuShare Exporter", "Failed Adding File Size property for item '{0}'.", item.Name, e);
+						Log.WriteLine(LogLevel.Info, "DocuShare Exporter", "Failed Adding File Size property for item '{0}'.", item.Name, e);
 					}
 					//2. Process msg emails differently, MSG is only msg email format which has a root type Document,others have root type MailMessage (Ex: EML)
 					if (rtn == (int)ObjectTypeID.MailMessage)
@@ -805,8 +805,8 @@ namespace Talnelio.Common.EcmDocuShareExporter
 						//Note: On DownLoad Failure we get item.Name as Null 
 						if (!File.Exists(itemCopy.Name))
 						{
-							_executionReport.AddEntry(ExecutionReportEntryType.WARNING, "Failed downloading item '{0}'. File was not downloaded", item.Name);
-							Log.WriteLine(LogLevel.INFO, "DocuShare Exporter", "Failed downloading item '{0}' (Handle: {1}). File was not downloaded. Trying Gateway download.", item.Name, item.Href,
+							_executionReport.AddEntry(ExecutionReportEntryType.Warning, "Failed downloading item '{0}'. File was not downloaded", item.Name);
+							Log.WriteLine(LogLevel.Info, "DocuShare Exporter", "Failed downloading item '{0}' (Handle: {1}). File was not downloaded. Trying Gateway download.", item.Name, item.Href,
 								new Exception("Failed to download an item."));
 							return false;
 						}
@@ -815,14 +815,14 @@ namespace Talnelio.Common.EcmDocuShareExporter
 				}
 				else
 				{
-					Log.WriteLine(LogLevel.INFO, "DocuShare Exporter", "Failed downloading item {0}. Unknown root type: {1}", item.Name, rtn, new Exception("Failed to download an item."));
-					_executionReport.AddEntry(ExecutionReportEntryType.WARNING, "Failed downloading item {0}.", item.Name);
+					Log.WriteLine(LogLevel.Info, "DocuShare Exporter", "Failed downloading item {0}. Unknown root type: {1}", item.Name, rtn, new Exception("Failed to download an item."));
+					_executionReport.AddEntry(ExecutionReportEntryType.Warning, "Failed downloading item {0}.", item.Name);
 				}
 
 			}
 			catch (Exception ex)
 			{
-				Log.WriteLine(LogLevel.INFO, "DocuShare Exporter", "Failed downloading item '{0}' Handle: {1}", item.Name, item.Href, ex);
+				Log.WriteLine(LogLevel.Info, "DocuShare Exporter", "Failed downloading item '{0}' Handle: {1}", item.Name, item.Href, ex);
 				return false;
 			}
 			finally
@@ -848,8 +848,8 @@ namespace Talnelio.Common.EcmDocuShareExporter
 				{
 					return;
 				}
-				Log.WriteLine(LogLevel.INFO, this, "Downloading attachment file(s) of item '{0}'.", item.Href);
-				_executionReport.AddEntry(ExecutionReportEntryType.INFORMATION, "Downloading attachment file(s) of item '{0}'.", item.Href);
+				Log.WriteLine(LogLevel.Info, this, "Downloading attachment file(s) of item '{0}'.", item.Href);
+				_executionReport.AddEntry(ExecutionReportEntryType.Information, "Downloading attachment file(s) of item '{0}'.", item.Href);
 
 				// The GUID is appended straight onto _tempMailAttachmentsFolder, so that path must
 				// end with a directory separator for the new folder to sit inside it.
@@ -873,21 +873,21 @@ namespace Talnelio.Common.EcmDocuShareExporter
 						var ret = attachmentCopy.DSDownload(0);
 						if (ret != 0)
 						{
-							Log.WriteLine(LogLevel.INFO, "DocuShare Exporter", "Failed to download attachment '{0}' of item {1}. Error code: {2}", attachement.Title, item.Href, ret);
-							_executionReport.AddEntry(ExecutionReportEntryType.WARNING, "Failed to download attachment '{0}' of item {1}. Error code: {2}", attachement.Title, item.Href, ret);
+							Log.WriteLine(LogLevel.Info, "DocuShare Exporter", "Failed to download attachment '{0}' of item {1}. Error code: {2}", attachement.Title, item.Href, ret);
+							_executionReport.AddEntry(ExecutionReportEntryType.Warning, "Failed to download attachment '{0}' of item {1}. Error code: {2}", attachement.Title, item.Href, ret);
 						}
 						else
 						{
 							// Only successful downloads receive a PhysicalPath.
 							attachement.PhysicalPath = filePath;
-							Log.WriteLine(LogLevel.INFO, "DocuShare Exporter", "Succeeded to download attachment '{0}' of item {1}.", attachement.Title, item.Href);
-							_executionReport.AddEntry(ExecutionReportEntryType.INFORMATION, "Succeeded to download attachment '{0}' of item {1}.", attachement.Title, item.Href);
+							Log.WriteLine(LogLevel.Info, "DocuShare Exporter", "Succeeded to download attachment '{0}' of item {1}.", attachement.Title, item.Href);
+							_executionReport.AddEntry(ExecutionReportEntryType.Information, "Succeeded to download attachment '{0}' of item {1}.", attachement.Title, item.Href);
 						}
 					}
 					catch (Exception e)
 					{
-						Log.WriteLine(LogLevel.INFO, "DocuShare Exporter", "Failed to download attachment '{0}' of item {1}.", attachement.Title, item.Href, e);
-						_executionReport.AddEntry(ExecutionReportEntryType.WARNING, "Failed to download attachment '{0}' of item {1}. See log for details.", attachement.Title, item.Href);
+						Log.WriteLine(LogLevel.Info, "DocuShare Exporter", "Failed to download attachment '{0}' of item {1}.", attachement.Title, item.Href, e);
+						_executionReport.AddEntry(ExecutionReportEntryType.Warning, "Failed to download attachment '{0}' of item {1}. See log for details.", attachement.Title, item.Href);
 					}
 					finally
 					{
@@ -917,8 +917,8 @@ namespace Talnelio.Common.EcmDocuShareExporter
 			{
 				// Any failure in listing, downloading or merging is logged and reported as a
 				// warning; nothing is rethrown to DownloadItem.
-				Log.WriteLine(LogLevel.INFO, "DocuShare Exporter", "Failed to download attachment(s) for item '{0}' (Id: {1})", item.Name, item.GetPropertyValue(DocuShareProperties.HandleProperty).ToString(), e);
-				_executionReport.AddEntry(ExecutionReportEntryType.WARNING, "Failed to download attachment(s) for item '{0}'. See log for details.", item.Name);
+				Log.WriteLine(LogLevel.Info, "DocuShare Exporter", "Failed to download attachment(s) for item '{0}' (Id: {1})", item.Name, item.GetPropertyValue(DocuShareProperties.HandleProperty).ToString(), e);
+				_executionReport.AddEntry(ExecutionReportEntryType.Warning, "Failed to download attachment(s) for item '{0}'. See log for details.", item.Name);
 			}
 		}
 	}

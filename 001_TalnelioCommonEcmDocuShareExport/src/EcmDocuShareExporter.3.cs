@@ -77,12 +77,12 @@ namespace Talnelio.Common.EcmDocuShareExporter
                     // file.
                     msg.Save();
                     _executionReport.AddEntry(ExecutionReportEntryType.Success, "Succeeded to update the Msg file '{0}' (Id: {1})'.", item.Name, item.Href);
-                    Log.WriteLine(LogLevel.ERROR, this, "Succeeded to update the Msg file '{0}' (Id: {1})'.", item.Name, item.Href);
+                    Log.WriteLine(LogLevel.Error, this, "Succeeded to update the Msg file '{0}' (Id: {1})'.", item.Name, item.Href);
                 }
                 catch (Exception ex)
                 {
                     _executionReport.AddEntry(ExecutionReportEntryType.Error, "Failed to update the Msg file '{0}' (Id: {1}). See log for details.", item.Name, item.Href);
-                    Log.WriteLine(LogLevel.ERROR, this, "Failed to update the Msg file '{0}' (Id: {1}).", item.Name, item.Href, ex);
+                    Log.WriteLine(LogLevel.Error, this, "Failed to update the Msg file '{0}' (Id: {1}).", item.Name, item.Href, ex);
                 }
                 finally
                 {
@@ -146,7 +146,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                         // object before the return.
                         if (result != 0)
                         {
-                            Log.WriteLine(LogLevel.ERROR, "DocuShare Exporter",
+                            Log.WriteLine(LogLevel.Error, "DocuShare Exporter",
                                           "Failed to download attachment {0}. Error code: {1}", item.Name, result.ToString());
                             _executionReport.AddEntry(ExecutionReportEntryType.Error,
                                                       "Failed to download attachment {0}. Error code: {1}", item.Name,
@@ -161,7 +161,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                     {
                         // The item handle in this message is read from the item's property set.
                         // The report entry leaves the handle out and points to the log.
-                        Log.WriteLine(LogLevel.ERROR, "DocuShare Exporter",
+                        Log.WriteLine(LogLevel.Error, "DocuShare Exporter",
                                       "Failed to download attachment '{0}' for item '{1}' (Id: {2})", attachment.Title,
                                       item.Name, item.GetPropertyValue(DocuShareProperties.HandleProperty).ToString(),
                                       ex);
@@ -182,7 +182,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             {
                 // This catch covers failures outside the per-attachment try, such as building the
                 // path or enumerating item.Attachments.
-                Log.WriteLine(LogLevel.ERROR, "DocuShare Exporter",
+                Log.WriteLine(LogLevel.Error, "DocuShare Exporter",
                               "Failed to download attachments for item '{0}' (Id: {1})", item.Name,
                               item.GetPropertyValue(DocuShareProperties.HandleProperty).ToString(), ex);
                 _executionReport.AddEntry(ExecutionReportEntryType.Error,
@@ -302,7 +302,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                     // and it is also reported before the method returns false.
                     if (result != 0)
                     {
-                        Log.WriteLine(LogLevel.ERROR, "DocuShare Exporter",
+                        Log.WriteLine(LogLevel.Error, "DocuShare Exporter",
                                       "Failed downloading item {0}. Error code: {1}", filename, result.ToString(),
                                       new Exception("Failed to download an item."));
                         _executionReport.AddEntry(ExecutionReportEntryType.Error,
@@ -318,7 +318,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             {
                 // An exception is logged with the handle and the method returns false. No
                 // execution report entry is added on this path.
-                Log.WriteLine(LogLevel.ERROR, "DocuShare Exporter",
+                Log.WriteLine(LogLevel.Error, "DocuShare Exporter",
                               "Failed downloading item '{0}' Handle: {1}", filename, uniqueId, ex);
                 return false;
             }
@@ -357,7 +357,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 long result = pAttachItem.DSDownload((int)downloadFlags);
                 if (result != 0)
                 {
-                    Log.WriteLine(LogLevel.ERROR, "DocuShare Exporter",
+                    Log.WriteLine(LogLevel.Error, "DocuShare Exporter",
                                   "Failed to download attachment {0}. Error code: {1}", filename, result.ToString());
                     _executionReport.AddEntry(ExecutionReportEntryType.Error,
                                               "Failed to download attachment {0}. Error code: {1}",
@@ -366,7 +366,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.ERROR, "DocuShare Exporter",
+                Log.WriteLine(LogLevel.Error, "DocuShare Exporter",
                               "Failed to download attachment '{0}' for item '{1}' (Id: {2})", attachmentId, filename,
                               itemId, ex);
                 _executionReport.AddEntry(ExecutionReportEntryType.Error,
@@ -415,7 +415,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
         /// </summary>
         private Folder CreateCalendar(DSITEMENUMLib.IItemObj objChildItem, Folder parent, bool getLite)
         {
-            Log.WriteLine(LogLevel.WARN, "DocuShare Exporter",
+            Log.WriteLine(LogLevel.Warning, "DocuShare Exporter",
                           "Creating calendar item Handle: {0}", objChildItem.Handle);
 
             // The OR adds these bits to the item's existing ExcludedProps mask without clearing
@@ -491,7 +491,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.ERROR, "DocuShare Exporter",
+                Log.WriteLine(LogLevel.Error, "DocuShare Exporter",
                               "Failed to read IsDeclareReady property. Setting IsDeclaredReady property to 'false'", ex);
                 AddPropertyValue(f, DocuShareProperties.IsDeclareReadyProperty,
                     "false");
@@ -504,7 +504,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.ERROR, "DocuShare Exporter",
+                Log.WriteLine(LogLevel.Error, "DocuShare Exporter",
                               "Failed to read IsRecordProperty property. Setting IsRecordProperty property to 'false'", ex);
                 AddPropertyValue(f, DocuShareProperties.IsRecordProperty,
                     "false");
@@ -570,7 +570,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
         {
             try
             {
-                Log.WriteLine(LogLevel.WARN, "DocuShare Exporter",
+                Log.WriteLine(LogLevel.Warning, "DocuShare Exporter",
                           "Creating collection item Handle: '{0}' , Name '{1}' ", objChildItem.Handle,
                           objChildItem.Title);
                 PropertySet properties = GetPropertySet(objChildItem.Type, objChildItem.typeId);
@@ -652,7 +652,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 }
                 catch (Exception ex)
                 {
-                    Log.WriteLine(LogLevel.ERROR, "DocuShare Exporter",
+                    Log.WriteLine(LogLevel.Error, "DocuShare Exporter",
                                   "Failed to read IsDeclareReady property. Setting IsDeclaredReady property to 'false'", ex);
                     AddPropertyValue(f, DocuShareProperties.IsDeclareReadyProperty,
                         "false");
@@ -664,7 +664,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 }
                 catch (Exception ex)
                 {
-                    Log.WriteLine(LogLevel.ERROR, "DocuShare Exporter",
+                    Log.WriteLine(LogLevel.Error, "DocuShare Exporter",
                                   "Failed to read IsRecordProperty property. Setting IsRecordProperty property to 'false'", ex);
                     AddPropertyValue(f, DocuShareProperties.IsRecordProperty,
                         "false");
@@ -732,7 +732,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
         /// </summary>
         private Folder CreateDiscussion(DSITEMENUMLib.IItemObj objChildItem, Folder parent, bool getLite)
         {
-            Log.WriteLine(LogLevel.WARN, "DocuShare Exporter",
+            Log.WriteLine(LogLevel.Warning, "DocuShare Exporter",
                           "Creating discussion item Handle: {0}", objChildItem.Handle);
 
             // If the cleaned and validated title is empty, the name falls back to
@@ -790,7 +790,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.ERROR, "DocuShare Exporter",
+                Log.WriteLine(LogLevel.Error, "DocuShare Exporter",
                               "Failed to read IsDeclareReady property. Setting IsDeclaredReady property to 'false'", ex);
                 AddPropertyValue(f, DocuShareProperties.IsDeclareReadyProperty,
                     "false");
@@ -804,7 +804,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.ERROR, "DocuShare Exporter",
+                Log.WriteLine(LogLevel.Error, "DocuShare Exporter",
                               "Failed to read IsRecordProperty property. Setting IsRecordProperty property to 'false'", ex);
                 AddPropertyValue(f, DocuShareProperties.IsRecordProperty,
                     "false");
@@ -879,7 +879,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
         /// </summary>
         private Folder CreateWeblog(DSITEMENUMLib.IItemObj objChildItem, Folder parent, bool getLite, bool isCommentFolder)
         {
-            Log.WriteLine(LogLevel.WARN, "DocuShare Exporter",
+            Log.WriteLine(LogLevel.Warning, "DocuShare Exporter",
                           "Creating weblog item Handle: {0}", objChildItem.Handle);
 
             string cleanTitle;
@@ -945,7 +945,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.ERROR, "DocuShare Exporter",
+                Log.WriteLine(LogLevel.Error, "DocuShare Exporter",
                               "Failed to read IsDeclareReady property. Setting IsDeclaredReady property to 'false'", ex);
                 AddPropertyValue(f, DocuShareProperties.IsDeclareReadyProperty,
                     "false");
@@ -957,7 +957,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.ERROR, "DocuShare Exporter",
+                Log.WriteLine(LogLevel.Error, "DocuShare Exporter",
                               "Failed to read IsRecordProperty property. Setting IsRecordProperty property to 'false'", ex);
                 AddPropertyValue(f, DocuShareProperties.IsRecordProperty,
                     "false");

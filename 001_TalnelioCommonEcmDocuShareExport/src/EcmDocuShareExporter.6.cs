@@ -147,7 +147,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception e)
             {
-                Log.WriteLine(LogLevel.ERROR, "DocuShare Exporter", "Failed reading mail item (Handle {0}) properties", objChildItem.Handle, e);
+                Log.WriteLine(LogLevel.Error, "DocuShare Exporter", "Failed reading mail item (Handle {0}) properties", objChildItem.Handle, e);
                 _executionReport.AddEntry(ExecutionReportEntryType.Error, "Failed reading mail item properties. See logs for details.");
             }
             finally
@@ -259,7 +259,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
         /// </summary>
         private EcmExporter.Item CreateMailMessage(IItemObj objChildItem, EcmExporter.Folder parent)
         {
-            Log.WriteLine(LogLevel.DEBUG, "DocuShare Exporter", "Creating MailMessage item Handle: {0}", objChildItem.Handle);
+            Log.WriteLine(LogLevel.Debug, "DocuShare Exporter", "Creating MailMessage item Handle: {0}", objChildItem.Handle);
 
             string filename;
             if (_customOptions.ExportMailAsMsgFile)
@@ -321,7 +321,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.WARN, "DocuShare Exporter", "Failed to read IsDeclareReady property. Setting IsDeclaredReady property to 'false'", ex);
+                Log.WriteLine(LogLevel.Warning, "DocuShare Exporter", "Failed to read IsDeclareReady property. Setting IsDeclaredReady property to 'false'", ex);
                 AddPropertyValue(item, DocuShareProperties.IsDeclareReadyProperty, "false");
             }
 
@@ -331,7 +331,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.WARN, "DocuShare Exporter", "Failed to read IsRecordProperty property. Setting IsRecordProperty property to 'false'", ex);
+                Log.WriteLine(LogLevel.Warning, "DocuShare Exporter", "Failed to read IsRecordProperty property. Setting IsRecordProperty property to 'false'", ex);
                 AddPropertyValue(item, DocuShareProperties.IsRecordProperty, "false");
             }
 
@@ -406,7 +406,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
         /// </summary>
         private EcmExporter.Item CreateUrl(IItemObj objChildItem, EcmExporter.Folder parent, bool force = false)
         {
-            Log.WriteLine(LogLevel.DEBUG, "DocuShare Exporter", "Creating url item Handle: {0}", objChildItem.Handle);
+            Log.WriteLine(LogLevel.Debug, "DocuShare Exporter", "Creating url item Handle: {0}", objChildItem.Handle);
 
             string filename = Utils.ClearHtmlTags(objChildItem.Title);
             EcmExporter.Item item;
@@ -457,7 +457,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.WARN, "DocuShare Exporter", "Failed to read IsDeclareReady property. Setting IsDeclaredReady property to 'false'", ex);
+                Log.WriteLine(LogLevel.Warning, "DocuShare Exporter", "Failed to read IsDeclareReady property. Setting IsDeclaredReady property to 'false'", ex);
                 AddPropertyValue(item, DocuShareProperties.IsDeclareReadyProperty, "false");
             }
 
@@ -467,7 +467,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.WARN, "DocuShare Exporter", "Failed to read IsRecordProperty property. Setting IsRecordProperty property to 'false'", ex);
+                Log.WriteLine(LogLevel.Warning, "DocuShare Exporter", "Failed to read IsRecordProperty property. Setting IsRecordProperty property to 'false'", ex);
                 AddPropertyValue(item, DocuShareProperties.IsRecordProperty, "false");
             }
 
@@ -528,7 +528,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
         /// </summary>
         private EcmExporter.Item CreateEvent(IItemObj objChildItem, EcmExporter.Folder parent)
         {
-            Log.WriteLine(LogLevel.DEBUG, "DocuShare Exporter", "Creating event item Handle: {0}", objChildItem.Handle);
+            Log.WriteLine(LogLevel.Debug, "DocuShare Exporter", "Creating event item Handle: {0}", objChildItem.Handle);
 
             string title, description;
             int repeatType;
@@ -598,7 +598,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.WARN, "DocuShare Exporter", "Failed to read IsDeclareReady property. Setting IsDeclaredReady property to 'false'", ex);
+                Log.WriteLine(LogLevel.Warning, "DocuShare Exporter", "Failed to read IsDeclareReady property. Setting IsDeclaredReady property to 'false'", ex);
                 AddPropertyValue(item, DocuShareProperties.IsDeclareReadyProperty, "false");
             }
 
@@ -610,7 +610,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.WARN, "DocuShare Exporter", "Failed to read IsRecordProperty property. Setting IsRecordProperty property to 'false'", ex);
+                Log.WriteLine(LogLevel.Warning, "DocuShare Exporter", "Failed to read IsRecordProperty property. Setting IsRecordProperty property to 'false'", ex);
                 AddPropertyValue(item, DocuShareProperties.IsRecordProperty, "false");
             }
 
@@ -732,7 +732,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
         /// </summary>
         private EcmExporter.Item[] CreateBulletin(IItemObj objChildItem, EcmExporter.Folder parent, string handle)
         {
-            Log.WriteLine(LogLevel.DEBUG, "DocuShare Exporter", "Creating bulletin item Handle: {0}", objChildItem.Handle);
+            Log.WriteLine(LogLevel.Debug, "DocuShare Exporter", "Creating bulletin item Handle: {0}", objChildItem.Handle);
 
             List<EcmExporter.Item> list = new List<EcmExporter.Item>();
 
@@ -777,7 +777,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.WARN, "DocuShare Exporter", "Failed to read IsDeclareReady property. Setting IsDeclaredReady property to 'false'", ex);
+                Log.WriteLine(LogLevel.Warning, "DocuShare Exporter", "Failed to read IsDeclareReady property. Setting IsDeclaredReady property to 'false'", ex);
                 AddPropertyValue(item, DocuShareProperties.IsDeclareReadyProperty, "false");
             }
 
@@ -787,7 +787,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.WARN, "DocuShare Exporter", "Failed to read IsRecordProperty property. Setting IsRecordProperty property to 'false'", ex);
+                Log.WriteLine(LogLevel.Warning, "DocuShare Exporter", "Failed to read IsRecordProperty property. Setting IsRecordProperty property to 'false'", ex);
                 AddPropertyValue(item, DocuShareProperties.IsRecordProperty, "false");
             }
 

@@ -47,7 +47,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 // '<address>/L/Document-42/Comments'.
                 string url = string.Format("{0}/{1}/Document-{2}/Comments", DocuShareAddress.TrimEnd(new Char[] { '/' }), serviceLibrary, documentHandleNum);
                 
-                Log.WriteLine(LogLevel.ERROR, "DocuShare Exporter", "Trying to retrieve Weblog Handle Number of Document-{0} from URL '{1}", documentHandleNum, url);
+                Log.WriteLine(LogLevel.Error, "DocuShare Exporter", "Trying to retrieve Weblog Handle Number of Document-{0} from URL '{1}", documentHandleNum, url);
 
                 HttpWebRequest webrequest = (HttpWebRequest)WebRequest.Create(new Uri(url));
                 webrequest.UserAgent = "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.1; SV1; .NET CLR 1.1.4322)";
@@ -86,7 +86,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                     }
                     catch (Exception ex)
                     {
-                        Log.WriteLine(LogLevel.ERROR, "DocuShare Exporter", ex);
+                        Log.WriteLine(LogLevel.Error, "DocuShare Exporter", ex);
                     }
                 }
 
@@ -125,14 +125,14 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.ERROR, "DocuShare Exporter", "CheckIfUrlexists(): Failed finding Weblog Handle Number of Document-{0}", documentHandleNum, ex);
+                Log.WriteLine(LogLevel.Error, "DocuShare Exporter", "CheckIfUrlexists(): Failed finding Weblog Handle Number of Document-{0}", documentHandleNum, ex);
 
                 // Non-web exceptions are always added to the execution report; WebExceptions are
                 // added only when _hideDocumentCommentsWebExceptions is false, and every exception
                 // is logged either way.
                 if (!(ex is WebException) || !_hideDocumentCommentsWebExceptions)
                 {
-                    this._executionReport.AddEntry(Talnelio.Common.ExecutionReport.ExecutionReportEntryType.ERROR, "Failed finding Weblog Handle Number of Document-{0}. See logs for details.",documentHandleNum);
+                    this._executionReport.AddEntry(Talnelio.Common.ExecutionReport.ExecutionReportEntryType.Error, "Failed finding Weblog Handle Number of Document-{0}. See logs for details.",documentHandleNum);
                 }
             }
             // Reached after a caught exception, or when an OK page contains no dsweb path.
@@ -150,7 +150,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             try
             {
                 string url = string.Format("{0}/{1}/Document-{2}/Comments", DocuShareAddress.TrimEnd(new Char[] { '/' }), _serviceLibrary, documentHandleNum);
-                Log.WriteLine(LogLevel.ERROR, "DocuShare Exporter", "Trying to retrieve Weblog Handle Number of Document-{0} from URL '{1}", documentHandleNum, url);
+                Log.WriteLine(LogLevel.Error, "DocuShare Exporter", "Trying to retrieve Weblog Handle Number of Document-{0} from URL '{1}", documentHandleNum, url);
 
                 HttpWebRequest webrequest = (HttpWebRequest)WebRequest.Create(new Uri(url));
                 webrequest.UserAgent = "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.1; SV1; .NET CLR 1.1.4322)";
@@ -206,13 +206,13 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.ERROR,"DocuShare Exporter", "Failed finding Weblog Handle Number of Document-{0}", documentHandleNum, ex);
+                Log.WriteLine(LogLevel.Error,"DocuShare Exporter", "Failed finding Weblog Handle Number of Document-{0}", documentHandleNum, ex);
 
                 // Substring and parsing failures are not WebExceptions, so they are always
                 // reported even when web errors are hidden.
                 if (!(ex is WebException) || !_hideDocumentCommentsWebExceptions)
                 {
-                    this._executionReport.AddEntry(Talnelio.Common.ExecutionReport.ExecutionReportEntryType.ERROR, "Failed finding Weblog Handle Number of Document-{0}. See logs for details.", documentHandleNum);
+                    this._executionReport.AddEntry(Talnelio.Common.ExecutionReport.ExecutionReportEntryType.Error, "Failed finding Weblog Handle Number of Document-{0}. See logs for details.", documentHandleNum);
                 }
             }
 
@@ -256,12 +256,12 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.ERROR, "DocuShare Exporter", "Failed finding comment's handle number of WeblogEntry-{0}", handleNum, ex);
+                Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.Error, "DocuShare Exporter", "Failed finding comment's handle number of WeblogEntry-{0}", handleNum, ex);
                 // Exceptions from the substring step or from a null URL are not WebExceptions and
                 // so are always reported.
                 if (!(ex is WebException) || !_hideDocumentCommentsWebExceptions)
                 {
-                    this._executionReport.AddEntry(Talnelio.Common.ExecutionReport.ExecutionReportEntryType.ERROR, "Failed finding comment's handle number of WeblogEntry {0}. See logs for details.", handleNum);
+                    this._executionReport.AddEntry(Talnelio.Common.ExecutionReport.ExecutionReportEntryType.Error, "Failed finding comment's handle number of WeblogEntry {0}. See logs for details.", handleNum);
                 }
 
             }
@@ -410,7 +410,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                             }
                                             catch (Exception ex)
                                             {
-                                                Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.ERROR, "DocuShare Exporter", "Failed extracting values for Title '{0}'", item.Name, ex);
+                                                Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.Error, "DocuShare Exporter", "Failed extracting values for Title '{0}'", item.Name, ex);
                                             }
                                         }
                                         else if (htmlNodeChildInnerHtml.Contains("/docushare/dsweb/PropHelp/Object.summary"))
@@ -429,7 +429,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                             }
                                             catch (Exception ex)
                                             {
-                                                Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.ERROR, "DocuShare Exporter", "Failed extracting values for Summary '{0}'", item.Name, ex);
+                                                Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.Error, "DocuShare Exporter", "Failed extracting values for Summary '{0}'", item.Name, ex);
                                             }
                                         }
                                         else if (htmlNodeChildInnerHtml.Contains("/docushare/dsweb/PropHelp/Object.description"))
@@ -445,7 +445,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                             }
                                             catch (Exception ex)
                                             {
-                                                Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.ERROR, "DocuShare Exporter", "Failed extracting values for Body '{0}'", item.Name, ex);
+                                                Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.Error, "DocuShare Exporter", "Failed extracting values for Body '{0}'", item.Name, ex);
                                             }
                                         }
                                         else if (htmlNodeChildInnerHtml.Contains("/docushare/dsweb/PropHelp/owner"))
@@ -456,7 +456,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                             }
                                             catch (Exception ex)
                                             {
-                                                Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.ERROR, "DocuShare Exporter", "Failed extracting values for Owner '{0}'", item.Name, ex);
+                                                Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.Error, "DocuShare Exporter", "Failed extracting values for Owner '{0}'", item.Name, ex);
                                             }
                                         }
                                         else if (htmlNodeChildInnerHtml.Contains("/docushare/dsweb/PropHelp/Object.create_date"))
@@ -467,7 +467,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                             }
                                             catch (Exception ex)
                                             {
-                                                Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.ERROR, "DocuShare Exporter", "Failed extracting values for CreateDate '{0}'", item.Name, ex);
+                                                Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.Error, "DocuShare Exporter", "Failed extracting values for CreateDate '{0}'", item.Name, ex);
                                             }
                                         }
                                         else if (htmlNodeChildInnerHtml.Contains("/docushare/dsweb/PropHelp/Object.modified_date"))
@@ -478,7 +478,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                             }
                                             catch (Exception ex)
                                             {
-                                                Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.ERROR, "DocuShare Exporter", "Failed extracting values for ModifiedDate '{0}'", item.Name, ex);
+                                                Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.Error, "DocuShare Exporter", "Failed extracting values for ModifiedDate '{0}'", item.Name, ex);
                                             }
                                         }
                                         else if (htmlNodeChildInnerHtml.Contains("/docushare/dsweb/PropHelp/link.source.modifiedBy"))
@@ -489,7 +489,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                             }
                                             catch (Exception ex)
                                             {
-                                                Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.ERROR, "DocuShare Exporter", "Failed extracting values for ModifiedBy '{0}'", item.Name, ex);
+                                                Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.Error, "DocuShare Exporter", "Failed extracting values for ModifiedBy '{0}'", item.Name, ex);
                                             }
                                         }
                                        
@@ -519,7 +519,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                 }
                                 catch (Exception ex)
                                 {
-                                    Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.ERROR, "DocuShare Exporter", "Failed extracting values for Owner '{0}'", item.Name, ex.Message);
+                                    Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.Error, "DocuShare Exporter", "Failed extracting values for Owner '{0}'", item.Name, ex.Message);
                                 }
 
                                 foreach (HtmlNode htmlNodeChild in htmlNodeContent.ChildNodes)
@@ -537,7 +537,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                             }
                                             catch (Exception ex)
                                             {
-                                                Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.ERROR, "DocuShare Exporter", "Failed extracting values for Title '{0}'", item.Name, ex);
+                                                Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.Error, "DocuShare Exporter", "Failed extracting values for Title '{0}'", item.Name, ex);
                                             }
                                         }
                                         else if (htmlNodeChild.Name.Equals("summary"))
@@ -548,7 +548,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                             }
                                             catch (Exception ex)
                                             {
-                                                Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.ERROR, "DocuShare Exporter", "Failed extracting values for Summary '{0}'", item.Name, ex);
+                                                Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.Error, "DocuShare Exporter", "Failed extracting values for Summary '{0}'", item.Name, ex);
                                             }
                                         }
                                         else if (htmlNodeChild.Name.Equals("description_untagged"))
@@ -559,7 +559,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                             }
                                             catch (Exception ex)
                                             {
-                                                Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.ERROR, "DocuShare Exporter", "Failed extracting values for Body '{0}'", item.Name, ex);
+                                                Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.Error, "DocuShare Exporter", "Failed extracting values for Body '{0}'", item.Name, ex);
                                             }
                                         }
                                         else if (htmlNodeChild.Name.Equals("create_date") )
@@ -579,11 +579,11 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                                 // The owner was read before this loop, so an empty
                                                 // owner here means that lookup failed; it is logged
                                                 // again for each create_date element.
-                                                if (string.IsNullOrEmpty(strOwner)) Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.ERROR, "DocuShare Exporter", "Failed extracting values for Owner '{0}'", item.Name);
+                                                if (string.IsNullOrEmpty(strOwner)) Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.Error, "DocuShare Exporter", "Failed extracting values for Owner '{0}'", item.Name);
                                             }
                                             catch (Exception ex)
                                             {
-                                                Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.ERROR, "DocuShare Exporter", "Failed extracting values for CreateDate '{0}'", item.Name, ex);
+                                                Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.Error, "DocuShare Exporter", "Failed extracting values for CreateDate '{0}'", item.Name, ex);
                                             }
                                         }
                                         else if (htmlNodeChild.Name.Equals("modified_date"))
@@ -599,11 +599,11 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                                 // last-modifying user is set to the owner's full
                                                 // name. With no owner, it stays empty and is logged.
                                                 if (!string.IsNullOrEmpty(strOwner)) strLastModifyingUser = strOwner;
-                                                else Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.ERROR, "DocuShare Exporter", "Failed extracting values for ModifiedBy '{0}'", item.Name);
+                                                else Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.Error, "DocuShare Exporter", "Failed extracting values for ModifiedBy '{0}'", item.Name);
                                             }
                                             catch (Exception ex)
                                             {
-                                                Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.ERROR, "DocuShare Exporter", "Failed extracting values for ModifiedDate '{0}'", item.Name, ex);
+                                                Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.Error, "DocuShare Exporter", "Failed extracting values for ModifiedDate '{0}'", item.Name, ex);
                                             }
                                         }
                                     }
@@ -648,7 +648,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                     }
                                     catch (Exception ex)
                                     {
-                                        Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.ERROR, "DocuShare Exporter", "Failed extracting values for Title '{0}'", item.Name, ex);
+                                        Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.Error, "DocuShare Exporter", "Failed extracting values for Title '{0}'", item.Name, ex);
                                     }
                                 }
                                 else if (htmlNodeChildInnerHtml.Contains("/docushare/dsweb/PropHelp/Object.summary"))
@@ -659,7 +659,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                     }
                                     catch (Exception ex)
                                     {
-                                        Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.ERROR, "DocuShare Exporter", "Failed extracting values for Summary '{0}'", item.Name, ex);
+                                        Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.Error, "DocuShare Exporter", "Failed extracting values for Summary '{0}'", item.Name, ex);
                                     }
                                 }
                                 else if (htmlNodeChildInnerHtml.Contains("/docushare/dsweb/PropHelp/Object.description"))
@@ -673,7 +673,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                     }
                                     catch (Exception ex)
                                     {
-                                        Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.ERROR, "DocuShare Exporter", "Failed extracting values for Body '{0}'", item.Name, ex);
+                                        Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.Error, "DocuShare Exporter", "Failed extracting values for Body '{0}'", item.Name, ex);
                                     }
                                 }
                                 else if (htmlNodeChildInnerHtml.Contains("/docushare/dsweb/PropHelp/owner"))
@@ -684,7 +684,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                     }
                                     catch (Exception ex)
                                     {
-                                        Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.ERROR, "DocuShare Exporter", "Failed extracting values for Owner '{0}'", item.Name, ex);
+                                        Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.Error, "DocuShare Exporter", "Failed extracting values for Owner '{0}'", item.Name, ex);
                                     }
                                 }
                                 else if (htmlNodeChildInnerHtml.Contains("/docushare/dsweb/PropHelp/Object.create_date"))
@@ -703,7 +703,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                     }
                                     catch (Exception ex)
                                     {
-                                        Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.ERROR, "DocuShare Exporter", "Failed extracting values for CreateDate '{0}'", item.Name, ex);
+                                        Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.Error, "DocuShare Exporter", "Failed extracting values for CreateDate '{0}'", item.Name, ex);
                                     }
                                 }
                                 else if (htmlNodeChildInnerHtml.Contains("/docushare/dsweb/PropHelp/Object.modified_date"))
@@ -716,7 +716,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                     }
                                     catch (Exception ex)
                                     {
-                                        Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.ERROR, "DocuShare Exporter", "Failed extracting values for ModifiedDate '{0}'", item.Name, ex);
+                                        Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.Error, "DocuShare Exporter", "Failed extracting values for ModifiedDate '{0}'", item.Name, ex);
                                     }
                                 }
                                 else if (htmlNodeChildInnerHtml.Contains("/docushare/dsweb/PropHelp/link.source.modifiedBy"))
@@ -727,7 +727,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                     }
                                     catch (Exception ex)
                                     {
-                                        Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.ERROR, "DocuShare Exporter", "Failed extracting values for ModifiedBy '{0}'", item.Name, ex);
+                                        Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.Error, "DocuShare Exporter", "Failed extracting values for ModifiedBy '{0}'", item.Name, ex);
                                     }
                                 }
                             }
@@ -788,7 +788,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                     }
                     catch (Exception ex)
                     {
-                        Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.ERROR, "DocuShare Exporter", "Failed to read IsDeclareReady property. Setting IsDeclaredReady property to 'false'", ex);
+                        Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.Error, "DocuShare Exporter", "Failed to read IsDeclareReady property. Setting IsDeclaredReady property to 'false'", ex);
                         AddPropertyValue(di, DocuShareProperties.IsDeclareReadyProperty, "false");
                     }
                     try
@@ -797,7 +797,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                     }
                     catch (Exception ex)
                     {
-                        Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.ERROR, "DocuShare Exporter", "Failed to read IsRecordProperty property. Setting IsRecordProperty property to 'false'", ex);
+                        Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.Error, "DocuShare Exporter", "Failed to read IsRecordProperty property. Setting IsRecordProperty property to 'false'", ex);
                         AddPropertyValue(di, DocuShareProperties.IsRecordProperty, "false");
                     }
                     AddPropertyValue(di, DocuShareProperties.TypeNumProperty, itemGeneric.TypeNum);
@@ -828,10 +828,10 @@ namespace Talnelio.Common.EcmDocuShareExporter
             {
                 // Field-level parse failures were handled in their own tries; only request,
                 // construction and COM failures end here with null.
-                Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.ERROR,"DocuShare Exporter", "Failed creating item from Handle '{0}'", handleNum, e);
+                Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.Error,"DocuShare Exporter", "Failed creating item from Handle '{0}'", handleNum, e);
                 if (!(e is WebException) || !_hideDocumentCommentsWebExceptions)
                 {
-                    this._executionReport.AddEntry(Talnelio.Common.ExecutionReport.ExecutionReportEntryType.ERROR, "Failed creating item from Handle {0}. See logs for details.", handleNum);
+                    this._executionReport.AddEntry(Talnelio.Common.ExecutionReport.ExecutionReportEntryType.Error, "Failed creating item from Handle {0}. See logs for details.", handleNum);
                 }
                 return null;
             }
@@ -950,19 +950,19 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 // so that address must end with '/'. For handle H, the page is
                 // '<address>viewprops/H'.
                 string pageUrl = Gateway.DSAccessData.DocuShareAddress + "viewprops" + '/' + eventHandle;
-                Log.WriteLine(LogLevel.DETAIL, "DocuShare Exporter", "Requesting HTML page of '{0}'.", pageUrl);
+                Log.WriteLine(LogLevel.Detailed, "DocuShare Exporter", "Requesting HTML page of '{0}'.", pageUrl);
                 // eventProperties is passed on by ref so the parser writes into the same value the
                 // caller supplied.
                 ParseHtmlDocToGetEventProps(RequestHtmlPage(pageUrl), ref eventProperties);
             }
             catch (Exception ex)
             {
-                Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.ERROR, "DocuShare Exporter", "Failed extracting values for title, description and repeat type for the event '{0}'", eventHandle, ex);
+                Log.WriteLine(Talnelio.Common.EcmExporter.LogLevel.Error, "DocuShare Exporter", "Failed extracting values for title, description and repeat type for the event '{0}'", eventHandle, ex);
                 // As elsewhere, non-web failures are always reported, and WebExceptions only when
                 // _hideDocumentCommentsWebExceptions is false.
                 if (!(ex is WebException) || !_hideDocumentCommentsWebExceptions)
                 {
-                    this._executionReport.AddEntry(Talnelio.Common.ExecutionReport.ExecutionReportEntryType.ERROR, "Failed extracting values for title, description and repeat type for the event  {0}. See logs for details.", eventHandle);
+                    this._executionReport.AddEntry(Talnelio.Common.ExecutionReport.ExecutionReportEntryType.Error, "Failed extracting values for title, description and repeat type for the event  {0}. See logs for details.", eventHandle);
                 }
             }
         }

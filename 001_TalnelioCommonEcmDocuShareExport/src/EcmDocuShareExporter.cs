@@ -219,8 +219,8 @@ namespace Talnelio.Common.EcmDocuShareExporter
         {
             if (_customOptions == null)
             {
-                Log.WriteLine(LogLevel.ERROR, LOG_NAME, "No custom options were specified");
-                _executionReport.AddEntry(ExecutionReportEntryType.WARNING, "No custom options were specified");
+                Log.WriteLine(LogLevel.Error, LOG_NAME, "No custom options were specified");
+                _executionReport.AddEntry(ExecutionReportEntryType.Warning, "No custom options were specified");
                 return false;
             }
 
@@ -265,15 +265,15 @@ namespace Talnelio.Common.EcmDocuShareExporter
         {
             try
             {
-                _executionReport.AddEntry(ExecutionReportEntryType.INFO, "Connected to DocuShare {0}.{1} server '{2}'", _majorVersion, _minorVersion, _server.DocuShareAddress);
-                Log.WriteLine(LogLevel.INFO, LOG_NAME, "Connected to DocuShare {0}.{1} server '{2}'", _majorVersion, _minorVersion, _server.DocuShareAddress);
+                _executionReport.AddEntry(ExecutionReportEntryType.Information, "Connected to DocuShare {0}.{1} server '{2}'", _majorVersion, _minorVersion, _server.DocuShareAddress);
+                Log.WriteLine(LogLevel.Info, LOG_NAME, "Connected to DocuShare {0}.{1} server '{2}'", _majorVersion, _minorVersion, _server.DocuShareAddress);
 
                 _lastError = null;
                 _gateway = Gateway;
             }
             catch (System.Exception ex)
             {
-                Log.WriteLine(LogLevel.INFO, LOG_NAME, "Error Creating new Server object", ex);
+                Log.WriteLine(LogLevel.Info, LOG_NAME, "Error Creating new Server object", ex);
                 return false;
             }
             return true;
@@ -288,7 +288,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             try
             {
                 CloseServer();
-                Log.WriteLine(LogLevel.ERROR, LOG_NAME, "Creating new Server object");
+                Log.WriteLine(LogLevel.Error, LOG_NAME, "Creating new Server object");
                 _server = new ServerClass();
                 StringBuilder sb = new StringBuilder();
                 sb.AppendLine("Connection settings:");
@@ -329,12 +329,12 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 }
                 // The settings summary is written at ERROR level, as is the "Creating new Server
                 // object" line above.
-                Log.WriteLine(LogLevel.ERROR, LOG_NAME, sb.ToString());
+                Log.WriteLine(LogLevel.Error, LOG_NAME, sb.ToString());
             }
             catch (System.Exception ex)
             {
-                Log.WriteLine(LogLevel.ERROR, LOG_NAME, ex);
-                _executionReport.AddEntry(ExecutionReportEntryType.ERROR, ex.Message);
+                Log.WriteLine(LogLevel.Error, LOG_NAME, ex);
+                _executionReport.AddEntry(ExecutionReportEntryType.Error, ex.Message);
                 CloseServer();
                 return;
             }
@@ -342,7 +342,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             try
             {
                 _server.Options = 181216;
-                Log.WriteLine(LogLevel.INFO, LOG_NAME, "Connecting to DocuShare server '{0}' using user '{1}'", _server.DocuShareAddress, _server.UserName);
+                Log.WriteLine(LogLevel.Info, LOG_NAME, "Connecting to DocuShare server '{0}' using user '{1}'", _server.DocuShareAddress, _server.UserName);
                 // A result of 0 means the logon worked and leaves the server open; every other
                 // code is turned into an error message and the server is closed.
                 _lastErrorCode = _server.Logon();
@@ -358,20 +358,20 @@ namespace Talnelio.Common.EcmDocuShareExporter
                      _server.LastError == (int)System.Net.HttpStatusCode.ServiceUnavailable))
                 {
                     _lastError = "Login failed. Please check the username and password. Verify that proper domain is selected.";
-                    Log.WriteLine(LogLevel.INFO, LOG_NAME, "Login failed. Server last Error {0}", _server.LastError);
+                    Log.WriteLine(LogLevel.Info, LOG_NAME, "Login failed. Server last Error {0}", _server.LastError);
                 }
                 else if (_lastErrorCode == -101)
                 {
                     _lastError = "Login failed. Please check the Server Address.";
-                    Log.WriteLine(LogLevel.INFO, LOG_NAME, "Login failed. Server last Error {0}", _server.LastError);
+                    Log.WriteLine(LogLevel.Info, LOG_NAME, "Login failed. Server last Error {0}", _server.LastError);
                 }
                 else
                 {
                     _lastError = _server.ErrorDescription;
                 }
 
-                Log.WriteLine(LogLevel.ERROR, LOG_NAME, "Failed connecting to DocuShare. Error ({0}): {1}", _lastErrorCode, _lastError);
-                _executionReport.AddEntry(ExecutionReportEntryType.ERROR, "Failed connecting to DocuShare. Error ({0}): {1}", _lastErrorCode, _lastError);
+                Log.WriteLine(LogLevel.Error, LOG_NAME, "Failed connecting to DocuShare. Error ({0}): {1}", _lastErrorCode, _lastError);
+                _executionReport.AddEntry(ExecutionReportEntryType.Error, "Failed connecting to DocuShare. Error ({0}): {1}", _lastErrorCode, _lastError);
                 // After a failed logon _server ends up null, so TestConnection later reports the
                 // stored _lastErrorCode and _lastError.
                 CloseServer();
@@ -385,8 +385,8 @@ namespace Talnelio.Common.EcmDocuShareExporter
                     _lastError = _server.ErrorDescription;
                     _lastErrorCode = _server.LastError;
                 }
-                Log.WriteLine(LogLevel.ERROR, LOG_NAME, "Failed connecting to DocuShare", ex);
-                _executionReport.AddEntry(ExecutionReportEntryType.ERROR, "Failed connecting to DocuShare: {0}", ex.Message);
+                Log.WriteLine(LogLevel.Error, LOG_NAME, "Failed connecting to DocuShare", ex);
+                _executionReport.AddEntry(ExecutionReportEntryType.Error, "Failed connecting to DocuShare: {0}", ex.Message);
                 CloseServer();
             }
         }
@@ -489,7 +489,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
         public EcmDocuShareExporter()
         {
             Log.SetSeparateLogFile(LogName, "DocuShare Exporter");
-            Log.WriteLine(LogLevel.ERROR, LogName, "Initialize DocuShare Exporter");
+            Log.WriteLine(LogLevel.Error, LogName, "Initialize DocuShare Exporter");
             try
             {
                 string hideWebExceptions = System.Configuration.ConfigurationManager.AppSettings["DocuShareHideWebExceptions"];
@@ -497,11 +497,11 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 // TryParse sets the out field to false when the setting is missing or not a
                 // boolean.
                 bool.TryParse(hideWebExceptions, out _hideDocumentCommentsWebExceptions);
-                Log.WriteLine(LogLevel.DEBUG, LogName, "DocuShareHideWebExceptions: {0}", _hideDocumentCommentsWebExceptions);
+                Log.WriteLine(LogLevel.Debug, LogName, "DocuShareHideWebExceptions: {0}", _hideDocumentCommentsWebExceptions);
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.DEBUG, LogName, "Warning: Error reading configuration parameter 'DocuShareHideWebExceptions'", ex);
+                Log.WriteLine(LogLevel.Debug, LogName, "Warning: Error reading configuration parameter 'DocuShareHideWebExceptions'", ex);
             }
             try
             {
@@ -510,11 +510,11 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 // through TryParse.
                 if (!int.TryParse(System.Configuration.ConfigurationManager.AppSettings["DocuShareRequestTimeOut"].ToString(), out this._docushareTimeOutValue))
                     _docushareTimeOutValue = 30000;
-                Log.WriteLine(LogLevel.DEBUG, LogName, "DocuShareRequestTimeOut: {0}", _docushareTimeOutValue);
+                Log.WriteLine(LogLevel.Debug, LogName, "DocuShareRequestTimeOut: {0}", _docushareTimeOutValue);
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.DEBUG, LogName, "Warning: Error reading configuration parameter 'DocuShareRequestTimeOut'", ex);
+                Log.WriteLine(LogLevel.Debug, LogName, "Warning: Error reading configuration parameter 'DocuShareRequestTimeOut'", ex);
                 _docushareTimeOutValue = 30000;
             }
 
@@ -532,13 +532,13 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 try
                 {
                     _rdoSession = new RDOSessionClass();
-                    _executionReport.AddEntry(ExecutionReportEntryType.INFO, "Initialized RDOSession successfully.");
-                    Log.WriteLine(LogLevel.ERROR, LOG_NAME, "Initialized RDOSession successfully.");
+                    _executionReport.AddEntry(ExecutionReportEntryType.Information, "Initialized RDOSession successfully.");
+                    Log.WriteLine(LogLevel.Error, LOG_NAME, "Initialized RDOSession successfully.");
                 }
                 catch (Exception ex)
                 {
-                    _executionReport.AddEntry(ExecutionReportEntryType.ERROR, "Failed to initialize RDOSession. See log for details.");
-                    Log.WriteLine(LogLevel.ERROR, LOG_NAME, "Failed to initialize RDOSession.", ex);
+                    _executionReport.AddEntry(ExecutionReportEntryType.Error, "Failed to initialize RDOSession. See log for details.");
+                    Log.WriteLine(LogLevel.Error, LOG_NAME, "Failed to initialize RDOSession.", ex);
                 }
             }
         }
@@ -602,8 +602,8 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.DEBUG, LOG_NAME, "Failed reading custom properties", ex);
-                _executionReport.AddEntry(ExecutionReportEntryType.ERROR, "Failed reading custom properties. Error source: {0} Descriptions: {1}", ex.Source, ex.Message);
+                Log.WriteLine(LogLevel.Debug, LOG_NAME, "Failed reading custom properties", ex);
+                _executionReport.AddEntry(ExecutionReportEntryType.Error, "Failed reading custom properties. Error source: {0} Descriptions: {1}", ex.Source, ex.Message);
             }
 
             ItemsForCheckingDuplicate = new List<string>();
@@ -640,8 +640,8 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.DEBUG, LOG_NAME, "Failed reading root site", ex);
-                _executionReport.AddEntry(ExecutionReportEntryType.ERROR, "Failed reading root site. Error source: {0} Descriptions: {1}", ex.Source, ex.Message);
+                Log.WriteLine(LogLevel.Debug, LOG_NAME, "Failed reading root site", ex);
+                _executionReport.AddEntry(ExecutionReportEntryType.Error, "Failed reading root site. Error source: {0} Descriptions: {1}", ex.Source, ex.Message);
                 // On failure this returns an array holding one null element, not an empty array.
                 return new Folder[1];
             }
@@ -656,7 +656,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
         {
             if (folder.IsLite == true)
             {
-                Log.WriteLine(LogLevel.VERBOSE, LOG_NAME, "Retrieving custom properties of folder '{0}' Handle: {1}", folder.Name, folder.Href);
+                Log.WriteLine(LogLevel.Verbose, LOG_NAME, "Retrieving custom properties of folder '{0}' Handle: {1}", folder.Name, folder.Href);
 
                 int type = (int)folder.GetPropertyValue(DocuShareProperties.TypeNumProperty);
                 string handle = folder.GetPropertyValue(DocuShareProperties.HandleProperty).ToString();
@@ -731,7 +731,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
         /// </summary>
         public Folder[] GetSubFolders(Folder parent, bool getLite)
         {
-            Log.WriteLine(LogLevel.VERBOSE, LOG_NAME, "Retrieving sub folders of folder '{0}' Handle: {1}", parent.Name, parent.Href);
+            Log.WriteLine(LogLevel.Verbose, LOG_NAME, "Retrieving sub folders of folder '{0}' Handle: {1}", parent.Name, parent.Href);
 
             List<Folder> ret = new List<Folder>();
             IItemObj folderObject = null;
@@ -759,8 +759,8 @@ namespace Talnelio.Common.EcmDocuShareExporter
                     long retval = folderObject.DSLoadChildren();
                     if (retval != 0)
                     {
-                        Log.WriteLine(LogLevel.ERROR, LOG_NAME, "Error Code = " + retval);
-                        Log.WriteLine(LogLevel.ERROR, LOG_NAME, "Re-initializing gateway object...");
+                        Log.WriteLine(LogLevel.Error, LOG_NAME, "Error Code = " + retval);
+                        Log.WriteLine(LogLevel.Error, LOG_NAME, "Re-initializing gateway object...");
                         NAR(folderObject);
                         // Try getting a fresh copy of the object
                         if (type == (int)DocuShareObjectTypes.Document)
@@ -779,7 +779,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
 
                         if (retval != 0)
                         {
-                            Log.WriteLine(LogLevel.ERROR, LOG_NAME, "Failed re-initializing gateway with error code = " + retval);
+                            Log.WriteLine(LogLevel.Error, LOG_NAME, "Failed re-initializing gateway with error code = " + retval);
                         }
                     }
                     if (retval != 0)
@@ -789,8 +789,8 @@ namespace Talnelio.Common.EcmDocuShareExporter
                         // thrown.
                         if (retval != 259)
                         {
-                            Log.WriteLine(LogLevel.ERROR, LOG_NAME, "Failed reading child collections of {0}. Error code: {1}", parent.Href, retval);
-                            _executionReport.AddEntry(ExecutionReportEntryType.ERROR, "Failed reading child collections of {0}. Error code: {1}", parent.Href, retval);
+                            Log.WriteLine(LogLevel.Error, LOG_NAME, "Failed reading child collections of {0}. Error code: {1}", parent.Href, retval);
+                            _executionReport.AddEntry(ExecutionReportEntryType.Error, "Failed reading child collections of {0}. Error code: {1}", parent.Href, retval);
                             // This exception is caught by the outer handler, which logs it a
                             // second time and rethrows it to the caller.
                             throw new Exception("Error: " + Server.ErrorDescription);
@@ -816,8 +816,8 @@ namespace Talnelio.Common.EcmDocuShareExporter
                             }
                             catch (Exception ex)
                             {
-                                Log.WriteLine(LogLevel.ERROR, LOG_NAME, "Failed reading child {0} of {1}", enumerator.NextPos, parent.Href, ex);
-                                _executionReport.AddEntry(ExecutionReportEntryType.ERROR, "Failed reading child of {0}. See logs for details.", parent.Name);
+                                Log.WriteLine(LogLevel.Error, LOG_NAME, "Failed reading child {0} of {1}", enumerator.NextPos, parent.Href, ex);
+                                _executionReport.AddEntry(ExecutionReportEntryType.Error, "Failed reading child of {0}. See logs for details.", parent.Name);
                             }
                             finally
                             {
@@ -830,8 +830,8 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }//try
             catch (Exception ex)
             {
-                Log.WriteLine(LogLevel.DEBUG, LOG_NAME, "Failed reading child collections of {0}", parent.Href, ex);
-                _executionReport.AddEntry(ExecutionReportEntryType.ERROR, "Failed reading child collections of {0}. Error source: {1}. Descriptions: {2}.", parent.Href, ex.Source, ex.Message);
+                Log.WriteLine(LogLevel.Debug, LOG_NAME, "Failed reading child collections of {0}", parent.Href, ex);
+                _executionReport.AddEntry(ExecutionReportEntryType.Error, "Failed reading child collections of {0}. Error source: {1}. Descriptions: {2}.", parent.Href, ex.Source, ex.Message);
                 throw;
             }
             finally

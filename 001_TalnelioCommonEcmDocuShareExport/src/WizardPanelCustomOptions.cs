@@ -20,6 +20,7 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using Talnelio.Common.DbHandler;
 using Talnelio.Common.EcmDocuShareExporter;
+using Talnelio.Common.EcmExporter;
 using Talnelio.Common.EcmExporter.MessageBoxes;
 using MessageBoxManager = Talnelio.Common.EcmExporter.MessageBoxes.MessageBoxManager;
 using MessageIcon = System.Windows.Forms.MessageBoxIcon;

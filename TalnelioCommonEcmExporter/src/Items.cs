@@ -11,6 +11,15 @@ namespace Talnelio.Common.EcmExporter
 {
     public enum DocumentType { Document, Version }
 
+    public enum ConditionOperator { Any, NotAny, IsNull, IsNotNull, Equal, NotEqual, GreaterThan, GreaterThanOrEqual, LessThan, LessThanOrEqual, Between }
+
+    /// <summary>A filter's condition and the values it compares with, as the value of a PropertyValuePair.</summary>
+    public class FilterValue
+    {
+        public ConditionOperator Condition { get; set; }
+        public object ProcessesValues { get; set; }
+    }
+
     public class PropertyValuePair
     {
         public Property Property { get; set; }
@@ -47,10 +56,13 @@ namespace Talnelio.Common.EcmExporter
         public Folder Parent { get; }
         public string Name { get; set; }
         public string Href { get; set; }
-        public string Id => Href;
+        private string _id;
+        public string Id { get => _id ?? Href; set => _id = value; }
         public string Path => Parent == null ? Name : Parent.Path + "/" + Name;
         public PropertySet PropertySet { get; set; }
         public bool IsLite { get; set; }
+        /// <summary>Set for items an exporter makes while it crawls folders rather than items.</summary>
+        public bool IsCreatedDuringFolderCrawl { get; set; }
         public List<Attachment> Attachments { get; } = new List<Attachment>();
         public IDictionary<Property, object> PropertyValues => _values;
 
@@ -58,6 +70,11 @@ namespace Talnelio.Common.EcmExporter
 
         public void AddAttachment(string title, string fileName, string id) =>
             Attachments.Add(new Attachment { Title = title, FileName = fileName, Id = id });
+
+        public PropertyValuePair GetPropertyValuePair(string idOrTitle) =>
+            _values.Where(v => string.Equals(v.Key.Id, idOrTitle, StringComparison.OrdinalIgnoreCase)
+                               || string.Equals(v.Key.Title, idOrTitle, StringComparison.OrdinalIgnoreCase))
+                   .Select(v => new PropertyValuePair { Property = v.Key, Value = v.Value }).FirstOrDefault();
 
         public object GetPropertyValue(Property property) =>
             property != null && _values.TryGetValue(property, out var value) ? value : null;
@@ -80,6 +97,8 @@ namespace Talnelio.Common.EcmExporter
         }
 
         public AccessControlList Acl { get; set; }
+        /// <summary>Set once the folder has been exported; exporters walk exported ancestors to find cycles.</summary>
+        public bool Exported { get; set; }
         public List<Folder> ChildFolders { get; } = new List<Folder>();
         public List<Item> ChildItems { get; } = new List<Item>();
         public bool HasChildFolders => ChildFolders.Count > 0;

@@ -67,6 +67,12 @@ namespace Talnelio.Common.EcmExporter
             }
         }
 
+        public void AddProperties(IEnumerable<Property> properties)
+        {
+            foreach (var property in properties)
+                AddProperty(property);
+        }
+
         public bool Contains(string propertyId) => GetPropertyById(propertyId) != null;
 
         public bool Contains(Property property) => property != null && Contains(property.Id);

@@ -5,7 +5,10 @@
 using System;
 using System.IO;
 using System.Security.Cryptography;
+using System.Drawing;
+using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Serialization;
 
@@ -35,6 +38,16 @@ namespace Talnelio.Common
             }
         }
 
+        public static string UrlDecode(string text)
+        {
+            return System.Net.WebUtility.UrlDecode(text);
+        }
+
+        public static string ClearHtmlTags(string text)
+        {
+            return text == null ? null : Regex.Replace(text, "<[^>]*>", string.Empty);
+        }
+
         /// <summary>Protects the text for the current user; DecryptString gives it back.</summary>
         public static string EncryptString(string text)
         {
@@ -47,5 +60,55 @@ namespace Talnelio.Common
             byte[] data = ProtectedData.Unprotect(Convert.FromBase64String(text ?? string.Empty), null, DataProtectionScope.CurrentUser);
             return Encoding.UTF8.GetString(data);
         }
+    }
+
+    public static class FileUtil
+    {
+        /// <summary>Replaces the characters a file name may not hold with underscores.</summary>
+        public static string GetValidFileSystemName(string name)
+        {
+            var invalid = Path.GetInvalidFileNameChars().Concat(new[] { '\\', '/', ':', '*', '?', '"', '<', '>', '|' }).ToArray();
+            return new string((name ?? string.Empty).Select(c => invalid.Contains(c) ? '_' : c).ToArray()).Trim();
+        }
+    }
+
+    public static class NetworkValidation
+    {
+        public static bool IsValidUrl(string url)
+        {
+            Uri uri;
+            return Uri.TryCreate(url, UriKind.Absolute, out uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps);
+        }
+    }
+
+    /// <summary>Loads the bitmaps embedded in the assembly of a type, by file name without extension.</summary>
+    public static class EmbeddedResourcesManager
+    {
+        public static Bitmap GetBitmap(Type type, string name)
+        {
+            var assembly = type.Assembly;
+            string resource = assembly.GetManifestResourceNames()
+                .FirstOrDefault(r => Path.GetFileNameWithoutExtension(r).EndsWith("." + name) || Path.GetFileNameWithoutExtension(r) == name);
+            if (resource == null)
+                throw new FileNotFoundException("No embedded bitmap " + name + " in " + assembly.GetName().Name);
+            using (var stream = assembly.GetManifestResourceStream(resource))
+                return new Bitmap(stream);
+        }
+    }
+
+    /// <summary>Export options the host shares between its pages: the daily auto pause and resume times.</summary>
+    public static class Options
+    {
+        public static string OptionExporterOptionPause { get; set; }
+        public static string OptionExporterOptionResume { get; set; }
+        public static bool OptionExportOptionUseAutoPauseAndResume { get; set; }
+    }
+}
+
+namespace Talnelio.Common.Branding
+{
+    public static class Branding
+    {
+        public const string CompanyName = "Talnelio";
     }
 }
