@@ -334,8 +334,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
         public bool TestConnection(out string errorMessage)
         {
             errorMessage = "";
-            // Passes true so the handler may refresh its cached data while testing. Connect passes
-            // false.
+            // Passes true so the handler refreshes its cached class data, as Connect does.
             return ValidateConnection(true, out errorMessage);
         }
 
@@ -364,7 +363,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             _minorVersion = Convert.ToInt32(_customOptions.DocushareVersion.Split('.')[1]);
 
             string errorMessage = "";
-            return ValidateConnection(false,out errorMessage);
+            return ValidateConnection(true,out errorMessage);
         }
 
         private void SetTimeZoneConverterZoneName()
@@ -1039,7 +1038,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 // The subfolder is the handle index modulo the repository folder count, padded to
                 // three digits: index 1234 with count 100 gives 34, so the path is the repo path
                 // followed by \b034\File-1234.
-                folderPath = string.Format(_customOptions.DocumentsRepoPath + "\\b{0}\\File-{1}", (Convert.ToInt32(handleIndex) % _customOptions.RepoFolderCountArchitecture).ToString("D3"), handleIndex);
+                folderPath = string.Format(Path.Combine(_customOptions.DocumentsRepoPath, "b{0}", "File-{1}"), (Convert.ToInt32(handleIndex) % _customOptions.RepoFolderCountArchitecture).ToString("D3"), handleIndex);
                 filePath = _dbHandler.CopyFileFromRepositoryToFileStore(itemHandle, filePhysicalPath, folderPath);
                 // An empty result from the copy means the source file was not found; this is
                 // logged but not thrown, so DownloadItem still returns true.
