@@ -5,7 +5,7 @@
  * reports, to an output folder. "wizard" shows the options panel in a Form instead.
  *
  *   Host.exe db|gateway <options.xml> <output folder> [Option=value ...]
- *   Host.exe wizard db|gateway <options.xml> [seconds before the form closes itself]
+ *   Host.exe wizard db|gateway <options.xml> [seconds before the form closes itself [Option=value ...]]
  * An Option=value argument overrides that attribute of the options file.
  */
 using System;
@@ -29,7 +29,7 @@ namespace Talnelio.Host
         public static int Main(string[] args)
         {
             if (args.Length >= 3 && args[0] == "wizard")
-                return ShowWizard(CreateExporter(args[1]), ReadOptions(args[2]), args.Length > 3 ? int.Parse(args[3]) : 0);
+                return ShowWizard(CreateExporter(args[1]), ReadOptions(args[2], args.Skip(4).ToArray()), args.Length > 3 ? int.Parse(args[3]) : 0);
             if (args.Length < 3)
             {
                 Console.Error.WriteLine("usage: Host.exe db|gateway <options.xml> <output folder> [Option=value ...] | wizard db|gateway <options.xml> [seconds]");
@@ -73,7 +73,8 @@ namespace Talnelio.Host
                 }
                 Application.Run(form);
             }
-            Console.WriteLine("valid: " + panel.IsValid());
+            try { Console.WriteLine("valid: " + panel.IsValid()); }
+            catch (Exception e) { Console.WriteLine("validation needs the installed client: " + e.Message); }
             Console.WriteLine(Utils.SerializeToXml(panel.GetExportParams()));
             return 0;
         }

@@ -24,20 +24,11 @@ using Microsoft.Win32;
 using Redemption;
 using Talnelio.Common.Branding;
 using Talnelio.Common.DbHandler;
-using Talnelio.Common.DbHandler.Processor;
-using Talnelio.Common.DbHandler.Processor.Data;
-using Talnelio.Common.Docushare.Asp;
-using Talnelio.Common.Docushare.Auth;
-using Talnelio.Common.Docushare.Utilities;
 using Talnelio.Common.EcmExporter;
-using Talnelio.Common.EcmExporter.Exceptions;
 using Talnelio.Common.EcmExporter.Interfaces;
 using Talnelio.Common.ExecutionReport;
-using Talnelio.Common.Security;
-using Talnelio.Common.Security.DSAcls;
 using Attachment = Talnelio.Common.EcmExporter.Attachment;
 using Type = System.Type;
-using Talnelio.Common.Security.DSPublicFolders;
 
 #endregion
 

@@ -25,14 +25,10 @@ using DSServerMap;
 using HtmlAgilityPack;
 using Microsoft.Win32;
 using Redemption;
-using Talnelio.Archive;
 using Talnelio.Common.Branding;
 using Talnelio.Common.EcmExporter;
 using Talnelio.Common.EcmExporter.Interfaces;
 using Talnelio.Common.ExecutionReport;
-using Talnelio.Common.Filtering;
-using Talnelio.Common.Parsers;
-using Talnelio.Common.Talnelio;
 
 namespace Talnelio.Common.EcmDocuShareExporter
 {

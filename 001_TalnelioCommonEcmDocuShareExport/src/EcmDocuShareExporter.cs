@@ -475,13 +475,6 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
         }
 
-        static EcmDocuShareExporter()
-        {
-            // Parsed with the en-US culture so that the month name is read the same way on any
-            // machine culture.
-            DocuShareMinDateTime = DateTime.Parse("Jan 1 1970", System.Globalization.CultureInfo.GetCultureInfoByIetfLanguageTag("en-us"));
-        }
-
         /// <summary>
         /// Reads two optional app settings and builds the image list; a bad or missing setting only
         /// produces a debug log entry and a default value.

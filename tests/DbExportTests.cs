@@ -1,0 +1,107 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Xml;
+using Talnelio.Common.EcmDocuShareExporter;
+using Talnelio.Common.EcmExporter;
+using Talnelio.Common.EcmExporter.Interfaces;
+using Talnelio.Common.ExecutionReport;
+using Talnelio.Host;
+using Xunit;
+
+namespace Talnelio.Tests
+{
+    /// <summary>Runs the DB exporter on the sample database that sample/load.sh loads.</summary>
+    public class DbExportTests
+    {
+        private static readonly string Root = FindRoot();
+
+        private static string FindRoot()
+        {
+            var dir = Path.GetDirectoryName(typeof(DbExportTests).Assembly.Location);
+            while (!File.Exists(Path.Combine(dir, "Talnelio.slnx")))
+                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+            return dir;
+        }
+
+        private static EcmDocuShareDBExporter Connected(params string[] overrides)
+        {
+            var exporter = new EcmDocuShareDBExporter();
+            exporter.CustomOptions = Program.ReadOptions(Path.Combine(Root, "host", "db-options.xml"), overrides);
+            ((IEcmXmlStoreExporter)exporter).SetMRE(new ManualResetEvent(true));
+            Assert.True(exporter.Connect("", "", "", true));
+            return exporter;
+        }
+
+        [Theory]
+        [InlineData("7.5")]
+        [InlineData("6.5")]
+        public void ExportsFoldersItemsVersionsAndContent(string version)
+        {
+            var exporter = Connected("DocushareVersion=" + version);
+            var server = exporter.GetRootFolders().Single();
+            var projects = exporter.GetSubFolders(server).Single();
+            Assert.Equal("Projects", projects.Name);
+            Assert.Equal("Specs", exporter.GetSubFolders(projects).Single().Name);
+
+            var items = exporter.GetFolderItems(projects, null, false, 0);
+            var versions = items.OfType<Document>().Where(d => d.Name == "plan.txt").OrderBy(d => d.Version).ToList();
+            Assert.Equal(new[] { "1", "2" }, versions.Select(v => v.Version));
+            Assert.Equal("Engineering", versions[1].GetPropertyValue("department"));
+            Assert.Contains(items, i => i.Name == "Homepage");
+
+            var output = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(output);
+            string error;
+            Assert.True(exporter.DownloadItem(projects, versions[0], output, "plan.txt", out error));
+            Assert.Equal("Plan, first draft.\n\n", File.ReadAllText(Path.Combine(output, "plan.txt")));
+        }
+
+        [Fact]
+        public void ExportsFolderPermissionsAndTheGlobalAcl()
+        {
+            var exporter = Connected();
+            var projects = exporter.GetSubFolders(exporter.GetRootFolders().Single()).Single();
+            var acl = exporter.GetFolderACL(projects);
+            Assert.Equal(2, acl.Entries.Count());
+
+            var file = Path.GetTempFileName();
+            exporter.ExportGlobalAcl(file);
+            var xml = new XmlDocument();
+            xml.Load(file);
+            Assert.Contains("alice", xml.OuterXml);
+            Assert.Contains("Editors", xml.OuterXml);
+        }
+
+        [Fact]
+        public void UnreachableServerGivesTheConnectionMessage()
+        {
+            var exporter = new EcmDocuShareDBExporter();
+            exporter.CustomOptions = Program.ReadOptions(Path.Combine(Root, "host", "db-options.xml"), "Port=1");
+            string error;
+            Assert.False(exporter.TestConnection(out error));
+            Assert.StartsWith("DB connection failed. Please verify DB connection parameters.", error);
+            Assert.False(exporter.IsConnected);
+        }
+
+        [Fact]
+        public void PauseBlocksTheWalkUntilResumeAndStopEndsIt()
+        {
+            var exporter = Connected();
+            var projects = exporter.GetSubFolders(exporter.GetRootFolders().Single()).Single();
+            exporter.Pause();
+            Item[] items = null;
+            var walker = new Thread(() => items = exporter.GetFolderItems(projects, null, false, 0));
+            walker.Start();
+            Assert.False(walker.Join(500));
+            exporter.Resume();
+            Assert.True(walker.Join(10000));
+            Assert.NotEmpty(items);
+
+            var report = exporter.Stop();
+            Assert.Null(exporter.GetFolderItems(projects, null, false, 0));
+            Assert.Equal(1, report.Count(ExecutionReportEntryType.Information));
+        }
+    }
+}
