@@ -41,7 +41,7 @@ namespace Talnelio.Host
         }
 
         public static IEcmXmlStoreExporter CreateExporter(string kind) =>
-            kind == "db" ? (IEcmXmlStoreExporter)new EcmDocuShareDBExporter() : throw new NotSupportedException(kind);
+            kind == "db" ? (IEcmXmlStoreExporter)new EcmDocuShareDBExporter() : new EcmDocuShareExporter();
 
         /// <summary>Options files hold one CustomOptions element, read by the exporter's own parser.</summary>
         public static CustomOptions ReadOptions(string path, params string[] overrides)

@@ -152,7 +152,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
     /// </summary>
     public enum DocushareApiTypes
     {
-        User = 1,
+        User = 11,
         Folder = 2,
         File = 3,
         FileVersion = 4,
@@ -161,7 +161,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
         URL = 7,
         Bulletin = 8,
         Event = 10,
-        CollectionOfSubscribers = 12,
+        CollectionOfSubscribers = 9,
         WeblogEntry = 14,
         Mail = 19,
         Workspace = 20,

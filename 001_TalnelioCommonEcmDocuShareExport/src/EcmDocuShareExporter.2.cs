@@ -98,7 +98,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
 			{
 				outFolders.Add(newFolder);
 				_executionReport.AddEntry("Created a container '" + newFolder.Name + "'");
-                if (objChildItem.BaseTypeNum == (int)ObjectTypeID.Weblog && _customOptions.ExportWeblog)
+                if (objChildItem.BaseTypeNum == (int)DocushareApiTypes.Weblog && _customOptions.ExportWeblog)
                 {
                     if (!_webLogToWebLogEntryComments.TryGetValue(newFolder, out weblogComments))
                     {
@@ -132,7 +132,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
 				isFirstOrSecondLocation = IsFirstLocation(objChildItem.Handle, parent.Href, ref isAddedOnUniqueList);
 			
 			// With the Single option, every location after the first is skipped silently.
-			if (_customOptions.DuplicateFoldersInLocations == DuplicateOption.Single && !isFirstOrSecondLocation)
+			if (_customOptions.DuplicateFoldersInLocations == DuplicateOption.OnlyOriginal && !isFirstOrSecondLocation)
 			{
 				return;
 			}
@@ -141,19 +141,19 @@ namespace Talnelio.Common.EcmDocuShareExporter
 			// BaseTypeNum together with that type's export flag picks the factory method.
 			if (isFirstOrSecondLocation || _customOptions.DuplicateFoldersInLocations == DuplicateOption.Duplicate)
 			{
-				if (objChildItem.BaseTypeNum == (int)ObjectTypeID.Collection && _customOptions.ExportCollections)
+				if (objChildItem.BaseTypeNum == (int)DocushareApiTypes.Folder && _customOptions.ExportCollections)
 				{
 					newFolder = CreateCollection(objChildItem, parent, getLite);
 				}
-				else if (objChildItem.BaseTypeNum == (int)ObjectTypeID.Calendar && _customOptions.ExportCalendars)
+				else if (objChildItem.BaseTypeNum == (int)DocushareApiTypes.Calendar && _customOptions.ExportCalendars)
 				{
 					newFolder = CreateCalendar(objChildItem, parent, getLite);
 				}
-				else if (objChildItem.BaseTypeNum == (int)ObjectTypeID.Discussion && _customOptions.ExportDiscussions)
+				else if (objChildItem.BaseTypeNum == (int)DocushareApiTypes.BulletinBoard && _customOptions.ExportDiscussions)
 				{
 					newFolder = CreateDiscussion(objChildItem, parent, getLite);
 				}
-				else if (objChildItem.BaseTypeNum == (int)ObjectTypeID.Weblog && _customOptions.ExportWeblog)
+				else if (objChildItem.BaseTypeNum == (int)DocushareApiTypes.Weblog && _customOptions.ExportWeblog)
 				{
 					newFolder = CreateWeblog(objChildItem, parent, getLite,false);
 					// The comments folder is made only when ExportWeblogComments is on and only
@@ -165,11 +165,11 @@ namespace Talnelio.Common.EcmDocuShareExporter
 						_webLogToWebLogEntryComments.Add(newFolder, weblogComments);
 					}
 				}
-				else if (objChildItem.BaseTypeNum == (int)ObjectTypeID.Wiki && _customOptions.ExportWiki)
+				else if (objChildItem.BaseTypeNum == (int)DocushareApiTypes.WikiLanding && _customOptions.ExportWiki)
 				{
 					newFolder = CreateWiki(objChildItem, parent, getLite);
 				}
-				else if (objChildItem.BaseTypeNum == (int)ObjectTypeID.Workspace && _customOptions.ExportWorkspaces)
+				else if (objChildItem.BaseTypeNum == (int)DocushareApiTypes.Workspace && _customOptions.ExportWorkspaces)
 				{
 					newFolder = CreateWorkspace(objChildItem, parent, getLite);
 				}
@@ -194,12 +194,12 @@ namespace Talnelio.Common.EcmDocuShareExporter
 			}//Creating link for same folder on single location, Same as DuplicateAsLink option.
 			else if (!isFirstOrSecondLocation && _customOptions.DuplicateFoldersInLocations == DuplicateOption.DuplicateAsLink)
 			{
-				if (objChildItem.BaseTypeNum == (int)ObjectTypeID.Collection && _customOptions.ExportCollections ||
-					objChildItem.BaseTypeNum == (int)ObjectTypeID.Calendar && _customOptions.ExportCalendars ||
-					objChildItem.BaseTypeNum == (int)ObjectTypeID.Discussion && _customOptions.ExportDiscussions ||
-					objChildItem.BaseTypeNum == (int)ObjectTypeID.Weblog && _customOptions.ExportWeblog ||
-					objChildItem.BaseTypeNum == (int)ObjectTypeID.Wiki && _customOptions.ExportWiki ||
-					objChildItem.BaseTypeNum == (int)ObjectTypeID.Workspace && _customOptions.ExportWorkspaces)
+				if (objChildItem.BaseTypeNum == (int)DocushareApiTypes.Folder && _customOptions.ExportCollections ||
+					objChildItem.BaseTypeNum == (int)DocushareApiTypes.Calendar && _customOptions.ExportCalendars ||
+					objChildItem.BaseTypeNum == (int)DocushareApiTypes.BulletinBoard && _customOptions.ExportDiscussions ||
+					objChildItem.BaseTypeNum == (int)DocushareApiTypes.Weblog && _customOptions.ExportWeblog ||
+					objChildItem.BaseTypeNum == (int)DocushareApiTypes.WikiLanding && _customOptions.ExportWiki ||
+					objChildItem.BaseTypeNum == (int)DocushareApiTypes.Workspace && _customOptions.ExportWorkspaces)
 				{
 					Log.WriteLine(LogLevel.UserAction, "DocuShare Exporter", "Same folder exists on current export. Hence creating folder as aspx link file. '{0}'", objChildItem.Handle);
 					_executionReport.AddEntry("Same folder exists on current export. Hence creating folder '" + objChildItem.Handle + "' as aspx link file.");
@@ -458,7 +458,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
 				isFirstOrSecondLocation = IsFirstLocation(objChildItem.Handle, parent.Href, ref isAddedOnUniqueList);
 				// Items follow DuplicateItemsInLocations, which is set apart from the folder
 				// option.
-				if (_customOptions.DuplicateItemsInLocations == DuplicateOption.Single && !isFirstOrSecondLocation)
+				if (_customOptions.DuplicateItemsInLocations == DuplicateOption.OnlyOriginal && !isFirstOrSecondLocation)
 				{
 					return;
 				}
@@ -483,7 +483,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
 					// ExportDiscussions.
 					switch (objChildItem.BaseTypeNum)
 					{
-						case (int)ObjectTypeID.Document:
+						case (int)DocushareApiTypes.File:
 							if (!_customOptions.ExportDocuments)
 							{
 								return;
@@ -492,31 +492,31 @@ namespace Talnelio.Common.EcmDocuShareExporter
 							// multipleItems rather than item.
 							multipleItems = CreateDocuments(objChildItem, parent);
 							break;
-						case (int)ObjectTypeID.Event:
+						case (int)DocushareApiTypes.Event:
 							item = CreateEvent(objChildItem, parent);
 							break;
-						case (int)ObjectTypeID.Url:
+						case (int)DocushareApiTypes.URL:
 							if (!_customOptions.ExportLink)
 							{
 								return;
 							}
 							item = CreateUrl(objChildItem, parent, false);
 							break;
-						case (int)ObjectTypeID.MailMessage:
+						case (int)DocushareApiTypes.Mail:
 							if (!_customOptions.ExportMailMessages)
 							{
 								return;
 							}
 							item = CreateMailMessage(objChildItem, parent);
 							break;
-						case (int)ObjectTypeID.Bulletin:
+						case (int)DocushareApiTypes.Bulletin:
 							multipleItems = CreateBulletin(objChildItem, parent, string.Empty);
 							break;
-						case (int)ObjectTypeID.WikiPage:
+						case (int)DocushareApiTypes.WikiPage:
 							// The parent's type decides what a WikiPage becomes: a Wiki gives a
 							// page or an aspx item, a Weblog gives an entry, and any other parent
 							// gives nothing while the handle stays registered.
-							if (objChildItem.ParentTypeNum == (int)ObjectTypeID.Wiki)
+							if (objChildItem.ParentTypeNum == (int)DocushareApiTypes.WikiLanding)
 							{
 								if (_customOptions.ExportWikiPageAsAspx)
 								{
@@ -527,7 +527,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
 									item = CreateWikiPage(objChildItem, parent, string.Empty);
 								}
 							}
-							else if (objChildItem.ParentTypeNum == (int)ObjectTypeID.Weblog)
+							else if (objChildItem.ParentTypeNum == (int)DocushareApiTypes.Weblog)
 							{
 								item = CreateWeblogEntry(objChildItem, parent, string.Empty);
 							}
@@ -552,12 +552,12 @@ namespace Talnelio.Common.EcmDocuShareExporter
 				// item created by CreateUrl with its last argument true.
 				if (!isFirstOrSecondLocation && _customOptions.DuplicateItemsInLocations == DuplicateOption.DuplicateAsLink)
 				{
-					if (objChildItem.BaseTypeNum == (int)ObjectTypeID.Document && _customOptions.ExportDocuments ||
-						objChildItem.BaseTypeNum == (int)ObjectTypeID.Event && _customOptions.ExportCalendars ||
-						objChildItem.BaseTypeNum == (int)ObjectTypeID.Url && _customOptions.ExportLink ||
-						objChildItem.BaseTypeNum == (int)ObjectTypeID.MailMessage && _customOptions.ExportMailMessages ||
-						objChildItem.BaseTypeNum == (int)ObjectTypeID.Bulletin && _customOptions.ExportDiscussions ||
-						objChildItem.BaseTypeNum == (int)ObjectTypeID.WikiPage && (objChildItem.ParentTypeNum == (int)ObjectTypeID.Wiki || objChildItem.ParentTypeNum == (int)ObjectTypeID.Weblog))
+					if (objChildItem.BaseTypeNum == (int)DocushareApiTypes.File && _customOptions.ExportDocuments ||
+						objChildItem.BaseTypeNum == (int)DocushareApiTypes.Event && _customOptions.ExportCalendars ||
+						objChildItem.BaseTypeNum == (int)DocushareApiTypes.URL && _customOptions.ExportLink ||
+						objChildItem.BaseTypeNum == (int)DocushareApiTypes.Mail && _customOptions.ExportMailMessages ||
+						objChildItem.BaseTypeNum == (int)DocushareApiTypes.Bulletin && _customOptions.ExportDiscussions ||
+						objChildItem.BaseTypeNum == (int)DocushareApiTypes.WikiPage && (objChildItem.ParentTypeNum == (int)DocushareApiTypes.WikiLanding || objChildItem.ParentTypeNum == (int)DocushareApiTypes.Weblog))
 					{
 						Log.WriteLine(LogLevel.UserAction, "DocuShare Exporter", "Same item exist on current export. Hence creating item as Aspx link file. '{0}'", objChildItem.Handle);
 						item = CreateUrl(objChildItem, parent, true);
@@ -770,7 +770,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
 
 				// Only Document and MailMessage root types are downloaded; any other root type
 				// gets a warning, but the method still returns true at the end.
-				if (rtn == (int)ObjectTypeID.Document || rtn == (int)ObjectTypeID.MailMessage)
+				if (rtn == (int)DocushareApiTypes.File || rtn == (int)DocushareApiTypes.Mail)
 				{
 					// A fresh COM object is opened by the item's handle, and its Name is set to
 					// the target path so that DSDownload writes the content there.
@@ -800,7 +800,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
 						Log.WriteLine(LogLevel.Info, "DocuShare Exporter", "Failed Adding File Size property for item '{0}'.", item.Name, e);
 					}
 					//2. Process msg emails differently, MSG is only msg email format which has a root type Document,others have root type MailMessage (Ex: EML)
-					if (rtn == (int)ObjectTypeID.MailMessage)
+					if (rtn == (int)DocushareApiTypes.Mail)
 					{
 						//Note: On DownLoad Failure we get item.Name as Null 
 						if (!File.Exists(itemCopy.Name))

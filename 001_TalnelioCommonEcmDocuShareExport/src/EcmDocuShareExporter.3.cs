@@ -277,7 +277,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                     try
                     {
                         string fullPath = Path.Combine(destinationPath, filename);
-                        if (_customOptions.ExportedWikiPageLibraryList == CustomOptions.WikiType.Library) CreatePageForWikiPageLibrary(fullPath);
+                        if (_customOptions.ExportedWikiPageLibraryList == LibraryType.WikiPageLibrary) CreatePageForWikiPageLibrary(fullPath);
                         else CreatePageForPageLibrary(fullPath, filename);
                     }
                     catch

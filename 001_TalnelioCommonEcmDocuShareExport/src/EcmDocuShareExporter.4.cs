@@ -22,12 +22,10 @@ using System.Text.RegularExpressions;
 using System.Xml.XPath;
 using DSGATEWAYLib;
 using DSITEMENUMLib;
-using DSSERVERMAPLib;
 using Talnelio.Common.Branding;
 using Talnelio.Common.EcmExporter;
 using Talnelio.Common.EcmExporter.Interfaces;
 using Talnelio.Common.ExecutionReport;
-using Microsoft.mshtml;
 using HtmlAgilityPack;
 
 namespace Talnelio.Common.EcmDocuShareExporter

@@ -587,6 +587,47 @@ namespace Talnelio.Common.EcmDocuShareExporter
         /// negatives are dropped, while values of every other type are kept. Each value is appended
         /// as its ToString text.
         /// </summary>
+        /// <summary>
+        /// Reads the server's custom property definitions (PROPFIND of customprops on the Server
+        /// object) and adds each one to the property set of its type, recording its type code for
+        /// set_CustomProp. An id equal to a built-in property title is renamed with RenamePropertyId.
+        /// </summary>
+        private void AddCustomPropertyToPropertySets()
+        {
+            _customProperties.Clear();
+            _customPropertyTypeId.Clear();
+            var request = new ClientRequest();
+            request.Method = "POST";
+            request.RequestURI = "PROPFIND/Server";
+            object propfind = "<propfind><prop><customprops/></prop></propfind>";
+            request.ContentData.Add(ref propfind);
+            int result = Gateway.Submit(request);
+            if (result != 0)
+                throw new Exception("Reading custom properties failed. Status code = " + result);
+
+            var definitions = new System.Xml.XmlDocument();
+            definitions.LoadXml(Gateway.ServerResponse.ContentData.XMLDOM.xml);
+            foreach (System.Xml.XmlNode definition in XmlUtils.GetAllNodesByName(definitions.DocumentElement, "property"))
+            {
+                string type = GetDocuShareObjectType(XmlUtils.GetNodeAttrStr(definition, "type"));
+                string id = XmlUtils.GetNodeAttrStr(definition, "id");
+                string title = XmlUtils.GetNodeAttrStr(definition, "title");
+                int typeId = Convert.ToInt32(XmlUtils.GetNodeAttrStr(definition, "datatype"));
+                if (DocuShareProperties.PropertiesTitles.Contains(title.ToLower()))
+                    RenamePropertyId(id, 0, ref id);
+                var property = new Property(id, title, XmlUtils.GetNodeAttrStr(definition, "multivalued") == "1" ? PropertyType.Choices : GetPropertyType(typeId));
+                List<Property> properties;
+                if (!_customProperties.TryGetValue(type, out properties))
+                    _customProperties[type] = properties = new List<Property>();
+                properties.Add(property);
+                _customPropertyTypeId[id] = typeId;
+                PropertySet propertySet;
+                if (DocuSharePropertySets.AllPropertySets.TryGetValue(type, out propertySet))
+                    propertySet.AddProperty(property);
+                AddObjectType(type);
+            }
+        }
+
         private string GetCustomProperties(IItemObj objChildItem)
         {
             var customProperties = new StringBuilder();

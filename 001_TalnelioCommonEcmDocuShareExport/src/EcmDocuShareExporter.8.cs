@@ -531,15 +531,15 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                         ulong permissionMask = 0;
                                         if (readers.Capacity > 0)
                                         {
-                                            permissionMask = permissionMask | (ulong)DocuSharePermissions.Read;
+                                            permissionMask = permissionMask | (ulong)DocuSharePermission.DF_PERMIT_READER;
                                         }
                                         if (writers.Capacity > 0)
                                         {
-                                            permissionMask = permissionMask | (ulong)DocuSharePermissions.Write;
+                                            permissionMask = permissionMask | (ulong)DocuSharePermission.DF_PERMIT_WRITER;
                                         }
                                         if (managers.Capacity > 0)
                                         {
-                                            permissionMask = permissionMask | (ulong)DocuSharePermissions.Manage;
+                                            permissionMask = permissionMask | (ulong)DocuSharePermission.DF_PERMIT_MANAGER;
                                         }
 
                                         AccessControlEntry ace = new AccessControlEntry(permissionMask, securityEntity);

@@ -658,7 +658,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 {
                     // Folders typed as documents are opened through the "Server" handle; every
                     // other folder is opened by its own handle.
-                    if (type == (int)DocuShareObjectTypes.Document)
+                    if (type == (int)DocushareApiTypes.File)
                     {
                         folderObject = (IItemObj)Server.CreateObject("Server");
                     }
@@ -668,27 +668,27 @@ namespace Talnelio.Common.EcmDocuShareExporter
                     }
                     folderObject.AttachGateway(Gateway, true);
                     folderObject.Options = folderObject.Options | 262467;
-                    if (folderObject.BaseTypeNum == (int)DocuShareObjectTypes.Collection && _customOptions.ExportCollections)
+                    if (folderObject.BaseTypeNum == (int)DocushareApiTypes.Folder && _customOptions.ExportCollections)
                     {
                         AddCustomProperties(folder, folderObject, GetDocuShareObjectType(folderObject.Type));
                     }
-                    else if (folderObject.BaseTypeNum == (int)DocuShareObjectTypes.Calendar && _customOptions.ExportCalendars)
+                    else if (folderObject.BaseTypeNum == (int)DocushareApiTypes.Calendar && _customOptions.ExportCalendars)
                     {
                         AddCustomProperties(folder, folderObject, GetDocuShareObjectType(folderObject.Type));
                     }
-                    else if (folderObject.BaseTypeNum == (int)DocuShareObjectTypes.Discussion && _customOptions.ExportDiscussions)
+                    else if (folderObject.BaseTypeNum == (int)DocushareApiTypes.BulletinBoard && _customOptions.ExportDiscussions)
                     {
                         AddCustomProperties(folder, folderObject, GetDocuShareObjectType(folderObject.Type));
                     }
-                    else if (folderObject.BaseTypeNum == (int)DocuShareObjectTypes.Weblog && _customOptions.ExportWeblog)
+                    else if (folderObject.BaseTypeNum == (int)DocushareApiTypes.Weblog && _customOptions.ExportWeblog)
                     {
                         AddCustomProperties(folder, folderObject, GetDocuShareObjectType(folderObject.Type));
                     }
-                    else if (folderObject.BaseTypeNum == (int)DocuShareObjectTypes.Workspace && _customOptions.ExportWorkspaces)
+                    else if (folderObject.BaseTypeNum == (int)DocushareApiTypes.Workspace && _customOptions.ExportWorkspaces)
                     {
                         AddCustomProperties(folder, folderObject, GetDocuShareObjectType(folderObject.Type));
                     }
-                    else if (folderObject.BaseTypeNum == (int)DocuShareObjectTypes.Wiki && _customOptions.ExportWiki)
+                    else if (folderObject.BaseTypeNum == (int)DocushareApiTypes.WikiLanding && _customOptions.ExportWiki)
                     {
                         AddCustomProperties(folder, folderObject, GetDocuShareObjectType(folderObject.Type));
                     }
@@ -736,7 +736,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 lock (Server)
                 {
                     string handle = parent.GetPropertyValue(DocuShareProperties.HandleProperty).ToString();
-                    if (type == (int)DocuShareObjectTypes.Document)
+                    if (type == (int)DocushareApiTypes.File)
                     {
                         folderObject = (IItemObj)Server.CreateObject("Server");
                     }
@@ -756,7 +756,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                         Log.WriteLine(LogLevel.Error, LOG_NAME, "Re-initializing gateway object...");
                         NAR(folderObject);
                         // Try getting a fresh copy of the object
-                        if (type == (int)DocuShareObjectTypes.Document)
+                        if (type == (int)DocushareApiTypes.File)
                         {
                             folderObject = (IItemObj)Server.CreateObject("Server");
                         }

@@ -27,6 +27,7 @@ namespace Talnelio.Common.ExecutionReport
         List<ExecutionReportEntry> Entries { get; }
         int Count(ExecutionReportEntryType type);
         void AddEntry(ExecutionReportEntryType type, string format, params object[] args);
+        void AddEntry(string message);
     }
 
     /// <summary>
@@ -44,6 +45,11 @@ namespace Talnelio.Common.ExecutionReport
         public int Count(ExecutionReportEntryType type)
         {
             lock (_entries) return _entries.FindAll(e => e.Type == type).Count;
+        }
+
+        public void AddEntry(string message)
+        {
+            AddEntry(ExecutionReportEntryType.Information, message);
         }
 
         public void AddEntry(ExecutionReportEntryType type, string format, params object[] args)

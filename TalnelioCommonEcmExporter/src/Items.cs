@@ -153,6 +153,7 @@ namespace Talnelio.Common.EcmExporter
         }
 
         public string FileName { get; set; }
+        public long Size { get; set; }
         public string Version { get; set; }
         public string Comment { get; set; }
         public bool IsCheckedOut { get; set; }

@@ -3,6 +3,7 @@
  * of the passwords kept in them.
  */
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
 using System.Drawing;
@@ -69,6 +70,35 @@ namespace Talnelio.Common
         {
             var invalid = Path.GetInvalidFileNameChars().Concat(new[] { '\\', '/', ':', '*', '?', '"', '<', '>', '|' }).ToArray();
             return new string((name ?? string.Empty).Select(c => invalid.Contains(c) ? '_' : c).ToArray()).Trim();
+        }
+    }
+
+    public static class XmlUtils
+    {
+        /// <summary>The descendants of the node with the name, in document order.</summary>
+        public static List<XmlNode> GetAllNodesByName(XmlNode node, string name)
+        {
+            var nodes = new List<XmlNode>();
+            foreach (XmlNode child in node.ChildNodes)
+            {
+                if (child.Name == name)
+                    nodes.Add(child);
+                nodes.AddRange(GetAllNodesByName(child, name));
+            }
+            return nodes;
+        }
+
+        public static string GetNodeAttrStr(XmlNode node, string attribute)
+        {
+            return node.Attributes?[attribute]?.Value;
+        }
+    }
+
+    public static class MIMEHelper
+    {
+        public static string GetMimeTypeFromExtension(string extension)
+        {
+            return System.Web.MimeMapping.GetMimeMapping("file" + extension);
         }
     }
 

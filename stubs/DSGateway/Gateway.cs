@@ -13,15 +13,32 @@ namespace DSGATEWAYLib
     public interface IXMLDOMNode
     {
         string Text { get; }
+        string nodeName { get; }
+        object nodeTypedValue { get; }
+        string xml { get; }
+        IXMLDOMNode firstChild { get; }
+        IXMLDOMNode nextSibling { get; }
     }
 
     public interface IXMLDOMNodeList : IEnumerable
     {
         int length { get; }
+        int Length { get; }
+        void Reset();
+        IXMLDOMNode nextNode();
     }
 
+    public interface IXMLDOMDocument
+    {
+        string xml { get; }
+        IXMLDOMNodeList selectNodes(string xpath);
+        IXMLDOMNodeList getElementsByTagName(string name);
+    }
+
+    public enum GatewayHandlerReturnCode { GwReturnCode_OK = 0 }
+
     /// <summary>An XML document answering XPath queries with the node types the callers iterate.</summary>
-    public class XMLDOMDocument
+    public class XMLDOMDocument : IXMLDOMDocument
     {
         private readonly XmlDocument _document = new XmlDocument();
 
@@ -32,21 +49,34 @@ namespace DSGATEWAYLib
 
         public string xml => _document.OuterXml;
 
-        public IXMLDOMNodeList selectNodes(string xpath) =>
-            new NodeList(_document.SelectNodes(xpath).Cast<XmlNode>().Select(n => (IXMLDOMNode)new Node(n)).ToList());
+        public IXMLDOMNodeList selectNodes(string xpath) => List(_document.SelectNodes(xpath));
+
+        public IXMLDOMNodeList getElementsByTagName(string name) => List(_document.GetElementsByTagName(name));
+
+        private static IXMLDOMNodeList List(XmlNodeList nodes) =>
+            new NodeList(nodes.Cast<XmlNode>().Select(n => (IXMLDOMNode)new Node(n)).ToList());
 
         private class Node : IXMLDOMNode
         {
             private readonly XmlNode _node;
             public Node(XmlNode node) { _node = node; }
             public string Text => _node.InnerText;
+            public string nodeName => _node.Name;
+            public object nodeTypedValue => _node.InnerText;
+            public string xml => _node.OuterXml;
+            public IXMLDOMNode firstChild => _node.FirstChild == null ? null : new Node(_node.FirstChild);
+            public IXMLDOMNode nextSibling => _node.NextSibling == null ? null : new Node(_node.NextSibling);
         }
 
         private class NodeList : IXMLDOMNodeList
         {
             private readonly List<IXMLDOMNode> _nodes;
+            private int _position;
             public NodeList(List<IXMLDOMNode> nodes) { _nodes = nodes; }
             public int length => _nodes.Count;
+            public int Length => _nodes.Count;
+            public void Reset() { _position = 0; }
+            public IXMLDOMNode nextNode() => _position < _nodes.Count ? _nodes[_position++] : null;
             public IEnumerator GetEnumerator() => _nodes.GetEnumerator();
         }
     }
@@ -57,13 +87,19 @@ namespace DSGATEWAYLib
 
         public string Text { get; set; }
 
+        /// <summary>Adds a body part; a property list becomes the names a PROPFIND asks for.</summary>
+        public void Add(ref object part)
+        {
+            Text += part is PropertyIDs ids ? "<propfind><prop>" + string.Concat(ids.Names.Select(n => "<" + n + "/>")) + "</prop></propfind>" : part as string;
+        }
+
         public void DeclareXML(ref object version, ref object encoding)
         {
             _declaration = string.Format("<?xml version=\"{0}\" encoding=\"{1}\"?>", version, encoding);
         }
 
         /// <summary>The text parsed as XML, or null when it is not XML.</summary>
-        public XMLDOMDocument XMLDOM
+        public IXMLDOMDocument XMLDOM
         {
             get
             {
@@ -78,27 +114,44 @@ namespace DSGATEWAYLib
         public int Silent { get; set; }
         public int NoErrorDialog { get; set; }
         public int AddDSCGI { get; set; }
-        public string QueriedProperties { get; set; }
+        public PropertyIDs QueriedProperties { get; } = new PropertyIDs();
     }
 
-    public class DSAccessData
+    /// <summary>The property names a request asks for, loaded from a comma separated list.</summary>
+    public class PropertyIDs
+    {
+        public List<string> Names { get; } = new List<string>();
+
+        public void Load(ref object names, ref object unused)
+        {
+            Names.Clear();
+            Names.AddRange(((string)names).Split(',').Select(n => n.Trim()).Where(n => n.Length > 0));
+        }
+    }
+
+    public interface IDSAccessData
+    {
+        string DocuShareAddress { get; set; }
+        string AuthToken { get; set; }
+    }
+
+    public class DSAccessData : IDSAccessData
     {
         public string DocuShareAddress { get; set; }
         public string AuthToken { get; set; }
     }
 
-    public interface ClientRequest
-    {
-        string Method { get; set; }
-        string RequestURI { get; set; }
-        ContentData ContentData { get; }
-    }
-
-    public class ClientRequestClass : ClientRequest
+    public class ClientRequest
     {
         public string Method { get; set; }
         public string RequestURI { get; set; }
         public ContentData ContentData { get; } = new ContentData();
+        public Dictionary<string, object> Headers { get; } = new Dictionary<string, object>();
+        public void set_Header(string name, object value) { Headers[name] = value; }
+    }
+
+    public class ClientRequestClass : ClientRequest
+    {
     }
 
     public interface ServerResponse
@@ -111,7 +164,7 @@ namespace DSGATEWAYLib
         public ContentData ContentData { get; } = new ContentData();
     }
 
-    public interface GatewayHandler
+    public interface IGatewayHandler
     {
         GatewaySettings GatewaySettings { get; }
         DSAccessData DSAccessData { get; }
@@ -119,6 +172,11 @@ namespace DSGATEWAYLib
         int Submit(ClientRequest request);
         int GetStatus();
         void Cancel();
+        void AwaitCompletion();
+    }
+
+    public interface GatewayHandler : IGatewayHandler
+    {
     }
 
     public class GatewayHandlerClass : GatewayHandler
@@ -133,10 +191,10 @@ namespace DSGATEWAYLib
         public int Submit(ClientRequest request)
         {
             var response = new ServerResponseClass();
-            var repository = SampleRepository.Find(DSAccessData.DocuShareAddress);
+            var repository = SampleRepository.At(DSAccessData.DocuShareAddress);
             if (repository == null)
                 return _status = SampleRepository.StatusServerNotFound;
-            _status = repository.Answer(request.Method, request.RequestURI, request.ContentData.Text, response.ContentData);
+            _status = repository.Answer(request.Method, request.RequestURI, request.ContentData.Text, response.ContentData, DSAccessData.AuthToken);
             ServerResponse = response;
             return _status;
         }
@@ -144,5 +202,7 @@ namespace DSGATEWAYLib
         public int GetStatus() => _status;
 
         public void Cancel() { }
+
+        public void AwaitCompletion() { }
     }
 }
