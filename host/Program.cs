@@ -162,17 +162,19 @@ namespace Talnelio.Host
                 return;
             _folders.Add(folder);
             folder.Exported = true;
-            _tree.WriteLine("{0}[{1}] {2}", new string(' ', depth * 2), folder.Id, folder.Name);
+            var security = ((CustomOptions)_exporter.CustomOptions).ExportSecurity ? _exporter as ISecurityExporter : null;
+            _tree.WriteLine("{0}[{1}] {2}{3}", new string(' ', depth * 2), folder.Id, folder.Name, Acl(security?.GetFolderACL(folder)));
             var content = Path.Combine(_output, "content", FolderPath(folder));
             Directory.CreateDirectory(content);
-            foreach (var item in _exporter.GetFolderItems(folder, null, false, 0) ?? new Item[0])
+            foreach (var item in _exporter.GetFolderItems(folder, null, false, -1) ?? new Item[0])
             {
                 _items++;
-                _tree.WriteLine("{0}  - [{1}] {2} ({3})", new string(' ', depth * 2), item.Id, item.Name,
-                    string.Join("; ", item.PropertyValues.Where(p => p.Value != null).Select(p => p.Key.Title + "=" + p.Value)));
+                _tree.WriteLine("{0}  - [{1}] {2} ({3}){4}", new string(' ', depth * 2), item.Id, item.Name,
+                    string.Join("; ", item.PropertyValues.Where(p => p.Value != null).Select(p => p.Key.Title + "=" + p.Value)),
+                    Acl(security?.GetItemACL(item)));
                 string error;
                 var document = item as Document;
-                string file = FileUtil.GetValidFileSystemName((document != null && document.DocumentType == DocumentType.Version ? "v" + document.Version + "_" : "") + item.Name);
+                string file = FileUtil.GetValidFileSystemName((!string.IsNullOrEmpty(document?.Version) ? "v" + document.Version + "_" : "") + item.Name);
                 if (_exporter.DownloadItem(folder, item, content, file, out error))
                     _downloaded++;
                 if (item.Attachments.Count > 0)
@@ -181,6 +183,9 @@ namespace Talnelio.Host
             foreach (var sub in _exporter.GetSubFolders(folder) ?? new Folder[0])
                 Walk(sub, depth + 1);
         }
+
+        private static string Acl(AccessControlList acl) =>
+            acl == null ? "" : " acl: " + string.Join(", ", acl.Entries.Select(e => e.Entity.Title + "=" + e.PermissionMask));
 
         private static string FolderPath(Folder folder) =>
             folder.Parent == null ? "" : Path.Combine(FolderPath(folder.Parent), FileUtil.GetValidFileSystemName(folder.Name));

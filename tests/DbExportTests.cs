@@ -15,7 +15,7 @@ namespace Talnelio.Tests
     /// <summary>Runs the DB exporter on the sample database that sample/load.sh loads.</summary>
     public class DbExportTests
     {
-        private static readonly string Root = FindRoot();
+        internal static readonly string Root = FindRoot();
 
         private static string FindRoot()
         {
@@ -45,7 +45,7 @@ namespace Talnelio.Tests
             Assert.Equal("Projects", projects.Name);
             Assert.Equal("Specs", exporter.GetSubFolders(projects).Single().Name);
 
-            var items = exporter.GetFolderItems(projects, null, false, 0);
+            var items = exporter.GetFolderItems(projects, null, false, -1);
             var versions = items.OfType<Document>().Where(d => d.Name == "plan.txt").OrderBy(d => d.Version).ToList();
             Assert.Equal(new[] { "1", "2" }, versions.Select(v => v.Version));
             Assert.Equal("Engineering", versions[1].GetPropertyValue("department"));
@@ -92,7 +92,7 @@ namespace Talnelio.Tests
             var projects = exporter.GetSubFolders(exporter.GetRootFolders().Single()).Single();
             exporter.Pause();
             Item[] items = null;
-            var walker = new Thread(() => items = exporter.GetFolderItems(projects, null, false, 0));
+            var walker = new Thread(() => items = exporter.GetFolderItems(projects, null, false, -1));
             walker.Start();
             Assert.False(walker.Join(500));
             exporter.Resume();
@@ -100,7 +100,7 @@ namespace Talnelio.Tests
             Assert.NotEmpty(items);
 
             var report = exporter.Stop();
-            Assert.Null(exporter.GetFolderItems(projects, null, false, 0));
+            Assert.Null(exporter.GetFolderItems(projects, null, false, -1));
             Assert.Equal(1, report.Count(ExecutionReportEntryType.Information));
         }
     }

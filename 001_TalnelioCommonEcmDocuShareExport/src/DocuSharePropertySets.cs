@@ -50,8 +50,8 @@ namespace Talnelio.Common.EcmDocuShareExporter
         /// Lookup table of the thirteen item-kind sets, keyed by each set's Id.
         /// InvariantCultureIgnoreCase makes keys match regardless of case and of the machine's
         /// culture: for a set whose Id is "Calendar", the keys "calendar" and "CALENDAR" both find
-        /// it. Two sets whose Ids differ only in case cannot both be added. The dictionary is
-        /// created once with the class and is never cleared.
+        /// it. Two sets whose Ids differ only in case cannot both be added. InitializePropertySets
+        /// clears and refills it.
         /// </summary>
         internal static Dictionary<string, Talnelio.Common.EcmExporter.PropertySet> AllPropertySets =
             new Dictionary<string, Talnelio.Common.EcmExporter.PropertySet>(StringComparer.InvariantCultureIgnoreCase);
@@ -495,7 +495,8 @@ namespace Talnelio.Common.EcmDocuShareExporter
             WikiPagePropertySet.AddProperty(DocuShareProperties.TdxFolderPath);
 			WikiPagePropertySet.DisplayNameProperty = DocuShareProperties.TitleProperty;
 
-            /// Adding our sets to the dictionary
+            /// Adding our sets to the dictionary; both exporters initialize it, so a second call starts it anew
+            AllPropertySets.Clear();
             AllPropertySets.Add(CalendarPropertySet.Id, CalendarPropertySet);
             AllPropertySets.Add(CollectionPropertySet.Id, CollectionPropertySet);
             AllPropertySets.Add(DiscussionPropertySet.Id, DiscussionPropertySet);

@@ -137,7 +137,7 @@ namespace DSITEMENUMLib
 
         public string Handle => Attr("handle") ?? "Server";
         public int HandleNum => int.Parse(Handle.Substring(Handle.LastIndexOf('-') + 1).Split('/')[0], System.Globalization.CultureInfo.InvariantCulture) ;
-        public string Name { get => _name ?? Loaded("title"); set => _name = value; }
+        public string Name { get => _name ?? Filename ?? Title; set => _name = value; }
         public string Title => Loaded("title");
         public string Type => SampleRepository.TypeName(_element);
         public string typeId => Type;
@@ -213,7 +213,7 @@ namespace DSITEMENUMLib
         {
             if (!_attached)
                 return SampleRepository.StatusNotLoggedOn;
-            _children = _element.Elements().Where(SampleRepository.IsObject)
+            _children = _element.Elements().Where(e => SampleRepository.IsObject(e) && e.Name != "user" && e.Name != "group")
                 .Select(e => (IItemObj)new ItemObj(_repository, e) { _attached = true }).ToList();
             return 0;
         }

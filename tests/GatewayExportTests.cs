@@ -1,0 +1,62 @@
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Talnelio.Common.EcmDocuShareExporter;
+using Talnelio.Common.EcmExporter;
+using Talnelio.Common.EcmExporter.Interfaces;
+using Talnelio.Host;
+using Xunit;
+
+namespace Talnelio.Tests
+{
+    /// <summary>Runs the gateway exporter on the sample repository of the gateway stand-in.</summary>
+    public class GatewayExportTests
+    {
+        private static EcmDocuShareExporter Exporter(params string[] overrides)
+        {
+            var exporter = new EcmDocuShareExporter();
+            exporter.CustomOptions = Program.ReadOptions(Path.Combine(DbExportTests.Root, "host", "gateway-options.xml"), overrides);
+            ((IEcmXmlStoreExporter)exporter).SetMRE(new ManualResetEvent(true));
+            return exporter;
+        }
+
+        [Fact]
+        public void ExportsFoldersVersionsCustomPropertiesContentAndPermissions()
+        {
+            var exporter = Exporter();
+            Assert.True(exporter.Connect("", "", "", true));
+            var server = exporter.GetRootFolders().Single();
+            var projects = exporter.GetSubFolders(server).Single();
+            Assert.Equal("Specs", exporter.GetSubFolders(projects).Single().Name);
+
+            var items = exporter.GetFolderItems(projects, null, false, -1);
+            var versions = items.OfType<Document>().OrderBy(d => d.Version).ToList();
+            Assert.Equal(new[] { "1", "2" }, versions.Select(v => v.Version));
+            Assert.Equal("Engineering", versions[1].GetPropertyValue("department"));
+            Assert.Contains(items, i => i.Name == "Homepage");
+
+            var output = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(output);
+            string error;
+            Assert.True(exporter.DownloadItem(projects, versions[0], output, "plan.txt", out error));
+            Assert.Equal("Plan, first draft.\n\n", File.ReadAllText(Path.Combine(output, "plan.txt")));
+
+            var acl = exporter.GetFolderACL(projects).Entries.ToDictionary(e => e.Entity.Title, e => e.PermissionMask);
+            Assert.Equal(7UL, acl["Editors"]);
+            Assert.Equal(1UL, acl["Bob Brown"]);
+            Assert.Equal("Projects", exporter.GetFolderById("Collection-1", "Server/Projects", new[] { server }.ToList()).Name);
+        }
+
+        [Theory]
+        [InlineData("Password=wrong", "Login failed. Please check the username and password. Verify that proper domain is selected.")]
+        [InlineData("ServerAddress=http://nowhere.invalid/docushare/", "Login failed. Please check the Server Address.")]
+        public void RefusedLogonGivesTheReasonThroughTestConnection(string option, string reason)
+        {
+            var exporter = Exporter(option);
+            Assert.False(exporter.Connect("", "", "", true));
+            string error;
+            Assert.False(exporter.TestConnection(out error));
+            Assert.EndsWith(reason, error);
+        }
+    }
+}
