@@ -38,7 +38,10 @@ insert into Propdesc_table values
     ('Object', 'modified_date', 4, 1, 0, 0, null, null), ('Object', 'keywords', 1, 1, 0, 0, null, null),
     ('Version', 'version_number', 11, 1, 0, 0, null, null), ('Version', 'revision_comments', 1, 1, 0, 0, null, null), ('Document', 'size', 11, 1, 0, 0, null, null),
     ('Document', 'highest_version_used', 11, 1, 0, 0, null, null), ('URL', 'url', 1, 1, 0, 0, null, null),
-    ('Document', 'department', 1, 0, 0, 0, null, 'Sales');
+    ('Document', 'department', 1, 0, 0, 0, null, 'Sales'),
+    ('Event', 'year', 11, 1, 0, 0, null, null), ('Event', 'month', 11, 1, 0, 0, null, null), ('Event', 'day', 11, 1, 0, 0, null, null),
+    ('Event', 'has_time', 11, 1, 0, 0, null, null), ('Event', 'start_time', 11, 1, 0, 0, null, null), ('Event', 'end_time', 11, 1, 0, 0, null, null),
+    ('Event', 'num_repeat', 11, 1, 0, 0, null, null), ('Event', 'repeat', 1, 1, 0, 0, null, null);
 insert into propColumnMap values
     ('Object', 'handle_id', 'handle_id'), ('Object', 'handle_class', 'handle_class'), ('Object', 'handle_index', 'handle_index'),
     ('Object', 'title', 'Object_Title'), ('Object', 'description', 'Object_description'),
@@ -59,13 +62,15 @@ insert into DSObject_table (handle_id, handle_class, handle_index, Object_Title,
     (20005, 5, 2, 'Plan', null, 0, '2024-02-03', '2024-02-03', 2, 'Revised', null, null, null, null),
     (20002, 2, 2, 'Requirements', 'What it must do', 0, '2024-01-06', '2024-01-06', 1, null, 21, 1, null, null),
     (30005, 5, 3, 'Requirements', null, 0, '2024-01-06', '2024-01-06', 1, 'First draft', null, null, null, null),
+    (10008, 8, 1, 'Team calendar', 'Meetings', 0, '2024-01-08', '2024-01-08', null, null, null, null, null, null),
+    (10009, 9, 1, 'Weekly review', 'Every Monday', 0, '2024-01-08', '2024-01-08', null, null, null, null, null, null),
     (10013, 13, 1, 'Homepage', 'The project site', 0, '2024-01-07', '2024-01-07', null, null, null, null, 'http://localhost/projects', null);
 
 -- Link types: 1 containment, 8 version, 11 owner, 12 modified by, 14 preferred version (from 7 on
 -- a version's content key), 16 preferred rendition (before 7 the content key is its destination_index).
 insert into Link_table values
     (10004, 10003, 1, 3, 1, 0),
-    (10001, 20001, 1, 1, 2, 0), (10001, 10002, 1, 2, 1, 0), (10001, 10013, 1, 13, 1, 0), (20001, 20002, 1, 2, 2, 0),
+    (10001, 20001, 1, 1, 2, 0), (10001, 10008, 1, 8, 1, 0), (10008, 10009, 1, 9, 1, 0), (10001, 10002, 1, 2, 1, 0), (10001, 10013, 1, 13, 1, 0), (20001, 20002, 1, 2, 2, 0),
     (10002, 10005, 8, 5, 1, 0), (10002, 20005, 8, 5, 2, 0), (20002, 30005, 8, 5, 3, 0),
     (10002, 20005, 14, 5, 2, 0), (20002, 30005, 14, 5, 3, 0),
     (10005, 10005, 14, 5, 1, 0), (20005, 20005, 14, 5, 2, 0), (30005, 30005, 14, 5, 3, 0),
@@ -77,7 +82,12 @@ insert into DSProp_table values
     (10003, 3, 1, 'email', null, null, null, null, 'alice@example.org'),
     (20003, 3, 2, 'email', null, null, null, null, 'bob@example.org'),
     (10002, 2, 1, 'keywords', null, null, null, null, 'plan, schedule'),
-    (10002, 2, 1, 'department', null, null, null, null, 'Engineering');
+    (10002, 2, 1, 'department', null, null, null, null, 'Engineering'),
+    -- A weekly event at 9:00 to 10:00 on 8 January 2024, held three times.
+    (10009, 9, 1, 'year', null, 2024, null, null, null), (10009, 9, 1, 'month', null, 1, null, null, null),
+    (10009, 9, 1, 'day', null, 8, null, null, null), (10009, 9, 1, 'has_time', null, 1, null, null, null),
+    (10009, 9, 1, 'start_time', null, 540, null, null, null), (10009, 9, 1, 'end_time', null, 600, null, null, null),
+    (10009, 9, 1, 'num_repeat', null, 3, null, null, null), (10009, 9, 1, 'repeat', null, null, null, null, 'weekly');
 
 insert into CE_table values
     (10005, 'plan.txt', 20, 'plan-v1.txt'), (20005, 'plan.txt', 22, 'plan-v2.txt'), (30005, 'requirements.txt', 21, 'requirements-v1.txt');

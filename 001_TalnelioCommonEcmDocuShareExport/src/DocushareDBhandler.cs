@@ -1702,6 +1702,8 @@ namespace Talnelio.Common.EcmDocuShareExporter
         {
             TypeMappingWithAPI = new Dictionary<string, int>();
             TypeMappingWithAPI.Add(((int)DocushareDefaultClasses.Collection).ToString(), (int)DocushareApiTypes.Folder);
+            TypeMappingWithAPI.Add(((int)DocushareDefaultClasses.Calendar).ToString(), (int)DocushareApiTypes.Calendar);
+            TypeMappingWithAPI.Add(((int)DocushareDefaultClasses.Workspace).ToString(), (int)DocushareApiTypes.Workspace);
             TypeMappingWithAPI.Add(((int)DocushareDefaultClasses.Document).ToString(), (int)DocushareApiTypes.File);
             TypeMappingWithAPI.Add(((int)DocushareDefaultClasses.URL).ToString(), (int)DocushareApiTypes.URL);
             TypeMappingWithAPI.Add(((int)DocushareDefaultClasses.WikiPage).ToString(), (int)DocushareApiTypes.WikiPage);
@@ -1725,6 +1727,8 @@ namespace Talnelio.Common.EcmDocuShareExporter
         {
             BaseTypeMappingWithAPI = new Dictionary<string, int>();
             BaseTypeMappingWithAPI.Add(((int)DocushareDefaultClasses.Collection).ToString(), (int)DocushareApiTypes.Folder);
+            BaseTypeMappingWithAPI.Add(((int)DocushareDefaultClasses.Calendar).ToString(), (int)DocushareApiTypes.Calendar);
+            BaseTypeMappingWithAPI.Add(((int)DocushareDefaultClasses.Workspace).ToString(), (int)DocushareApiTypes.Workspace);
             BaseTypeMappingWithAPI.Add(((int)DocushareDefaultClasses.Document).ToString(), (int)DocushareApiTypes.File);
             BaseTypeMappingWithAPI.Add(((int)DocushareDefaultClasses.URL).ToString(), (int)DocushareApiTypes.URL);
             BaseTypeMappingWithAPI.Add(((int)DocushareDefaultClasses.WikiPage).ToString(), (int)DocushareApiTypes.WikiPage);
@@ -1747,6 +1751,8 @@ namespace Talnelio.Common.EcmDocuShareExporter
         {
             RootTypeMappingWithAPI = new Dictionary<string, int>();
             RootTypeMappingWithAPI.Add(((int)DocushareDefaultClasses.Collection).ToString(), (int)DocushareApiTypes.Folder);
+            RootTypeMappingWithAPI.Add(((int)DocushareDefaultClasses.Calendar).ToString(), (int)DocushareApiTypes.Calendar);
+            RootTypeMappingWithAPI.Add(((int)DocushareDefaultClasses.Workspace).ToString(), (int)DocushareApiTypes.Workspace);
             RootTypeMappingWithAPI.Add(((int)DocushareDefaultClasses.Document).ToString(), (int)DocushareApiTypes.File);
             RootTypeMappingWithAPI.Add(((int)DocushareDefaultClasses.URL).ToString(), (int)DocushareApiTypes.URL);
             RootTypeMappingWithAPI.Add(((int)DocushareDefaultClasses.WikiPage).ToString(), (int)DocushareApiTypes.WikiPage);
