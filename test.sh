@@ -6,7 +6,9 @@ export MONO_IOMAP=all
 dotnet build Talnelio.slnx -nologo -v q -c Release
 runner="$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 status=0
-mono "$runner" tests/bin/Release/net48/Tests.dll -noappdomain -xml tests/bin/results.xml || status=$?
+# The options panel test needs a display: Xvfb gives one where none is set.
+display=(); [ -z "${DISPLAY:-}" ] && command -v xvfb-run >/dev/null && display=(xvfb-run -a)
+"${display[@]}" mono "$runner" tests/bin/Release/net48/Tests.dll -noappdomain -xml tests/bin/results.xml || status=$?
 python3 - <<'PY'
 import xml.etree.ElementTree as ET
 a = ET.parse("tests/bin/results.xml").getroot().find("assembly")

@@ -58,5 +58,15 @@ namespace Talnelio.Tests
             Assert.False(exporter.TestConnection(out error));
             Assert.EndsWith(reason, error);
         }
+    
+        [Fact]
+        public void DomainLookupListsTheServersDomainsOrSaysTheServerWasNotFound()
+        {
+            string error = null;
+            Assert.Equal(new[] { "DocuShare", "Sales" }, DocuShareUtils.GetDocuShareDomainNames("http://localhost:8080/docushare", ref error));
+            Assert.Null(error);
+            Assert.Empty(DocuShareUtils.GetDocuShareDomainNames("http://nowhere.invalid/docushare/", ref error));
+            Assert.Contains("could not connect to the server at the given URL and port", error);
+        }
     }
 }

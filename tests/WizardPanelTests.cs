@@ -1,0 +1,23 @@
+using System.IO;
+using Talnelio.Common.EcmDocuShareExporter;
+using Talnelio.Host;
+using Xunit;
+
+namespace Talnelio.Tests
+{
+    public class WizardPanelTests
+    {
+        [Fact]
+        public void OptionsSetOnThePanelComeBackFromIt()
+        {
+            var options = Program.ReadOptions(Path.Combine(DbExportTests.Root, "host", "db-options.xml"), "TimeZoneInfoId=Europe/Berlin", "MaxNosOfVersions=3");
+            var panel = (WizardPanelCustomOptions)new EcmDocuShareDBExporter().GetCustomOptionsPanels(options)[0];
+            panel.SetExportParams(options);
+            var back = (CustomOptions)panel.GetExportParams();
+            Assert.Equal("dsadmin", back.DBSchema);
+            Assert.Equal("localhost", back.DBServerInstance);
+            Assert.Equal(3, back.MaxNosOfVersions);
+            Assert.Equal(options.ExportVersions, back.ExportVersions);
+        }
+    }
+}
