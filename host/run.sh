@@ -4,6 +4,7 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 bash 001_TalnelioCommonEcmDocuShareExport/sample/load.sh
+rm -rf out
 dotnet build Talnelio.slnx -nologo -v q -c Release >/dev/null
 host=host/bin/Release/net48/Host.exe
 mono $host db host/db-options.xml out/db
