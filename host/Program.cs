@@ -37,6 +37,7 @@ namespace Talnelio.Host
             }
             var exporter = CreateExporter(args[0]);
             exporter.CustomOptions = ReadOptions(args[1], args.Skip(3).ToArray());
+            Talnelio.Common.EcmExporter.MessageBoxes.MessageBoxManager.Instance.Silent = true;
             return new Export(exporter, args[2]).Run() ? 0 : 1;
         }
 

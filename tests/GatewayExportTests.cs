@@ -14,6 +14,7 @@ namespace Talnelio.Tests
     {
         private static EcmDocuShareExporter Exporter(params string[] overrides)
         {
+            Talnelio.Common.EcmExporter.MessageBoxes.MessageBoxManager.Instance.Silent = true;
             var exporter = new EcmDocuShareExporter();
             exporter.CustomOptions = Program.ReadOptions(Path.Combine(DbExportTests.Root, "host", "gateway-options.xml"), overrides);
             ((IEcmXmlStoreExporter)exporter).SetMRE(new ManualResetEvent(true));
@@ -30,7 +31,7 @@ namespace Talnelio.Tests
             Assert.Equal("Specs", exporter.GetSubFolders(projects).Single().Name);
 
             var items = exporter.GetFolderItems(projects, null, false, -1);
-            var versions = items.OfType<Document>().OrderBy(d => d.Version).ToList();
+            var versions = items.OfType<Document>().Where(d => d.Name == "Plan.txt").OrderBy(d => d.Version).ToList();
             Assert.Equal(new[] { "1", "2" }, versions.Select(v => v.Version));
             Assert.Equal("Engineering", versions[1].GetPropertyValue("department"));
             Assert.Contains(items, i => i.Name == "Homepage");
@@ -45,6 +46,25 @@ namespace Talnelio.Tests
             Assert.Equal(7UL, acl["Editors"]);
             Assert.Equal(1UL, acl["Bob Brown"]);
             Assert.Equal("Projects", exporter.GetFolderById("Collection-1", "Server/Projects", new[] { server }.ToList()).Name);
+        }
+
+        [Fact]
+        public void MailIsSavedAsMessageFileWithItsRecipientsAndAttachments()
+        {
+            var exporter = Exporter();
+            Assert.True(exporter.Connect("", "", "", true));
+            var projects = exporter.GetSubFolders(exporter.GetRootFolders().Single()).Single();
+            var mail = exporter.GetFolderItems(projects, null, false, -1).Single(i => i.Href == "MailMessage-1");
+            Assert.Equal("agenda.txt", mail.Attachments.Single().Title);
+
+            var output = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(output);
+            string error;
+            Assert.True(exporter.DownloadItem(projects, mail, output, "kickoff.msg", out error));
+            var message = File.ReadAllText(Path.Combine(output, "kickoff.msg"));
+            Assert.StartsWith("To: bob@example.org", message);
+            Assert.Contains("--attachment: agenda.txt", message);
+            exporter.Close();
         }
 
         [Theory]

@@ -195,9 +195,14 @@ namespace Talnelio.Common.EcmExporter.MessageBoxes
     {
         public static readonly MessageBoxManager Instance = new MessageBoxManager();
 
+        /// <summary>Set by a host running without a user: messages are only logged and answered OK.</summary>
+        public bool Silent { get; set; }
+
         public DialogResult Show(IWin32Window owner, string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon)
         {
             Log.WriteLine(LogLevel.Warning, this, "{0}: {1}", caption, text);
+            if (Silent)
+                return DialogResult.OK;
             return owner == null ? MessageBox.Show(text, caption, buttons, icon) : MessageBox.Show(owner, text, caption, buttons, icon);
         }
     }

@@ -23,7 +23,12 @@ namespace DSGATEWAYLib
         private static readonly Dictionary<string, int> TypeNums = new Dictionary<string, int>
         {
             { "repository", 1 }, { "collection", 2 }, { "document", 3 }, { "version", 4 }, { "url", 7 },
-            { "user", 11 }, { "group", 12 }
+            { "user", 11 }, { "group", 12 }, { "mailmessage", 19 }
+        };
+
+        private static readonly Dictionary<string, string> TypeNames = new Dictionary<string, string>
+        {
+            { "repository", "Server" }, { "url", "URL" }, { "mailmessage", "MailMessage" }
         };
 
         private readonly XElement _root;
@@ -67,7 +72,7 @@ namespace DSGATEWAYLib
         public static int TypeNum(XElement element) => TypeNums[element.Name.LocalName];
 
         public static string TypeName(XElement element) =>
-            element.Name == "repository" ? "Server" : element.Name == "url" ? "URL" : char.ToUpper(element.Name.LocalName[0]) + element.Name.LocalName.Substring(1);
+            TypeNames.TryGetValue(element.Name.LocalName, out var name) ? name : char.ToUpper(element.Name.LocalName[0]) + element.Name.LocalName.Substring(1);
 
         /// <summary>The object with the handle; "Server" is the repository itself.</summary>
         public XElement Find(string handle, bool withVersion = true)
@@ -75,7 +80,7 @@ namespace DSGATEWAYLib
             if (handle == "Server")
                 return _root;
             var parts = handle.Split('/');
-            var element = _root.Descendants().FirstOrDefault(e => (string)e.Attribute("handle") == parts[0]);
+            var element = _root.Descendants().Where(IsObject).FirstOrDefault(e => (string)e.Attribute("handle") == parts[0]);
             if (element != null && parts.Length > 1 && withVersion)
                 element = element.Elements("version").FirstOrDefault(v => (string)v.Attribute("num") == parts[1]);
             return element;
@@ -115,11 +120,15 @@ namespace DSGATEWAYLib
         private static XElement Multistatus(params object[] props) =>
             new XElement("multistatus", new XElement("response", new XElement("propstat", new XElement("prop", props))));
 
-        /// <summary>The acl is built from the object's ace elements; other properties are its attributes or child elements.</summary>
+        /// <summary>
+        /// The acl is built from the object's ace elements; other properties are its attributes or
+        /// child elements, and a property the object does not have is left out.
+        /// </summary>
         private static XElement Property(XElement element, string name)
         {
             if (name != "acl")
-                return new XElement(name, element.Element(name)?.Nodes() ?? (object)(string)element.Attribute(name));
+                return element.Element(name) == null && element.Attribute(name) == null ? null
+                    : new XElement(name, element.Element(name)?.Nodes() ?? (object)(string)element.Attribute(name));
             return new XElement("acl", element.Elements("ace").Select(ace => new XElement("ace",
                 new XElement("principal", new XElement("dsref", new XAttribute("handle", (string)ace.Attribute("principal")))),
                 new[] { "readers", "writers", "managers" }.Where(r => (string)ace.Attribute(r) == "1").Select(r => new XElement(r)))));
