@@ -28,7 +28,11 @@ namespace Talnelio.Tests
             Assert.True(exporter.Connect("", "", "", true));
             var server = exporter.GetRootFolders().Single();
             var projects = exporter.GetSubFolders(server).Single();
-            Assert.Equal("Specs", exporter.GetSubFolders(projects).Single().Name);
+            var subFolders = exporter.GetSubFolders(projects);
+            Assert.Equal(new[] { "Specs", "Team calendar" }, subFolders.Select(f => f.Name).OrderBy(n => n));
+            var weekly = exporter.GetFolderItems(subFolders.Single(f => f.Name == "Team calendar"), null, false, -1).Single();
+            Assert.Equal(new System.DateTime(2024, 1, 22, 10, 0, 0), weekly.GetPropertyValue("EndAt"));
+            Assert.Contains("<repeatInstances>3</repeatInstances>", weekly.GetPropertyValue("Recurrence Pattern").ToString());
 
             var items = exporter.GetFolderItems(projects, null, false, -1);
             var versions = items.OfType<Document>().Where(d => d.Name == "Plan.txt").OrderBy(d => d.Version).ToList();

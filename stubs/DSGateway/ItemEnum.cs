@@ -242,10 +242,13 @@ namespace DSITEMENUMLib
             return 0;
         }
 
+        /// <summary>A loaded value, as an int for the long type code 5 and as text otherwise.</summary>
         public object get_CustomProp(string name, int type)
         {
             object value;
-            return _customProps.TryGetValue(name, out value) ? value : (_loaded ? Attr(name) : null);
+            if (!_customProps.TryGetValue(name, out value))
+                value = _loaded ? Attr(name) : null;
+            return type == 5 && value is string text ? int.Parse(text) : value;
         }
 
         public void set_CustomProp(string name, int type, ref object value)

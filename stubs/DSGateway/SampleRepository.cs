@@ -23,6 +23,7 @@ namespace DSGATEWAYLib
         private static readonly Dictionary<string, int> TypeNums = new Dictionary<string, int>
         {
             { "repository", 1 }, { "collection", 2 }, { "document", 3 }, { "version", 4 }, { "url", 7 },
+            { "calendar", 5 }, { "event", 10 },
             { "user", 11 }, { "group", 12 }, { "mailmessage", 19 }
         };
 
