@@ -63,6 +63,19 @@ namespace Talnelio.Tests
             Assert.Equal("Plan, first draft.\n\n", File.ReadAllText(Path.Combine(output, "plan.txt")));
         }
 
+        [Theory]
+        [InlineData("Duplicate", "requirements.txt")]
+        [InlineData("OnlyOriginal", null)]
+        [InlineData("DuplicateAsLink", "Requirements.aspx")]
+        public void ItemInASecondLocationFollowsTheDuplicateOption(string option, string expected)
+        {
+            var exporter = Connected("DuplicateItemsInLocations=" + option);
+            var projects = exporter.GetSubFolders(exporter.GetRootFolders().Single()).Single();
+            Assert.Contains(exporter.GetFolderItems(projects, null, false, -1), i => i.Name == "requirements.txt");
+            var specs = exporter.GetSubFolders(projects).Single(f => f.Name == "Specs");
+            Assert.Equal(expected, exporter.GetFolderItems(specs, null, false, -1).SingleOrDefault()?.Name);
+        }
+
         [Fact]
         public void ExportsFolderPermissionsAndTheGlobalAcl()
         {

@@ -665,7 +665,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 // location.
                 if(parent.GetPropertyValue(DocuShareProperties.HandleProperty)?.ToString() != "Server")
                     IsFirstLocation = this.IsFirstLocation(handleId, parent.GetPropertyValue(DocuShareProperties.HandleNum).ToString());
-                // Exclude drops every location but the first, Duplicate builds a full folder in
+                // OnlyOriginal drops every location but the first, Duplicate builds a full folder in
                 // every location, and DuplicateAsLink builds the folder only in the first location
                 // and a link item elsewhere.
                 if(_customOptions.DuplicateFoldersInLocations ==  DuplicateOption.OnlyOriginal && !IsFirstLocation)
