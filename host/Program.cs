@@ -179,7 +179,11 @@ namespace Talnelio.Host
                 if (_exporter.DownloadItem(folder, item, content, file, out error))
                     _downloaded++;
                 if (item.Attachments.Count > 0)
-                    _exporter.DownloadAttachments(item, content, FileUtil.GetValidFileSystemName(item.Name) + "_attachments", true);
+                {
+                    string attachments = FileUtil.GetValidFileSystemName(item.Name) + "_attachments";
+                    Directory.CreateDirectory(Path.Combine(content, attachments));
+                    _exporter.DownloadAttachments(item, content, attachments, true);
+                }
             }
             foreach (var sub in _exporter.GetSubFolders(folder) ?? new Folder[0])
                 Walk(sub, depth + 1);

@@ -29,7 +29,10 @@ namespace Talnelio.Tests
             var server = exporter.GetRootFolders().Single();
             var projects = exporter.GetSubFolders(server).Single();
             var subFolders = exporter.GetSubFolders(projects);
-            Assert.Equal(new[] { "Specs", "Team calendar" }, subFolders.Select(f => f.Name).OrderBy(n => n));
+            Assert.Equal(new[] { "Questions", "Specs", "Team calendar" }, subFolders.Select(f => f.Name).OrderBy(n => n));
+            var topic = exporter.GetFolderItems(subFolders.Single(f => f.Name == "Questions"), null, false, -1);
+            Assert.Equal(new[] { "Where is the kickoff?", "Re: Where is the kickoff?" }, topic.Select(i => i.Name));
+            Assert.Equal("map", topic[0].Attachments.Single().Title);
             var weekly = exporter.GetFolderItems(subFolders.Single(f => f.Name == "Team calendar"), null, false, -1).Single();
             Assert.Equal(new System.DateTime(2024, 1, 22, 10, 0, 0), weekly.GetPropertyValue("EndAt"));
             Assert.Contains("<repeatInstances>3</repeatInstances>", weekly.GetPropertyValue("Recurrence Pattern").ToString());

@@ -23,13 +23,13 @@ namespace DSGATEWAYLib
         private static readonly Dictionary<string, int> TypeNums = new Dictionary<string, int>
         {
             { "repository", 1 }, { "collection", 2 }, { "document", 3 }, { "version", 4 }, { "url", 7 },
-            { "calendar", 5 }, { "event", 10 },
+            { "calendar", 5 }, { "bulletinboard", 6 }, { "bulletin", 8 }, { "event", 10 },
             { "user", 11 }, { "group", 12 }, { "mailmessage", 19 }
         };
 
         private static readonly Dictionary<string, string> TypeNames = new Dictionary<string, string>
         {
-            { "repository", "Server" }, { "url", "URL" }, { "mailmessage", "MailMessage" }
+            { "repository", "Server" }, { "url", "URL" }, { "mailmessage", "MailMessage" }, { "bulletinboard", "BulletinBoard" }
         };
 
         private readonly XElement _root;
