@@ -24,7 +24,7 @@ namespace DSGATEWAYLib
         {
             { "repository", 1 }, { "collection", 2 }, { "document", 3 }, { "version", 4 }, { "url", 7 },
             { "calendar", 5 }, { "bulletinboard", 6 }, { "bulletin", 8 }, { "event", 10 },
-            { "workspace", 20 }, { "wiki", 21 }, { "wikipage", 34 },
+            { "workspace", 20 }, { "wiki", 21 }, { "weblog", 22 }, { "wikipage", 34 },
             { "user", 11 }, { "group", 12 }, { "mailmessage", 19 }
         };
 
