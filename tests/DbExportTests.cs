@@ -10,6 +10,9 @@ using Talnelio.Common.ExecutionReport;
 using Talnelio.Host;
 using Xunit;
 
+// The exporters keep their property sets in static fields, as a host runs one export at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Talnelio.Tests
 {
     /// <summary>Runs the DB exporter on the sample database that sample/load.sh loads.</summary>

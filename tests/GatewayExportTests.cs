@@ -30,7 +30,7 @@ namespace Talnelio.Tests
             var projects = exporter.GetSubFolders(server).Single();
             var subFolders = exporter.GetSubFolders(projects);
             Assert.Equal(new[] { "Questions", "Specs", "Team calendar", "Team space" }, subFolders.Select(f => f.Name).OrderBy(n => n));
-            var handbook = exporter.GetSubFolders(subFolders.Single(f => f.Name == "Team space")).Single();
+            var handbook = exporter.GetSubFolders(subFolders.Single(f => f.Name == "Team space")).Single(f => f.Name == "Handbook");
             Assert.Equal("checklist", exporter.GetFolderItems(handbook, null, false, -1).Single().Attachments.Single().Title);
             var topic = exporter.GetFolderItems(subFolders.Single(f => f.Name == "Questions"), null, false, -1);
             Assert.Equal(new[] { "Where is the kickoff?", "Re: Where is the kickoff?" }, topic.Select(i => i.Name));
