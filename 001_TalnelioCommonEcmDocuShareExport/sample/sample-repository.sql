@@ -68,6 +68,8 @@ insert into DSObject_table (handle_id, handle_class, handle_index, Object_Title,
     (10012, 12, 1, 'Where is the kickoff?', 'Which room?', 0, '2024-01-10', '2024-01-10', null, null, null, null, null, null),
     (20012, 12, 2, 'Re: Where is the kickoff?', 'Room 3, see the map.', 0, '2024-01-10', '2024-01-10', null, null, null, null, null, null),
     (30002, 2, 3, 'map', 'Where room 3 is', 0, '2024-01-10', '2024-01-10', 1, null, 30, 1, null, null),
+    (10014, 14, 1, 'Kickoff', 'Kickoff at ten.', 0, '2024-01-09', '2024-01-09', null, null, null, null, null, null),
+    (40002, 2, 4, 'agenda', 'The agenda', 0, '2024-01-09', '2024-01-09', 1, null, 20, 1, null, null),
     (10013, 13, 1, 'Homepage', 'The project site', 0, '2024-01-07', '2024-01-07', null, null, null, null, 'http://localhost/projects', null);
 
 -- Link types: 1 containment, 8 version, 11 owner, 12 modified by, 14 preferred version (from 7 on
@@ -77,6 +79,8 @@ insert into Link_table values
     (10001, 20001, 1, 1, 2, 0), (10001, 10008, 1, 8, 1, 0), (10008, 10009, 1, 9, 1, 0), (10001, 10002, 1, 2, 1, 0), (10001, 10013, 1, 13, 1, 0), (20001, 20002, 1, 2, 2, 0),
     -- A discussion: the topic's reply is linked by type 3, its attachment by type 30.
     (10001, 10011, 1, 11, 1, 0), (10011, 10012, 1, 12, 1, 0), (10012, 20012, 3, 12, 2, 0), (10012, 30002, 30, 2, 3, 0),
+    -- A mail message with its attachment.
+    (10001, 10014, 1, 14, 1, 0), (10014, 40002, 30, 2, 4, 0),
     -- Requirements stands in Projects too; Projects, created first, is its first location.
     (10001, 20002, 1, 2, 2, 0),
     (10002, 10005, 8, 5, 1, 0), (10002, 20005, 8, 5, 2, 0), (20002, 30005, 8, 5, 3, 0),
@@ -98,6 +102,7 @@ insert into DSProp_table values
     (10009, 9, 1, 'num_repeat', null, 3, null, null, null), (10009, 9, 1, 'repeat', null, null, null, null, 'weekly');
 
 insert into CE_table values
+    (40002, 'agenda.txt', 20, 'agenda.txt'),
     (30002, 'map.txt', 30, 'map.txt'),
     (10005, 'plan.txt', 20, 'plan-v1.txt'), (20005, 'plan.txt', 22, 'plan-v2.txt'), (30005, 'requirements.txt', 21, 'requirements-v1.txt');
 

@@ -860,7 +860,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                 {
                                     item = CreateEvent(handleId, handle, parent);
                                 }
-                                else if (itemClass == (int)DocushareDefaultClasses.Event && _customOptions.ExportCalendars)
+                                else if (itemClass == (int)DocushareDefaultClasses.MailMessage && _customOptions.ExportMailMessages)
                                 {
                                     item = CreateMailMessage(handleId, handle, parent);
                                 }
