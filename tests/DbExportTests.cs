@@ -61,6 +61,7 @@ namespace Talnelio.Tests
             Assert.Equal(new[] { "1", "2" }, versions.Select(v => v.Version));
             Assert.Equal("Engineering", versions[1].GetPropertyValue("department"));
             Assert.Contains(items, i => i.Name == "Homepage");
+            Assert.Contains(items, i => i.Href == "MailMessage-1" && i is Document);
 
             var output = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(output);
