@@ -47,7 +47,7 @@ namespace Talnelio.Tests
             var projects = exporter.GetSubFolders(server).Single();
             Assert.Equal("Projects", projects.Name);
             var subFolders = exporter.GetSubFolders(projects);
-            Assert.Equal(new[] { "Questions", "Specs", "Team calendar" }, subFolders.Select(f => f.Name).OrderBy(n => n));
+            Assert.Equal(new[] { "Questions", "Specs", "Team calendar", "Team space" }, subFolders.Select(f => f.Name).OrderBy(n => n));
             var topic = exporter.GetFolderItems(subFolders.Single(f => f.Name == "Questions"), null, false, -1);
             Assert.Equal(new[] { "Where is the kickoff_", "Re_ Where is the kickoff_" }, topic.Select(i => i.Name));
             Assert.Equal("map", topic[0].Attachments.Single().Title);

@@ -70,6 +70,11 @@ insert into DSObject_table (handle_id, handle_class, handle_index, Object_Title,
     (30002, 2, 3, 'map', 'Where room 3 is', 0, '2024-01-10', '2024-01-10', 1, null, 30, 1, null, null),
     (10014, 14, 1, 'Kickoff', 'Kickoff at ten.', 0, '2024-01-09', '2024-01-09', null, null, null, null, null, null),
     (40002, 2, 4, 'agenda', 'The agenda', 0, '2024-01-09', '2024-01-09', 1, null, 20, 1, null, null),
+    (10015, 15, 1, 'Team space', 'Shared work', 0, '2024-01-11', '2024-01-11', null, null, null, null, null, null),
+    (10018, 18, 1, 'Handbook', 'How we work', 0, '2024-01-11', '2024-01-11', null, null, null, null, null, null),
+    (10019, 19, 1, 'Onboarding', '<p>First steps</p>', 0, '2024-01-11', '2024-01-12', null, null, null, null, null, null),
+    (10016, 16, 1, 'News', 'What happened', 0, '2024-01-12', '2024-01-12', null, null, null, null, null, null),
+    (10017, 17, 1, 'We started', 'The project is under way.', 0, '2024-01-12', '2024-01-12', null, null, null, null, null, null),
     (10013, 13, 1, 'Homepage', 'The project site', 0, '2024-01-07', '2024-01-07', null, null, null, null, 'http://localhost/projects', null);
 
 -- Link types: 1 containment, 8 version, 11 owner, 12 modified by, 14 preferred version (from 7 on
@@ -81,6 +86,9 @@ insert into Link_table values
     (10001, 10011, 1, 11, 1, 0), (10011, 10012, 1, 12, 1, 0), (10012, 20012, 3, 12, 2, 0), (10012, 30002, 30, 2, 3, 0),
     -- A mail message with its attachment.
     (10001, 10014, 1, 14, 1, 0), (10014, 40002, 30, 2, 4, 0),
+    -- A workspace holding a wiki with a page and a weblog with an entry.
+    (10001, 10015, 1, 15, 1, 0), (10015, 10018, 1, 18, 1, 0), (10018, 10019, 1, 19, 1, 0),
+    (10015, 10016, 1, 16, 1, 0), (10016, 10017, 1, 17, 1, 0),
     -- Requirements stands in Projects too; Projects, created first, is its first location.
     (10001, 20002, 1, 2, 2, 0),
     (10002, 10005, 8, 5, 1, 0), (10002, 20005, 8, 5, 2, 0), (20002, 30005, 8, 5, 3, 0),
