@@ -43,6 +43,7 @@ namespace Talnelio.Tests
             var versions = items.OfType<Document>().Where(d => d.Name == "Plan.txt").OrderBy(d => d.Version).ToList();
             Assert.Equal(new[] { "1", "2" }, versions.Select(v => v.Version));
             Assert.Equal("Engineering", versions[1].GetPropertyValue("department"));
+            Assert.Contains("Ship it.", versions.Select(v => v.GetPropertyValue("Comments")?.ToString()).Single(c => c != null));
             Assert.Contains(items, i => i.Name == "Homepage");
 
             var output = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());

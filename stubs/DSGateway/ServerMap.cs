@@ -59,6 +59,8 @@ namespace DSServerMap
             }
             LastError = _repository.Logon(UserName, Password, Domain, out _user);
             ErrorDescription = LastError == 0 ? null : "Unauthorized";
+            if (LastError == 0)
+                WebPages.Serve(_repository);
             return LastError == 0 ? 0 : SampleRepository.StatusLogonFailed;
         }
 
