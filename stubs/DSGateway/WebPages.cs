@@ -26,7 +26,8 @@ namespace DSGATEWAYLib
                     return;
                 _listener = new HttpListener();
                 _listener.Prefixes.Add(repository.Address);
-                _listener.Start();
+                try { _listener.Start(); }
+                catch (HttpListenerException) { return; } // the address is taken: no pages, as with a server whose pages are down
             }
             new Thread(() =>
             {
