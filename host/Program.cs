@@ -88,6 +88,7 @@ namespace Talnelio.Host
         private readonly string _output;
         private readonly StreamWriter _tree;
         private readonly List<Folder> _folders = new List<Folder>();
+        private ISecurityExporter _security;
         private int _items, _downloaded;
 
         public Export(IEcmXmlStoreExporter exporter, string output)
@@ -114,6 +115,7 @@ namespace Talnelio.Host
             }
             Console.WriteLine("connected to {0} {1}", _exporter.Name, _exporter.Version);
 
+            _security = options.ExportSecurity ? _exporter as ISecurityExporter : null;
             var roots = _exporter.GetRootFolders();
             var walker = new Thread(() => { foreach (var root in roots) Walk(root, 0); });
             walker.Start();
@@ -129,11 +131,10 @@ namespace Talnelio.Host
             _tree.Close();
             Console.WriteLine("folders: {0}, items: {1}, downloaded: {2}", _folders.Count, _items, _downloaded);
 
-            var security = _exporter as ISecurityExporter;
-            if (security != null && options.ExportSecurity)
+            if (_security != null)
             {
-                security.ExportGlobalAcl(Path.Combine(_output, "security.xml"));
-                Console.WriteLine("security entities: {0}, roles: {1}", security.GetAllSecurityEntities().Count(), security.GetAllRoles().Count());
+                _security.ExportGlobalAcl(Path.Combine(_output, "security.xml"));
+                Console.WriteLine("security entities: {0}, roles: {1}", _security.GetAllSecurityEntities().Count(), _security.GetAllRoles().Count());
             }
 
             var resolver = _exporter as IFolderByIdResolver;
@@ -163,8 +164,7 @@ namespace Talnelio.Host
                 return;
             _folders.Add(folder);
             folder.Exported = true;
-            var security = ((CustomOptions)_exporter.CustomOptions).ExportSecurity ? _exporter as ISecurityExporter : null;
-            _tree.WriteLine("{0}[{1}] {2}{3}", new string(' ', depth * 2), folder.Id, folder.Name, Acl(security?.GetFolderACL(folder)));
+            _tree.WriteLine("{0}[{1}] {2}{3}", new string(' ', depth * 2), folder.Id, folder.Name, Acl(_security?.GetFolderACL(folder)));
             var content = Path.Combine(_output, "content", FolderPath(folder));
             Directory.CreateDirectory(content);
             foreach (var item in _exporter.GetFolderItems(folder, null, false, -1) ?? new Item[0])
@@ -172,7 +172,7 @@ namespace Talnelio.Host
                 _items++;
                 _tree.WriteLine("{0}  - [{1}] {2} ({3}){4}", new string(' ', depth * 2), item.Id, item.Name,
                     string.Join("; ", item.PropertyValues.Where(p => p.Value != null).Select(p => p.Key.Title + "=" + p.Value)),
-                    Acl(security?.GetItemACL(item)));
+                    Acl(_security?.GetItemACL(item)));
                 string error;
                 var document = item as Document;
                 string file = FileUtil.GetValidFileSystemName((!string.IsNullOrEmpty(document?.Version) ? "v" + document.Version + "_" : "") + item.Name);

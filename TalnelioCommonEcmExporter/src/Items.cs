@@ -80,9 +80,7 @@ namespace Talnelio.Common.EcmExporter
             property != null && _values.TryGetValue(property, out var value) ? value : null;
 
         /// <summary>Finds the value by property id or title, ignoring case.</summary>
-        public object GetPropertyValue(string idOrTitle) =>
-            _values.FirstOrDefault(v => string.Equals(v.Key.Id, idOrTitle, StringComparison.OrdinalIgnoreCase)
-                                        || string.Equals(v.Key.Title, idOrTitle, StringComparison.OrdinalIgnoreCase)).Value;
+        public object GetPropertyValue(string idOrTitle) => GetPropertyValuePair(idOrTitle)?.Value;
 
         public override string ToString() => Path;
     }

@@ -65,11 +65,12 @@ namespace Talnelio.Common
 
     public static class FileUtil
     {
+        private static readonly char[] InvalidChars = Path.GetInvalidFileNameChars().Concat(new[] { '\\', '/', ':', '*', '?', '"', '<', '>', '|' }).ToArray();
+
         /// <summary>Replaces the characters a file name may not hold with underscores.</summary>
         public static string GetValidFileSystemName(string name)
         {
-            var invalid = Path.GetInvalidFileNameChars().Concat(new[] { '\\', '/', ':', '*', '?', '"', '<', '>', '|' }).ToArray();
-            return new string((name ?? string.Empty).Select(c => invalid.Contains(c) ? '_' : c).ToArray()).Trim();
+            return new string((name ?? string.Empty).Select(c => InvalidChars.Contains(c) ? '_' : c).ToArray()).Trim();
         }
     }
 

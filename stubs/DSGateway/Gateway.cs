@@ -183,6 +183,9 @@ namespace DSGATEWAYLib
     {
         private int _status;
 
+        /// <summary>Set by the server that opened the gateway; a gateway made on its own finds it by address.</summary>
+        internal SampleRepository Repository { get; set; }
+
         public GatewaySettings GatewaySettings { get; } = new GatewaySettings();
         public DSAccessData DSAccessData { get; } = new DSAccessData();
         public ServerResponse ServerResponse { get; private set; }
@@ -191,7 +194,7 @@ namespace DSGATEWAYLib
         public int Submit(ClientRequest request)
         {
             var response = new ServerResponseClass();
-            var repository = SampleRepository.At(DSAccessData.DocuShareAddress);
+            var repository = Repository ?? SampleRepository.At(DSAccessData.DocuShareAddress);
             if (repository == null)
                 return _status = SampleRepository.StatusServerNotFound;
             _status = repository.Answer(request.Method, request.RequestURI, request.ContentData.Text, response.ContentData, DSAccessData.AuthToken);

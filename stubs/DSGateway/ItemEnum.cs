@@ -136,7 +136,7 @@ namespace DSITEMENUMLib
         }
 
         public string Handle => Attr("handle") ?? "Server";
-        public int HandleNum => int.Parse(Handle.Substring(Handle.LastIndexOf('-') + 1).Split('/')[0], System.Globalization.CultureInfo.InvariantCulture) ;
+        public int HandleNum => Number(Handle);
         public string Name { get => _name ?? Filename ?? Title; set => _name = value; }
         public string Title => Loaded("title");
         public string Type => SampleRepository.TypeName(_element);
@@ -175,7 +175,7 @@ namespace DSITEMENUMLib
         public int DSGatewayMode { get; set; }
         public int ExcludedProps { get; set; }
         public int ExcludedCoreProps { get; set; }
-        public IItemObj ParentItemObject => _element.Parent == null ? null : new ItemObj(_repository, _element.Parent) { _attached = true, _loaded = true };
+        public IItemObj ParentItemObject => _element.Parent == null ? null : Related(_element.Parent, true);
 
         /// <summary>Versions carry their properties as XML, as the server hands them out.</summary>
         public IXMLDOMDocument XMLDOM => _element.Name != "version" ? null : new XMLDOMDocument(
@@ -184,6 +184,9 @@ namespace DSITEMENUMLib
 
         private string Content => _element.Name == "version" ? _element.Value
             : _element.Elements("version").OrderBy(v => (int)v.Attribute("num")).Select(v => v.Value).LastOrDefault();
+
+        /// <summary>An object reached from this one, attached to the same gateway.</summary>
+        private IItemObj Related(XElement element, bool loaded) => new ItemObj(_repository, element) { _attached = true, _loaded = loaded };
 
         private static int Number(string handle) => string.IsNullOrEmpty(handle) ? 0 : int.Parse(handle.Substring(handle.LastIndexOf('-') + 1));
 
@@ -214,7 +217,7 @@ namespace DSITEMENUMLib
             if (!_attached)
                 return SampleRepository.StatusNotLoggedOn;
             _children = _element.Elements().Where(e => SampleRepository.IsObject(e) && e.Name != "user" && e.Name != "group")
-                .Select(e => (IItemObj)new ItemObj(_repository, e) { _attached = true }).ToList();
+                .Select(e => Related(e, false)).ToList();
             return 0;
         }
 
@@ -222,10 +225,10 @@ namespace DSITEMENUMLib
         public IEnumObj EnumObjects(uint filter)
         {
             if (filter == 16)
-                return new EnumObj(_element.Elements("version").Select(e => (IItemObj)new ItemObj(_repository, e) { _attached = true, _loaded = true }).ToList());
+                return new EnumObj(_element.Elements("version").Select(e => Related(e, true)).ToList());
             if (filter == (uint)BaseTypeNumType.GROUP_TYPE)
                 return new EnumObj(_element.Elements("member").Select(m => _repository.Find((string)m.Attribute("handle")))
-                    .Where(e => e != null).Select(e => (IItemObj)new ItemObj(_repository, e) { _attached = true, _loaded = true }).ToList());
+                    .Where(e => e != null).Select(e => Related(e, true)).ToList());
             if (_children == null)
                 DSLoadChildren();
             return new EnumObj(_children ?? new List<IItemObj>());
@@ -236,9 +239,10 @@ namespace DSITEMENUMLib
         {
             if (!_attached)
                 return SampleRepository.StatusNotLoggedOn;
-            if (Content == null || _name == null)
+            string content = Content;
+            if (content == null || _name == null)
                 return (int)DSERRORCODE.NOT_SUPPORTED_ON_OBJTYPE;
-            File.WriteAllText(_name, Content);
+            File.WriteAllText(_name, content);
             return 0;
         }
 

@@ -77,13 +77,13 @@ namespace DSGATEWAYLib
             TypeNames.TryGetValue(element.Name.LocalName, out var name) ? name : char.ToUpper(element.Name.LocalName[0]) + element.Name.LocalName.Substring(1);
 
         /// <summary>The object with the handle; "Server" is the repository itself.</summary>
-        public XElement Find(string handle, bool withVersion = true)
+        public XElement Find(string handle)
         {
             if (handle == "Server")
                 return _root;
             var parts = handle.Split('/');
             var element = _root.Descendants().Where(IsObject).FirstOrDefault(e => (string)e.Attribute("handle") == parts[0]);
-            if (element != null && parts.Length > 1 && withVersion)
+            if (element != null && parts.Length > 1)
                 element = element.Elements("version").FirstOrDefault(v => (string)v.Attribute("num") == parts[1]);
             return element;
         }

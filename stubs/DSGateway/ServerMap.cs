@@ -71,7 +71,7 @@ namespace DSServerMap
 
         public object Open()
         {
-            var gateway = new GatewayHandlerClass();
+            var gateway = new GatewayHandlerClass { Repository = _repository };
             gateway.DSAccessData.DocuShareAddress = DocuShareAddress;
             gateway.DSAccessData.AuthToken = _user == null ? null : "DSSESSION=" + _user;
             return gateway;
