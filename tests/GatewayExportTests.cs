@@ -77,6 +77,24 @@ namespace Talnelio.Tests
             exporter.Close();
         }
 
+        [Fact]
+        public void WithoutVersionsEachDocumentIsExportedOnceWithItsContent()
+        {
+            var exporter = Exporter("ExportVersions=false");
+            Assert.True(exporter.Connect("", "", "", true));
+            var projects = exporter.GetSubFolders(exporter.GetRootFolders().Single()).Single();
+            var specs = exporter.GetSubFolders(projects).Single(f => f.Name == "Specs");
+            var plan = exporter.GetFolderItems(projects, null, false, -1).OfType<Document>().Single(d => d.Href.StartsWith("Document-"));
+            var requirements = exporter.GetFolderItems(specs, null, false, -1).OfType<Document>().Single();
+            Assert.Equal(new[] { "Plan.txt", "Requirements.txt" }, new[] { plan.Name, requirements.Name });
+
+            var output = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(output);
+            string error;
+            Assert.True(exporter.DownloadItem(projects, plan, output, plan.Name, out error));
+            Assert.Equal("Plan, second version.\n", File.ReadAllText(Path.Combine(output, plan.Name)));
+        }
+
         [Theory]
         [InlineData("Password=wrong", "Login failed. Please check the username and password. Verify that proper domain is selected.")]
         [InlineData("ServerAddress=http://nowhere.invalid/docushare/", "Login failed. Please check the Server Address.")]

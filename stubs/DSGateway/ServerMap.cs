@@ -82,7 +82,10 @@ namespace DSServerMap
             var element = _repository?.Find(handle);
             if (element == null)
                 throw new ArgumentException("No object " + handle, nameof(handle));
-            return new ItemObj(_repository, element);
+            // An object made by a logged-on server loads its properties through that server's gateway.
+            var item = new ItemObj(_repository, element);
+            item.AttachGateway((IGatewayHandler)Open(), false);
+            return item;
         }
     }
 
