@@ -44,8 +44,11 @@ namespace Talnelio.Tests
         {
             var exporter = Connected("DocushareVersion=" + version);
             var server = exporter.GetRootFolders().Single();
-            var projects = exporter.GetSubFolders(server).Single();
-            Assert.Equal("Projects", projects.Name);
+            var roots = exporter.GetSubFolders(server);
+            Assert.Equal(new[] { "Bob's notes", "Projects" }, roots.Select(f => f.Name).OrderBy(n => n));
+            var projects = roots.Single(f => f.Name == "Projects");
+            var personal = roots.Single(f => f.Name == "Bob's notes");
+            var notes = exporter.GetFolderItems(personal, null, false, -1).OfType<Document>().Single();
             var subFolders = exporter.GetSubFolders(projects);
             Assert.Equal(new[] { "Questions", "Specs", "Team calendar", "Team space" }, subFolders.Select(f => f.Name).OrderBy(n => n));
             var topic = exporter.GetFolderItems(subFolders.Single(f => f.Name == "Questions"), null, false, -1);
@@ -68,6 +71,8 @@ namespace Talnelio.Tests
             string error;
             Assert.True(exporter.DownloadItem(projects, versions[0], output, "plan.txt", out error));
             Assert.Equal("Plan, first draft.\n\n", File.ReadAllText(Path.Combine(output, "plan.txt")));
+            Assert.True(exporter.DownloadItem(personal, notes, output, "notes.txt", out error));
+            Assert.Equal("Ask about the map.\n", File.ReadAllText(Path.Combine(output, "notes.txt")));
         }
 
         [Theory]
@@ -77,7 +82,7 @@ namespace Talnelio.Tests
         public void ItemInASecondLocationFollowsTheDuplicateOption(string option, string expected)
         {
             var exporter = Connected("DuplicateItemsInLocations=" + option);
-            var projects = exporter.GetSubFolders(exporter.GetRootFolders().Single()).Single();
+            var projects = exporter.GetSubFolders(exporter.GetRootFolders().Single()).Single(f => f.Name == "Projects");
             Assert.Contains(exporter.GetFolderItems(projects, null, false, -1), i => i.Name == "requirements.txt");
             var specs = exporter.GetSubFolders(projects).Single(f => f.Name == "Specs");
             Assert.Equal(expected, exporter.GetFolderItems(specs, null, false, -1).SingleOrDefault()?.Name);
@@ -87,7 +92,7 @@ namespace Talnelio.Tests
         public void ExportsFolderPermissionsAndTheGlobalAcl()
         {
             var exporter = Connected();
-            var projects = exporter.GetSubFolders(exporter.GetRootFolders().Single()).Single();
+            var projects = exporter.GetSubFolders(exporter.GetRootFolders().Single()).Single(f => f.Name == "Projects");
             var acl = exporter.GetFolderACL(projects);
             Assert.Equal(2, acl.Entries.Count());
 
@@ -114,7 +119,7 @@ namespace Talnelio.Tests
         public void PauseBlocksTheWalkUntilResumeAndStopEndsIt()
         {
             var exporter = Connected();
-            var projects = exporter.GetSubFolders(exporter.GetRootFolders().Single()).Single();
+            var projects = exporter.GetSubFolders(exporter.GetRootFolders().Single()).Single(f => f.Name == "Projects");
             exporter.Pause();
             Item[] items = null;
             var walker = new Thread(() => items = exporter.GetFolderItems(projects, null, false, -1));

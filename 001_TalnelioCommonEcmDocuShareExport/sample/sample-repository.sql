@@ -75,7 +75,10 @@ insert into DSObject_table (handle_id, handle_class, handle_index, Object_Title,
     (10019, 19, 1, 'Onboarding', '<p>First steps</p>', 0, '2024-01-11', '2024-01-12', null, null, null, null, null, null),
     (10016, 16, 1, 'News', 'What happened', 0, '2024-01-12', '2024-01-12', null, null, null, null, null, null),
     (10017, 17, 1, 'We started', 'The project is under way.', 0, '2024-01-12', '2024-01-12', null, null, null, null, null, null),
-    (10013, 13, 1, 'Homepage', 'The project site', 0, '2024-01-07', '2024-01-07', null, null, null, null, 'http://localhost/projects', null);
+    (10013, 13, 1, 'Homepage', 'The project site', 0, '2024-01-07', '2024-01-07', null, null, null, null, 'http://localhost/projects', null),
+    (30001, 1, 3, 'Bob''s notes', 'Personal collection of Bob Brown', 0, '2024-01-13', '2024-01-13', null, null, null, null, null, null),
+    (50002, 2, 5, 'Notes', 'Meeting notes', 0, '2024-01-13', '2024-01-13', 1, null, 19, 1, null, null),
+    (40005, 5, 4, 'Notes', null, 0, '2024-01-13', '2024-01-13', 1, 'First draft', null, null, null, null);
 
 -- Link types: 1 containment, 8 version, 11 owner, 12 modified by, 14 preferred version (from 7 on
 -- a version's content key), 16 preferred rendition (before 7 the content key is its destination_index).
@@ -96,7 +99,11 @@ insert into Link_table values
     (10005, 10005, 14, 5, 1, 0), (20005, 20005, 14, 5, 2, 0), (30005, 30005, 14, 5, 3, 0),
     (10005, 10006, 16, 6, 10005, 0), (20005, 20006, 16, 6, 20005, 0), (30005, 30006, 16, 6, 30005, 0),
     (10002, 10003, 11, 3, 1, 0), (10002, 20003, 12, 3, 2, 0), (20002, 10003, 11, 3, 1, 0), (10013, 20003, 11, 3, 2, 0),
-    (10001, 10003, 11, 3, 1, 0), (20001, 10003, 11, 3, 1, 0);
+    (10001, 10003, 11, 3, 1, 0), (20001, 10003, 11, 3, 1, 0),
+    -- Bob Brown's personal collection (link type 21) holding a document.
+    (20003, 30001, 21, 1, 3, 0), (30001, 50002, 1, 2, 5, 0),
+    (50002, 40005, 8, 5, 4, 0), (50002, 40005, 14, 5, 4, 0), (40005, 40005, 14, 5, 4, 0), (40005, 40006, 16, 6, 40005, 0),
+    (30001, 20003, 11, 3, 2, 0), (50002, 20003, 11, 3, 2, 0);
 
 insert into DSProp_table values
     (10003, 3, 1, 'email', null, null, null, null, 'alice@example.org'),
@@ -112,6 +119,7 @@ insert into DSProp_table values
 insert into CE_table values
     (40002, 'agenda.txt', 20, 'agenda.txt'),
     (30002, 'map.txt', 30, 'map.txt'),
-    (10005, 'plan.txt', 20, 'plan-v1.txt'), (20005, 'plan.txt', 22, 'plan-v2.txt'), (30005, 'requirements.txt', 21, 'requirements-v1.txt');
+    (10005, 'plan.txt', 20, 'plan-v1.txt'), (20005, 'plan.txt', 22, 'plan-v2.txt'), (30005, 'requirements.txt', 21, 'requirements-v1.txt'),
+    (40005, 'notes.txt', 19, 'notes-v1.txt');
 
 insert into ACL_table values (10001, 4, 1, 1, 1, 1), (10001, 3, 2, 1, 0, 0), (10002, 3, 2, 1, 0, 0);
