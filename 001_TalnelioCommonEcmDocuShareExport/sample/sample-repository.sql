@@ -11,7 +11,7 @@ create table Propdesc_table (className varchar(64), name varchar(64), type int, 
 create table propColumnMap (className varchar(64), propDescName varchar(64), columnName varchar(64));
 create table stringTable (stringKey varchar(128), stringValue varchar(128), stringType varchar(32), locale varchar(8), applicableClass varchar(64));
 create table DSObject_table (handle_id bigint primary key, handle_class int, handle_index int, Object_Title varchar(256),
-    Object_description varchar(1024), Object_isDeleted int default 0, Object_isSystemObj int default 0,
+    Object_description varchar(1024), Object_summary varchar(1024), Object_isDeleted int default 0, Object_isSystemObj int default 0,
     Object_isRootElement int default 0, Object_create_date timestamp, Object_modified_date timestamp,
     Version_version_number int, Version_revision_comments varchar(256), Document_size bigint, Document_highest_version_used int, URL_url varchar(256),
     User_username varchar(64));
@@ -34,7 +34,7 @@ insert into Class_Def_Table values ('Object', 0, 'Object'), ('Collection', 1, 'C
 insert into Propdesc_table values
     ('Object', 'handle_id', 11, 1, 0, 0, null, null), ('Object', 'handle_class', 11, 1, 0, 0, null, null),
     ('Object', 'handle_index', 11, 1, 0, 0, null, null), ('Object', 'title', 1, 1, 1, 0, null, null),
-    ('Object', 'description', 1, 1, 0, 0, null, null), ('Object', 'create_date', 4, 1, 0, 0, null, null),
+    ('Object', 'description', 1, 1, 0, 0, null, null), ('Object', 'summary', 1, 1, 0, 0, null, null), ('Object', 'create_date', 4, 1, 0, 0, null, null),
     ('Object', 'modified_date', 4, 1, 0, 0, null, null), ('Object', 'keywords', 1, 1, 0, 0, null, null),
     ('Version', 'version_number', 11, 1, 0, 0, null, null), ('Version', 'revision_comments', 1, 1, 0, 0, null, null), ('Document', 'size', 11, 1, 0, 0, null, null),
     ('Document', 'highest_version_used', 11, 1, 0, 0, null, null), ('URL', 'url', 1, 1, 0, 0, null, null),
@@ -44,7 +44,7 @@ insert into Propdesc_table values
     ('Event', 'num_repeat', 11, 1, 0, 0, null, null), ('Event', 'repeat', 1, 1, 0, 0, null, null);
 insert into propColumnMap values
     ('Object', 'handle_id', 'handle_id'), ('Object', 'handle_class', 'handle_class'), ('Object', 'handle_index', 'handle_index'),
-    ('Object', 'title', 'Object_Title'), ('Object', 'description', 'Object_description'),
+    ('Object', 'title', 'Object_Title'), ('Object', 'description', 'Object_description'), ('Object', 'summary', 'Object_summary'),
     ('Object', 'create_date', 'Object_create_date'), ('Object', 'modified_date', 'Object_modified_date'),
     ('Version', 'version_number', 'Version_version_number'), ('Version', 'revision_comments', 'Version_revision_comments'), ('Document', 'size', 'Document_size'),
     ('Document', 'highest_version_used', 'Document_highest_version_used'), ('URL', 'url', 'URL_url');
@@ -79,6 +79,11 @@ insert into DSObject_table (handle_id, handle_class, handle_index, Object_Title,
     (30001, 1, 3, 'Bob''s notes', 'Personal collection of Bob Brown', 0, '2024-01-13', '2024-01-13', null, null, null, null, null, null),
     (50002, 2, 5, 'Notes', 'Meeting notes', 0, '2024-01-13', '2024-01-13', 1, null, 19, 1, null, null),
     (40005, 5, 4, 'Notes', null, 0, '2024-01-13', '2024-01-13', 1, 'First draft', null, null, null, null);
+-- Comments: a weblog annotating Plan, and weblog entries with a summary.
+insert into DSObject_table (handle_id, handle_class, handle_index, Object_Title, Object_description, Object_summary, Object_create_date, Object_modified_date) values
+    (20016, 16, 2, 'Comments on Plan', null, null, '2024-02-04', '2024-02-04'),
+    (20017, 17, 2, 'Looks good', 'Ship it.', 'Reviewed', '2024-02-04', '2024-02-04'),
+    (30017, 17, 3, 'Congratulations', 'Good luck to the team.', 'Well done', '2024-01-13', '2024-01-13');
 
 -- Link types: 1 containment, 8 version, 11 owner, 12 modified by, 14 preferred version (from 7 on
 -- a version's content key), 16 preferred rendition (before 7 the content key is its destination_index).
@@ -103,7 +108,11 @@ insert into Link_table values
     -- Bob Brown's personal collection (link type 21) holding a document.
     (20003, 30001, 21, 1, 3, 0), (30001, 50002, 1, 2, 5, 0),
     (50002, 40005, 8, 5, 4, 0), (50002, 40005, 14, 5, 4, 0), (40005, 40005, 14, 5, 4, 0), (40005, 40006, 16, 6, 40005, 0),
-    (30001, 20003, 11, 3, 2, 0), (50002, 20003, 11, 3, 2, 0);
+    (30001, 20003, 11, 3, 2, 0), (50002, 20003, 11, 3, 2, 0),
+    -- Comments: Plan's annotation (link type 27) is a weblog whose entries (26) are its comments;
+    -- a weblog entry's comments are its annotations.
+    (10002, 20016, 27, 16, 2, 0), (20016, 20017, 26, 17, 2, 0), (10017, 30017, 27, 17, 3, 0),
+    (20016, 20003, 11, 3, 2, 0), (20017, 20003, 11, 3, 2, 0), (30017, 20003, 11, 3, 2, 0);
 
 insert into DSProp_table values
     (10003, 3, 1, 'email', null, null, null, null, 'alice@example.org'),

@@ -799,7 +799,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                             properties.Add(DocushareGlobalPropeties.version_handle_num.ToString(), itemHandleId);
                             if (_customOptions.ExportDocumentComments)
                             {
-                                properties.Add(DocuShareProperties.CommentsProperty.ToString(), GetDocumentComments(itemHandle, itemHandleId).ToString());
+                                properties.Add(DocushareGlobalPropeties.comments.ToString(), GetDocumentComments(itemHandle, itemHandleId).ToString());
                             }
                             // Without a version suffix GetDocRepo resolves the preferred version's
                             // content, falling back to the content row keyed by the document

@@ -85,6 +85,7 @@ namespace DSServerMap
             // An object made by a logged-on server loads its properties through that server's gateway.
             var item = new ItemObj(_repository, element);
             item.AttachGateway((IGatewayHandler)Open(), false);
+            item.DSLoadProps();
             return item;
         }
     }
