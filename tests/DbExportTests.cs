@@ -76,6 +76,23 @@ namespace Talnelio.Tests
         }
 
         [Theory]
+        [InlineData("7.5")]
+        [InlineData("6.5")]
+        public void ExportsDocumentAndWeblogEntryComments(string version)
+        {
+            var exporter = Connected("DocushareVersion=" + version);
+            var projects = exporter.GetSubFolders(exporter.GetRootFolders().Single()).Single(f => f.Name == "Projects");
+            var plan = exporter.GetFolderItems(projects, null, false, -1).First(i => i.Name == "plan.txt");
+            Assert.Equal("<H3>Looks good</H3>Reviewed</br>Ship it.</br>Posted By: Bob Brown Date: 02/04/2024 00:00:00</br><hr>", plan.GetPropertyValue("Comments"));
+
+            var space = exporter.GetSubFolders(exporter.GetSubFolders(projects).Single(f => f.Name == "Team space"));
+            exporter.GetFolderItems(space.Single(f => f.Name == "News"), null, false, -1);
+            var comment = exporter.GetFolderItems(space.Single(f => f.Name == "News Comments"), null, false, -1).Single();
+            Assert.Equal("Congratulations", comment.Name);
+            Assert.Equal("Good luck to the team.", comment.GetPropertyValue("Body"));
+        }
+
+        [Theory]
         [InlineData("Duplicate", "requirements.txt")]
         [InlineData("OnlyOriginal", null)]
         [InlineData("DuplicateAsLink", "Requirements.aspx")]

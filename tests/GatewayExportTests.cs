@@ -78,6 +78,24 @@ namespace Talnelio.Tests
         }
 
         [Fact]
+        public void WeblogCommentsAndRoutingAreReadFromTheServersPages()
+        {
+            var exporter = Exporter("ExportRoutingInformation=true", "ExportWeblogComments=true");
+            Assert.True(exporter.Connect("", "", "", true));
+            var projects = exporter.GetSubFolders(exporter.GetRootFolders().Single()).Single();
+            var subFolders = exporter.GetSubFolders(projects);
+            var space = exporter.GetSubFolders(subFolders.Single(f => f.Name == "Team space"));
+            exporter.GetFolderItems(space.Single(f => f.Name == "News"), null, false, -1);
+            var comment = exporter.GetFolderItems(space.Single(f => f.Name == "News Comments"), null, false, -1).Single();
+            Assert.Equal("Congratulations", comment.Name);
+            Assert.Equal("Good luck to the team.", comment.GetPropertyValue("Body"));
+            Assert.Equal("Bob Brown", comment.GetPropertyValue("Owner"));
+
+            var requirements = exporter.GetFolderItems(subFolders.Single(f => f.Name == "Specs"), null, false, -1).Single();
+            Assert.Contains("<tr><td >Bob Brown</td><td >Approved</td><td >2024-01-07</td></tr>", requirements.GetPropertyValue("Routing Information").ToString());
+        }
+
+        [Fact]
         public void WithoutVersionsEachDocumentIsExportedOnceWithItsContent()
         {
             var exporter = Exporter("ExportVersions=false");
