@@ -19,5 +19,14 @@ namespace Talnelio.Tests
             Assert.Equal(3, back.MaxNosOfVersions);
             Assert.Equal(options.ExportVersions, back.ExportVersions);
         }
+
+        [Fact]
+        public void UtcComesBackFromThePanelAsAZone()
+        {
+            var options = Program.ReadOptions(Path.Combine(DbExportTests.Root, "host", "gateway-options.xml"));
+            var panel = (WizardPanelCustomOptions)new EcmDocuShareExporter().GetCustomOptionsPanels(options)[0];
+            panel.SetExportParams(options);
+            Assert.Equal("UTC", ((CustomOptions)panel.GetExportParams()).TimeZoneInfoId);
+        }
     }
 }

@@ -492,18 +492,22 @@ namespace Talnelio.Common.EcmDocuShareExporter
 		/// <summary>
 		/// Selects the first combo item whose text starts with the zone's display name, matched
 		/// case-insensitively as ComboBox.FindString does, while "UTC" is matched through a fixed
-		/// display text instead. A failed match gives -1, which clears the selection. An id unknown
+		/// display text where the list has it. A zone the list lacks is added first. An id unknown
 		/// to the system makes FindSystemTimeZoneById throw, and that reaches the caller.
 		/// </summary>
 		private void SetTimeZoneInfo(string timeZoneInfoId)
 		{
-			if (timeZoneInfoId == "UTC")
+			// Where no zone is displayed under that name (Mono's names are short), UTC is found by its id below.
+			if (timeZoneInfoId == "UTC" && _comboBoxTimeZones.FindString("(UTC) Coordinated Universal Time") >= 0)
 			{
 				_comboBoxTimeZones.SelectedIndex = _comboBoxTimeZones.FindString("(UTC) Coordinated Universal Time");
 				return;
 			}
 
 			var timeZoneInfo = TimeZoneInfo.FindSystemTimeZoneById(timeZoneInfoId);
+			// A system zone that the list leaves out (Mono lists no UTC) is added so that it can be selected.
+			if (_comboBoxTimeZones.FindString(timeZoneInfo.DisplayName) < 0)
+				_comboBoxTimeZones.Items.Add(timeZoneInfo);
 			_comboBoxTimeZones.SelectedIndex = _comboBoxTimeZones.FindString(timeZoneInfo.DisplayName);
 		}
 
