@@ -5,7 +5,8 @@
  * reports, to an output folder. "wizard" shows the options panel in a Form instead.
  *
  *   Host.exe db|gateway <options.xml> <output folder> [Option=value ...]
- *   Host.exe wizard db|gateway <options.xml> [seconds before the form closes itself [Option=value ...]]
+ *   Host.exe wizard db|gateway <options.xml>|- [seconds before the form closes itself [Option=value ...]]
+ * "-" shows the options the panel saved when it was last valid.
  * An Option=value argument overrides that attribute of the options file.
  */
 using System;
@@ -28,8 +29,12 @@ namespace Talnelio.Host
         [STAThread]
         public static int Main(string[] args)
         {
+            DSServerMap.ClientInstallation.Register();
             if (args.Length >= 3 && args[0] == "wizard")
-                return ShowWizard(CreateExporter(args[1]), ReadOptions(args[2], args.Skip(4).ToArray()), args.Length > 3 ? int.Parse(args[3]) : 0);
+            {
+                Talnelio.Common.EcmExporter.MessageBoxes.MessageBoxManager.Instance.Silent = true;
+                return ShowWizard(CreateExporter(args[1]), args[2] == "-" ? null : ReadOptions(args[2], args.Skip(4).ToArray()), args.Length > 3 ? int.Parse(args[3]) : 0);
+            }
             if (args.Length < 3)
             {
                 Console.Error.WriteLine("usage: Host.exe db|gateway <options.xml> <output folder> [Option=value ...] | wizard db|gateway <options.xml> [seconds]");
@@ -60,7 +65,9 @@ namespace Talnelio.Host
         private static int ShowWizard(IEcmXmlStoreExporter exporter, CustomOptions options, int seconds)
         {
             var panel = exporter.GetCustomOptionsPanels(options)[0];
-            panel.SetExportParams(options);
+            // Without an options file the panel shows the options it saved last.
+            if (options != null)
+                panel.SetExportParams(options);
             panel.Start();
             using (var form = new Form { Text = exporter.Name + " options", Width = 900, Height = 700 })
             {
@@ -75,7 +82,7 @@ namespace Talnelio.Host
                 Application.Run(form);
             }
             try { Console.WriteLine("valid: " + panel.IsValid()); }
-            catch (Exception e) { Console.WriteLine("validation needs the installed client: " + e.Message); }
+            catch (Exception e) { Console.WriteLine("validation failed: " + e.Message); }
             Console.WriteLine(Utils.SerializeToXml(panel.GetExportParams()));
             return 0;
         }

@@ -12,3 +12,5 @@ mono $host db host/db-options.xml out/db-6.5 DocushareVersion=6.5
 mono $host gateway host/gateway-options.xml out/gateway
 xvfb-run -a mono $host wizard db host/db-options.xml 2
 xvfb-run -a mono $host wizard gateway host/gateway-options.xml 2
+xvfb-run -a mono $host wizard gateway - 2
+xvfb-run -a mono $host wizard gateway host/gateway-options.xml 2 UseProxy=true ProxyAddress=

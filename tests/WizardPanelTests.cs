@@ -28,5 +28,22 @@ namespace Talnelio.Tests
             panel.SetExportParams(options);
             Assert.Equal("UTC", ((CustomOptions)panel.GetExportParams()).TimeZoneInfoId);
         }
+
+        [Fact]
+        public void AValidPanelSavesItsOptionsAndANewPanelLoadsThem()
+        {
+            Talnelio.Common.EcmExporter.MessageBoxes.MessageBoxManager.Instance.Silent = true;
+            DSServerMap.ClientInstallation.Register();
+            var exporter = new EcmDocuShareExporter();
+            var options = Program.ReadOptions(Path.Combine(DbExportTests.Root, "host", "gateway-options.xml"), "UserName=bob", "MaxNosOfVersions=2");
+            var panel = exporter.GetCustomOptionsPanels(options)[0];
+            panel.SetExportParams(options);
+            Assert.True(panel.IsValid());
+
+            var loaded = (CustomOptions)exporter.GetCustomOptionsPanels(null)[0].GetExportParams();
+            Assert.Equal("bob", loaded.UserName);
+            Assert.Equal("secret", loaded.Password);
+            Assert.Equal(2, loaded.MaxNosOfVersions);
+        }
     }
 }

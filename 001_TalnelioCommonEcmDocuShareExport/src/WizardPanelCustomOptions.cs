@@ -62,6 +62,12 @@ namespace Talnelio.Common.EcmDocuShareExporter
 		public WizardPanelCustomOptions(bool isApiBasedExporter) : this(null)
 		{
 			IsApiBasedExporter = isApiBasedExporter;
+			// The saved options were applied before the flag was set, so the domain lookup that
+			// applying them starts for the API-based exporter starts here.
+			if (IsApiBasedExporter && !string.IsNullOrEmpty(txtServerAddress.Text))
+			{
+				StartShowDomainThread();
+			}
 		}
 		public WizardPanelCustomOptions(CustomOptions options)
 		{

@@ -194,14 +194,17 @@ namespace Talnelio.Common.EcmExporter.MessageBoxes
     {
         public static readonly MessageBoxManager Instance = new MessageBoxManager();
 
-        /// <summary>Set by a host running without a user: messages are only logged and answered OK.</summary>
+        /// <summary>Set by a host running without a user: messages are logged, printed and answered OK.</summary>
         public bool Silent { get; set; }
 
         public DialogResult Show(IWin32Window owner, string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon)
         {
             Log.WriteLine(LogLevel.Warning, this, "{0}: {1}", caption, text);
             if (Silent)
+            {
+                Console.WriteLine("{0}: {1}", caption, text);
                 return DialogResult.OK;
+            }
             return owner == null ? MessageBox.Show(text, caption, buttons, icon) : MessageBox.Show(owner, text, caption, buttons, icon);
         }
     }
