@@ -29,10 +29,10 @@ namespace Talnelio.Host
         [STAThread]
         public static int Main(string[] args)
         {
-            DSServerMap.ClientInstallation.Register();
             if (args.Length >= 3 && args[0] == "wizard")
             {
                 Talnelio.Common.EcmExporter.MessageBoxes.MessageBoxManager.Instance.Silent = true;
+                DSServerMap.ClientInstallation.Register();
                 return ShowWizard(CreateExporter(args[1]), args[2] == "-" ? null : ReadOptions(args[2], args.Skip(4).ToArray()), args.Length > 3 ? int.Parse(args[3]) : 0);
             }
             if (args.Length < 3)

@@ -80,8 +80,8 @@ namespace DSGATEWAYLib
                     page = new XElement("html", new XElement("body",
                         new XElement("data", new XAttribute("handle", (string)entry.Attribute("handle")), new XElement("ownerfullname", (string)owner?.Attribute("title"))),
                         new XElement("object", new XAttribute("handle", (string)entry.Attribute("handle")),
-                            new[] { "title", "summary", "description_untagged", "create_date", "modified_date" }.Select(name =>
-                                new XElement(name, (string)entry.Attribute(name == "description_untagged" ? "description" : name == "create_date" ? "created" : name == "modified_date" ? "modified" : name)))))).ToString();
+                            new[] { ("title", "title"), ("summary", "summary"), ("description_untagged", "description"), ("create_date", "created"), ("modified_date", "modified") }
+                                .Select(field => new XElement(field.Item1, (string)entry.Attribute(field.Item2)))))).ToString();
             }
             // .../dsweb/ServicesLib/Document-N/Routing links a report page for each routing of the document.
             else if (path.Length >= 4 && path[path.Length - 3] == "ServicesLib" && path[path.Length - 1] == "Routing")
