@@ -23,6 +23,9 @@ namespace Talnelio.Tests
                 ConnectionUtils.CreateDbConnectionString("srv", "db", "", "", "", DbProviders.MicrosoftSqlServer, AuthenticationType.Windows, port: 9999));
             Assert.Equal("Data Source=srv;User Id=u;Password=p;",
                 ConnectionUtils.CreateServerConnectionString("srv", 1, AuthenticationType.SQL, "u", "p"));
+            var parsed = new System.Data.Common.DbConnectionStringBuilder { ConnectionString =
+                ConnectionUtils.CreateDbConnectionString("srv", "db", "", "", "", DbProviders.MicrosoftSqlServer, AuthenticationType.SQL, "u", "p;w=1") };
+            Assert.Equal("p;w=1", parsed["Password"]);
         }
 
         [Fact]

@@ -355,12 +355,11 @@ namespace Talnelio.Common.EcmDocuShareExporter
             // is produced whatever provider is set.
             if (this.DBAuthenticationType == Talnelio.Common.DbHandler.AuthenticationType.SQL)
             {
-                // Field values are joined exactly as they are. With DBServerInstance "srv01",
-                // DBDatabaseName "dsdb", DBUsername "exporter" and DBPassword "pw" the result is
-                // "Data Source=srv01;Initial Catalog=dsdb;Integrated Security=False;User
-                // ID=exporter;Password=pw;". A null field contributes nothing, because
-                // concatenating null yields empty text.
-                connectionString = "Data Source=" + this.DBServerInstance + ";Initial Catalog=" + this.DBDatabaseName + ";Integrated Security=False;User ID=" + this.DBUsername + ";Password=" + this.DBPassword + ";";
+                // The user name and password are escaped, the other fields joined as they are. With
+                // DBServerInstance "srv01", DBDatabaseName "dsdb", DBUsername "exporter" and
+                // DBPassword "pw" the result is "Data Source=srv01;Initial Catalog=dsdb;Integrated
+                // Security=False;User ID=exporter;Password=pw;". A null field contributes nothing.
+                connectionString = "Data Source=" + this.DBServerInstance + ";Initial Catalog=" + this.DBDatabaseName + ";Integrated Security=False;" + Talnelio.Common.DbHandler.ConnectionUtils.EscapedKeyValue("User ID", this.DBUsername) + Talnelio.Common.DbHandler.ConnectionUtils.EscapedKeyValue("Password", this.DBPassword);
             }
             else
             {

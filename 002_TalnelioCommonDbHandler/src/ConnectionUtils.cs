@@ -47,13 +47,13 @@ namespace Talnelio.Common.DbHandler
             // for Oracle here.
             if (provider == DbProviders.MicrosoftSqlServer)
             {
-                // Values are concatenated unescaped, so a semicolon in a name or password splits
-                // into extra keywords.
+                // The server and database names are joined as given; the user name and password
+                // are escaped.
                 connectionString.Append("Data Source=" + serverInstance + ";" +
                             "Initial Catalog=" + databaseName + ";");
 
                 connectionString.Append(authType == AuthenticationType.SQL ?
-                              "User Id=" + username + ";Password=" + password + ";" :
+                              EscapedKeyValue("User Id", username) + EscapedKeyValue("Password", password) :
                               "Integrated Security=SSPI;");
             }
             else
@@ -66,7 +66,7 @@ namespace Talnelio.Common.DbHandler
                                                       serverInstance, port, serviceName, serviceValue));
 
                 connectionString.Append(authType == AuthenticationType.SQL ?
-                              "User Id=" + username + ";Password=" + password + ";" :
+                              EscapedKeyValue("User Id", username) + EscapedKeyValue("Password", password) :
                               "OSAuthent=1;");
             }
 
@@ -98,7 +98,7 @@ namespace Talnelio.Common.DbHandler
             {
                 connectionString.Append("Data Source=" + serverInstance + ";");
                 connectionString.Append(authType == AuthenticationType.SQL
-                     ? "User Id=" + username + ";Password=" + password + ";"
+                     ? EscapedKeyValue("User Id", username) + EscapedKeyValue("Password", password)
                      : "Integrated Security=SSPI;");
 
             }
@@ -112,10 +112,21 @@ namespace Talnelio.Common.DbHandler
                                         "(HOST={0})(PORT={1})));",
                                         serverInstance, tempPort));
                 connectionString.Append(authType == AuthenticationType.SQL
-                    ? "User Id=" + username + ";Password=" + password + ";"
+                    ? EscapedKeyValue("User Id", username) + EscapedKeyValue("Password", password)
                     : "OSAuthent=1;");
             }
             return connectionString.ToString();
+        }
+
+        /// <summary>
+        /// Gives "keyword=value;" with the value quoted where it holds a semicolon, quote, equals
+        /// sign or surrounding blanks, so it can't split into extra keywords.
+        /// </summary>
+        public static string EscapedKeyValue(string keyword, string value)
+        {
+            StringBuilder pair = new StringBuilder();
+            DbConnectionStringBuilder.AppendKeyValuePair(pair, keyword, value);
+            return pair.Append(';').ToString();
         }
     }
 }

@@ -22,13 +22,15 @@ namespace Oracle.ManagedDataAccess.Client
 
         internal static string ToNpgsql(string oracle)
         {
-            string Part(string pattern) => Regex.Match(oracle ?? "", pattern, RegexOptions.IgnoreCase).Groups[1].Value.Trim();
+            var given = new DbConnectionStringBuilder { ConnectionString = oracle ?? "" };
+            string Value(string keyword) => given.TryGetValue(keyword, out object value) ? (string)value : "";
+            string Part(string pattern) => Regex.Match(Value("Data Source"), pattern, RegexOptions.IgnoreCase).Groups[1].Value.Trim();
             var builder = new NpgsqlConnectionStringBuilder
             {
                 Host = Part(@"\(HOST=([^)]*)\)"),
                 Port = int.TryParse(Part(@"\(PORT=(\d+)\)"), out int port) ? port : 1521,
-                Username = Part(@"User Id=([^;]*)"),
-                Password = Part(@"Password=([^;]*)")
+                Username = Value("User Id"),
+                Password = Value("Password")
             };
             string database = Part(@"\((?:SERVICE_NAME|SID)=([^)]*)\)");
             if (database.Length > 0) builder.Database = database;
