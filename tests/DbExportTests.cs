@@ -55,9 +55,12 @@ namespace Talnelio.Tests
             Assert.Equal(new[] { "Where is the kickoff_", "Re_ Where is the kickoff_" }, topic.Select(i => i.Name));
             Assert.Equal("map", topic[0].Attachments.Single().Title);
 
-            var weekly = exporter.GetFolderItems(subFolders.Single(f => f.Name == "Team calendar"), null, false, -1).Single();
+            var events = exporter.GetFolderItems(subFolders.Single(f => f.Name == "Team calendar"), null, false, -1);
+            Assert.Equal(2, events.Length);
+            var weekly = events.Single(e => e.Name == "Weekly review");
             Assert.Equal(new DateTime(2024, 1, 22, 10, 0, 0), weekly.GetPropertyValue("EndAt"));
             Assert.Contains("<repeatInstances>3</repeatInstances>", weekly.GetPropertyValue("Recurrence Pattern").ToString());
+            Assert.Equal(new DateTime(2025, 3, 1, 10, 0, 0), events.Single(e => e.Name == "Founding day").GetPropertyValue("EndAt"));
 
             var items = exporter.GetFolderItems(projects, null, false, -1);
             var versions = items.OfType<Document>().Where(d => d.Name == "plan.txt").OrderBy(d => d.Version).ToList();

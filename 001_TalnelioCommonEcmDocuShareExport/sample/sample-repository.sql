@@ -64,6 +64,7 @@ insert into DSObject_table (handle_id, handle_class, handle_index, Object_Title,
     (30005, 5, 3, 'Requirements', null, 0, '2024-01-06', '2024-01-06', 1, 'First draft', null, null, null, null),
     (10008, 8, 1, 'Team calendar', 'Meetings', 0, '2024-01-08', '2024-01-08', null, null, null, null, null, null),
     (10009, 9, 1, 'Weekly review', 'Every Monday', 0, '2024-01-08', '2024-01-08', null, null, null, null, null, null),
+    (20009, 9, 2, 'Founding day', 'Every year', 0, '2024-01-08', '2024-01-08', null, null, null, null, null, null),
     (10011, 11, 1, 'Questions', 'Ask here', 0, '2024-01-10', '2024-01-10', null, null, null, null, null, null),
     (10012, 12, 1, 'Where is the kickoff?', 'Which room?', 0, '2024-01-10', '2024-01-10', null, null, null, null, null, null),
     (20012, 12, 2, 'Re: Where is the kickoff?', 'Room 3, see the map.', 0, '2024-01-10', '2024-01-10', null, null, null, null, null, null),
@@ -89,7 +90,7 @@ insert into DSObject_table (handle_id, handle_class, handle_index, Object_Title,
 -- a version's content key), 16 preferred rendition (before 7 the content key is its destination_index).
 insert into Link_table values
     (10004, 10003, 1, 3, 1, 0),
-    (10001, 20001, 1, 1, 2, 0), (10001, 10008, 1, 8, 1, 0), (10008, 10009, 1, 9, 1, 0), (10001, 10002, 1, 2, 1, 0), (10001, 10013, 1, 13, 1, 0), (20001, 20002, 1, 2, 2, 0),
+    (10001, 20001, 1, 1, 2, 0), (10001, 10008, 1, 8, 1, 0), (10008, 10009, 1, 9, 1, 0), (10008, 20009, 1, 9, 2, 0), (10001, 10002, 1, 2, 1, 0), (10001, 10013, 1, 13, 1, 0), (20001, 20002, 1, 2, 2, 0),
     -- A discussion: the topic's reply is linked by type 3, its attachment by type 30.
     (10001, 10011, 1, 11, 1, 0), (10011, 10012, 1, 12, 1, 0), (10012, 20012, 3, 12, 2, 0), (10012, 30002, 30, 2, 3, 0),
     -- A mail message with its attachment.
@@ -123,7 +124,12 @@ insert into DSProp_table values
     (10009, 9, 1, 'year', null, 2024, null, null, null), (10009, 9, 1, 'month', null, 1, null, null, null),
     (10009, 9, 1, 'day', null, 8, null, null, null), (10009, 9, 1, 'has_time', null, 1, null, null, null),
     (10009, 9, 1, 'start_time', null, 540, null, null, null), (10009, 9, 1, 'end_time', null, 600, null, null, null),
-    (10009, 9, 1, 'num_repeat', null, 3, null, null, null), (10009, 9, 1, 'repeat', null, null, null, null, 'weekly');
+    (10009, 9, 1, 'num_repeat', null, 3, null, null, null), (10009, 9, 1, 'repeat', null, null, null, null, 'weekly'),
+    -- A yearly event at 9:00 to 10:00 on 1 March 2024, held twice.
+    (20009, 9, 2, 'year', null, 2024, null, null, null), (20009, 9, 2, 'month', null, 3, null, null, null),
+    (20009, 9, 2, 'day', null, 1, null, null, null), (20009, 9, 2, 'has_time', null, 1, null, null, null),
+    (20009, 9, 2, 'start_time', null, 540, null, null, null), (20009, 9, 2, 'end_time', null, 600, null, null, null),
+    (20009, 9, 2, 'num_repeat', null, 2, null, null, null), (20009, 9, 2, 'repeat', null, null, null, null, 'yearly');
 
 insert into CE_table values
     (40002, 'agenda.txt', 20, 'agenda.txt'),

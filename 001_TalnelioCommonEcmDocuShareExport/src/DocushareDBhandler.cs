@@ -2579,7 +2579,8 @@ namespace Talnelio.Common.EcmDocuShareExporter
 
         /// <summary>
         /// Lower-cases the stored repeat text before matching; every2weeks gives the two-week
-        /// interval, monthlybydate the monthly one, and any other text no repeat.
+        /// interval, monthlybydate the monthly one, yearly the yearly one, and any other text no
+        /// repeat.
         /// </summary>
         private static int GetRepeatType(string strRepeatInterval)//used in GetActualEndAtTime()
         {
@@ -2591,6 +2592,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 case "weekly": return DocushareRepeatInterval.Weekly;
                 case "every2weeks": return DocushareRepeatInterval.BiWeekly;
                 case "monthlybydate": return DocushareRepeatInterval.Monthly;
+                case "yearly": return DocushareRepeatInterval.Yearly;
                 default: return DocushareRepeatInterval.None;
             }
         }

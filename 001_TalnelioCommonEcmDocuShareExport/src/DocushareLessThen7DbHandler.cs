@@ -84,8 +84,8 @@ namespace Talnelio.Common.EcmDocuShareExporter
                         query = String.Format(DocRepoForNonVersionDoc, SchemaString, handleId);
                     else
                     {
-                        // The preferred version id fills the {2} version-number slot of the
-                        // versioned template.
+                        // The out value is the preferred version's number, which fills the {2}
+                        // version-number slot of the versioned template.
                         query = string.Format(DocRepoForVersionDoc, SchemaString, handleId, preferredVersionId);
                     }
                 }

@@ -720,7 +720,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
 							// The target is carried in the mso:URL document property; the
 							// UrlRedirector control further down is the part that sends a visitor
 							// to it.
-							sw.WriteLine("<mso:URL msdt:dt=\"string\">{0}</mso:URL>", link);
+							sw.WriteLine("<mso:URL msdt:dt=\"string\">{0}</mso:URL>", System.Web.HttpUtility.HtmlEncode(link));
 							sw.WriteLine("</mso:CustomDocumentProperties></xml><![endif]-->");
 							sw.WriteLine("</head><body>");
 							sw.WriteLine("<form id='Form1' runat='server'>");
@@ -747,7 +747,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
 						{
 							// A value of 0 selects a wiki page library page; any other value
 							// builds a page for a page library using filename; an exception from
-							// either one still returns true.
+							// either one is logged and returns false.
 							if (_customOptions.ExportedWikiPageLibraryList == 0)
 							{
 								CreatePageForWikiPageLibrary(finalPath);
@@ -758,9 +758,10 @@ namespace Talnelio.Common.EcmDocuShareExporter
 							}
 							return true;
 						}
-						catch
+						catch (Exception e)
 						{
-							return true;
+							Log.WriteLine(LogLevel.Error, "DocuShare Exporter", "Failed to create .aspx file at location {0}", finalPath, e);
+							return false;
 						}
 					}
 				}

@@ -280,8 +280,12 @@ namespace Talnelio.Common.EcmDocuShareExporter
                         if (_customOptions.ExportedWikiPageLibraryList == LibraryType.WikiPageLibrary) CreatePageForWikiPageLibrary(fullPath);
                         else CreatePageForPageLibrary(fullPath, filename);
                     }
-                    catch
-                    { }                   
+                    catch (Exception ex)
+                    {
+                        Log.WriteLine(LogLevel.Error, "DocuShare Exporter",
+                                      "Failed to create .aspx file at location {0}", Path.Combine(destinationPath, filename), ex);
+                        return false;
+                    }
                 }
                 else
                 {
@@ -353,6 +357,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                     _executionReport.AddEntry(ExecutionReportEntryType.Error,
                                               "Failed to download attachment {0}. Error code: {1}",
                                               filename, result.ToString());
+                    return false;
                 }
             }
             catch (Exception ex)
@@ -363,6 +368,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 _executionReport.AddEntry(ExecutionReportEntryType.Error,
                                           "Failed to download attachment '{0}' for item '{1}'. See log for details.",
                                           attachmentId, filename);
+                return false;
             }
             finally
             {

@@ -414,7 +414,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                                 _executionReport.AddEntry(ExecutionReportEntryType.Warning, "Duplicate title of attachments is found {0} and only one attachment is exported because both file has same content ", childObject.Title);
                                                 Log.WriteLine(LogLevel.Error, "DocuShare Exporter", "Duplicate title is found {0}", childObject.Title);
                                             }
-                                            isExists = false;
+                                            isExists = true;
                                             #endregion
                                         }
                                     }
@@ -480,7 +480,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                             {
                                 _executionReport.AddEntry(ExecutionReportEntryType.Warning, "Duplicate title of attachments is found {0} and only one attachment is exported because both file has same content ", childObject.Title);
                             }
-                            // isExists is set true only by the equal-title replacement, which has
+                            // isExists is set true only by the two replacements, which have
                             // already appended the document; when no branch above sets it, it
                             // keeps the previous attachment's value.
                             if (!isExists)
@@ -517,7 +517,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                     {
                         // A failure for one child is logged with the page title and the load
                         // result, and enumeration continues.
-                        Log.WriteLine(LogLevel.Error, "DocuShare Exporter", "Failed loading attachment file of . Error code: {1}", paraContnet, wikiLoadResult.ToString(), ex);
+                        Log.WriteLine(LogLevel.Error, "DocuShare Exporter", "Failed loading attachment file of {0}. Error code: {1}", paraContnet, wikiLoadResult.ToString(), ex);
                     }
                 }                                
             }            

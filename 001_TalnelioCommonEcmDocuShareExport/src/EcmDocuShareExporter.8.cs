@@ -902,7 +902,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
 
         /// <summary>
         /// Maps a repeat-interval name, compared in lower case, to the enum's numbers. Names not
-        /// listed, "yearly" among them, give 0 just like "none", and a null string throws.
+        /// listed give 0 just like "none", and a null string throws.
         /// </summary>
         private static int GetRepeatType(string strRepeatInterval)
         {
@@ -913,6 +913,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 case "weekly": return 2;
                 case "every2weeks": return 3;
                 case "monthlybydate": return 4;
+                case "yearly": return 5;
                 default: return 0;
             }
         }
