@@ -88,7 +88,7 @@ namespace Talnelio.Tests
             exporter.GetFolderItems(space.Single(f => f.Name == "News"), null, false, -1);
             var comment = exporter.GetFolderItems(space.Single(f => f.Name == "News Comments"), null, false, -1).Single();
             Assert.Equal("Congratulations", comment.Name);
-            Assert.Equal("Good luck to the team.", comment.GetPropertyValue("Body"));
+            Assert.Equal("Good luck to the team, Zoë.", comment.GetPropertyValue("Body"));
             Assert.Equal("Bob Brown", comment.GetPropertyValue("Owner"));
 
             var requirements = exporter.GetFolderItems(subFolders.Single(f => f.Name == "Specs"), null, false, -1).Single();

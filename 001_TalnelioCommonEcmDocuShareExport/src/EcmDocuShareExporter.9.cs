@@ -889,6 +889,8 @@ namespace Talnelio.Common.EcmDocuShareExporter
             StringBuilder strBuf = new StringBuilder();
 
             byte[] buf = new byte[1024];
+            char[] chars = new char[Encoding.UTF8.GetMaxCharCount(buf.Length)];
+            Decoder decoder = Encoding.UTF8.GetDecoder();
 
             HttpWebRequest webrequest = (HttpWebRequest)WebRequest.Create(requestUriAddress);
             webrequest.UserAgent = "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.1; SV1; .NET CLR 1.1.4322)";
@@ -919,11 +921,10 @@ namespace Talnelio.Common.EcmDocuShareExporter
                             numBytes = stream.Read(buf, 0, buf.Length);
                             if (numBytes != 0)
                             {
-                                // Encoding.ASCII maps each byte to one character and turns bytes
-                                // above 127 into '?', so the returned text holds only ASCII
-                                // characters and a chunk boundary can't split a character.
-                                string tempString = Encoding.ASCII.GetString(buf, 0, numBytes);
-                                strBuf.Append(tempString);
+                                // The page is read as UTF-8; the decoder keeps a character that a
+                                // chunk boundary splits until its remaining bytes arrive.
+                                int numChars = decoder.GetChars(buf, 0, numBytes, chars, 0);
+                                strBuf.Append(chars, 0, numChars);
                             }
                         }
                         while (numBytes > 0);
