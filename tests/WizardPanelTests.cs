@@ -11,9 +11,12 @@ namespace Talnelio.Tests
         public void OptionsSetOnThePanelComeBackFromIt()
         {
             var options = Program.ReadOptions(Path.Combine(DbExportTests.Root, "host", "db-options.xml"), "TimeZoneInfoId=Europe/Berlin", "MaxNosOfVersions=3");
+            options.ExportWikiPageAsAspx = true;
+            options.ExportedWikiPageLibraryList = LibraryType.PageLibrary;
             var panel = (WizardPanelCustomOptions)new EcmDocuShareDBExporter().GetCustomOptionsPanels(options)[0];
             panel.SetExportParams(options);
             var back = (CustomOptions)panel.GetExportParams();
+            Assert.Equal(LibraryType.PageLibrary, back.ExportedWikiPageLibraryList);
             Assert.Equal("dsadmin", back.DBSchema);
             Assert.Equal("localhost", back.DBServerInstance);
             Assert.Equal(3, back.MaxNosOfVersions);

@@ -407,7 +407,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
 			if (chkExportWikiPageAsAspx.Checked)
 			{
 				cmbExportedLibraryList.Enabled = chkExportWikiPageAsAspx.Checked;
-				cmbExportedLibraryList.SelectedItem = customOptions.ExportedWikiPageLibraryList;
+				cmbExportedLibraryList.SelectedItem = cmbExportedLibraryList.Items.Cast<LibraryTypeValue>().First(l => l.Type == customOptions.ExportedWikiPageLibraryList);
 			}
 			chkExportURLAsAspx.Checked = customOptions.ExportUrlAsAspx;
 			chkExportRoutingInformation.Checked = customOptions.ExportRoutingInformation;
