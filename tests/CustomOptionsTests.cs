@@ -41,9 +41,10 @@ namespace Talnelio.Tests
         }
 
         [Fact]
-        public void MissingDbProviderFailsTheParse()
+        public void MissingDbProviderKeepsItsDefaultAndAnUnknownOneFailsTheParse()
         {
-            Assert.Throws<System.ArgumentException>(() => new CustomOptionsParser().GetCustomOptions(Node("<CustomOptions DBAuthenticationType='SQL'/>")));
+            Assert.Equal(DbProviders.MicrosoftSqlServer, ((CustomOptions)new CustomOptionsParser().GetCustomOptions(Node("<CustomOptions DBAuthenticationType='SQL'/>"))).DBProvider);
+            Assert.Throws<System.ArgumentException>(() => new CustomOptionsParser().GetCustomOptions(Node("<CustomOptions DBProvider='Access'/>")));
         }
 
         [Fact]

@@ -4,8 +4,8 @@
  * default-constructed CustomOptions and overwrites most fields through three private readers for
  * string, int and bool values. Each reader takes a fallback that applies when the value is
  * missing, and the int and bool readers also use it when the text does not parse. Four enum fields
- * go through Enum.Parse: the two duplicate options inside a try that swallows failures, the two
- * database enums outside it.
+ * go through Enum.Parse: the two duplicate options each inside a try that swallows failures, the
+ * two database enums outside it, falling back to the constructor's values when missing.
  */
 namespace Talnelio.Common.EcmDocuShareExporter
 {
@@ -28,11 +28,15 @@ namespace Talnelio.Common.EcmDocuShareExporter
             try
             {
                 // If DuplicateFoldersInLocations is absent, GetStringValue returns an empty string
-                // and Enum.Parse throws ArgumentException, which the empty catch swallows. Because
-                // the exception leaves the block, DuplicateItemsInLocations is then not read
-                // either, and both keep the Duplicate initializer. Enum.Parse here is
-                // case-sensitive and also accepts a numeric string.
+                // and Enum.Parse throws ArgumentException, which the empty catch swallows, so it
+                // keeps the Duplicate initializer; DuplicateItemsInLocations is read in a try of
+                // its own. Enum.Parse here is case-sensitive and also accepts a numeric string.
                 result.DuplicateFoldersInLocations = (DuplicateOption)System.Enum.Parse(typeof(DuplicateOption), GetStringValue(node, "DuplicateFoldersInLocations", string.Empty));
+            }
+            catch (System.Exception )
+            {}
+            try
+            {
                 result.DuplicateItemsInLocations = (DuplicateOption)System.Enum.Parse(typeof(DuplicateOption), GetStringValue(node, "DuplicateItemsInLocations", string.Empty));
             }
             catch (System.Exception )
@@ -73,12 +77,12 @@ namespace Talnelio.Common.EcmDocuShareExporter
             // under AddParentFolderNameProperty is not read here.
             result.AddParentFolderNameProperty = GetBoolValue(node, "ExportParentNameProperty", false);
             result.DBServerInstance = GetStringValue(node, "DBServerInstance", string.Empty);
-            // These two Enum.Parse calls are outside the try. A missing or unrecognised
-            // DBAuthenticationType or DBProvider gives Enum.Parse an empty or unmatched string,
-            // and the resulting ArgumentException propagates out of GetCustomOptions, so no
-            // options object is returned.
-            result.DBAuthenticationType = (Talnelio.Common.DbHandler.AuthenticationType)System.Enum.Parse(typeof(Talnelio.Common.DbHandler.AuthenticationType), GetStringValue(node, "DBAuthenticationType", string.Empty));
-            result.DBProvider = (Talnelio.Common.DbHandler.DbProviders)System.Enum.Parse(typeof(Talnelio.Common.DbHandler.DbProviders), GetStringValue(node, "DBProvider", string.Empty));
+            // These two Enum.Parse calls are outside the try. A missing DBAuthenticationType or
+            // DBProvider keeps the constructor's value; an unrecognised one gives Enum.Parse an
+            // unmatched string, and the resulting ArgumentException propagates out of
+            // GetCustomOptions, so no options object is returned.
+            result.DBAuthenticationType = (Talnelio.Common.DbHandler.AuthenticationType)System.Enum.Parse(typeof(Talnelio.Common.DbHandler.AuthenticationType), GetStringValue(node, "DBAuthenticationType", result.DBAuthenticationType.ToString()));
+            result.DBProvider = (Talnelio.Common.DbHandler.DbProviders)System.Enum.Parse(typeof(Talnelio.Common.DbHandler.DbProviders), GetStringValue(node, "DBProvider", result.DBProvider.ToString()));
             result.DBDatabaseName = GetStringValue(node, "DBDatabaseName", string.Empty);
             result.DBPassword = GetStringValue(node, "DBPassword", string.Empty);
             result.DBSchema = GetStringValue(node, "DBSchema", string.Empty);
