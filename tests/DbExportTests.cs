@@ -109,6 +109,14 @@ namespace Talnelio.Tests
         }
 
         [Fact]
+        public void WithoutExpiredItemsADocumentWithNoExpirationDateIsKept()
+        {
+            var exporter = Connected("ExportExpireItems=false");
+            var projects = exporter.GetSubFolders(exporter.GetRootFolders().Single()).Single(f => f.Name == "Projects");
+            Assert.Contains(exporter.GetFolderItems(projects, null, false, -1), i => i.Name == "plan.txt");
+        }
+
+        [Fact]
         public void ExportsFolderPermissionsAndTheGlobalAcl()
         {
             var exporter = Connected();

@@ -134,5 +134,12 @@ namespace Talnelio.Tests
             Assert.Empty(DocuShareUtils.GetDocuShareDomainNames("http://nowhere.invalid/docushare/", ref error));
             Assert.Contains("could not connect to the server at the given URL and port", error);
         }
+
+        [Fact]
+        public void UrlForVersion2KeepsItsPortAndQuery()
+        {
+            Assert.Equal("http://localhost:8080/docushare/dsweb/Get/Document-1?version=2",
+                DocuShareUtils.FixURLForDocushare2("http://localhost:8080/docushare/dsweb/dsweb/Get/Document-1?version=2"));
+        }
     }
 }

@@ -324,7 +324,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
         /// Fixes the URL for DocuShare2.
         /// </summary>
         /// <param name="itemUrl">The item URL.</param>
-        /// <returns>The URL with repeated path segments removed.</returns>
+        /// <returns>The URL with repeated path segments removed; its port and query are kept.</returns>
         public static string FixURLForDocushare2(string itemUrl)
         {
             Uri uri = new Uri(itemUrl);
@@ -343,7 +343,8 @@ namespace Talnelio.Common.EcmDocuShareExporter
             {
                 sb.Append(s);
             }
-            sb.Insert(0, uri.Host);
+            sb.Append(uri.Query);
+            sb.Insert(0, uri.Authority);
             sb.Insert(0, "://");
             sb.Insert(0, uri.Scheme);
 

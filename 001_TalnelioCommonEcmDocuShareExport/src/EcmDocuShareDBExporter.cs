@@ -2001,15 +2001,15 @@ namespace Talnelio.Common.EcmDocuShareExporter
             // document is kept.
             if (!_customOptions.ExportExpireItems)
             {
-                var expireDate = new DateTime();
+                var expireDate = DateTime.MaxValue;
                 if (properties.ContainsKey(DocushareGlobalPropeties.expiration_date.ToString()))
                 {
                     if (properties[DocushareGlobalPropeties.expiration_date.ToString()] != null)
                     {
                         if (properties[DocushareGlobalPropeties.expiration_date.ToString()].ToString() != "")
                         {
-                            // An empty or missing expiration date leaves the default date in
-                            // place; a non-empty one is parsed and throws if it is not a date.
+                            // An empty or missing expiration date never expires; a non-empty
+                            // one is parsed and throws if it is not a date.
                             expireDate = Convert.ToDateTime(properties[DocushareGlobalPropeties.expiration_date.ToString()].ToString());
                         }
                     }
