@@ -165,8 +165,8 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 // yields 0.
                 var version = string.Format("{0}.{1}", _majorVersion, _minorVersion);
                 float returnValue = 0f;
-                float.TryParse(version, out returnValue);
-                return returnValue.ToString();
+                float.TryParse(version, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out returnValue);
+                return returnValue.ToString(System.Globalization.CultureInfo.InvariantCulture);
             }
         }
 
@@ -398,7 +398,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 }
                 // Compares the version as a decimal: "6.5" is below 7.0 and gets the older
                 // handler, while "7.0" or "7.5" gets the current one.
-                if(Convert.ToDecimal(_customOptions.DocushareVersion)<new decimal(7.0))
+                if(Convert.ToDecimal(_customOptions.DocushareVersion, System.Globalization.CultureInfo.InvariantCulture)<new decimal(7.0))
                 {
                     _dbHandler = new DocushareLessThen7DbHandler(_customOptions, LOG_NAME);
                 }

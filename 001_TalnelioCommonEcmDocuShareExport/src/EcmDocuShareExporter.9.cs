@@ -359,9 +359,9 @@ namespace Talnelio.Common.EcmDocuShareExporter
                     htmlDoc.LoadHtml(htmlPage);
                     decimal version;
                     HtmlNode htmlNodeContent = null;
-                    // decimal.TryParse uses the current culture's number format; a Version that
-                    // doesn't parse falls to the older-layout selector in the outer else.
-                    if (decimal.TryParse(this.Version, out version))
+                    // decimal.TryParse reads the Version with a dot as decimal point; a Version
+                    // that doesn't parse falls to the older-layout selector in the outer else.
+                    if (decimal.TryParse(this.Version, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out version))
                     {
                         
                         // Exact decimal comparison: '6' and '6.0' both equal 6, while '6.1' goes
@@ -640,11 +640,11 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                 {
                                     try
                                     {
-                                        // The value is the text between the first and second colon
-                                        // of the row's inner text, leading space included: 'Title:
-                                        // Minutes' yields ' Minutes'. A row without a colon gives
-                                        // null rather than an empty string.
-                                        strTitle = !string.IsNullOrEmpty(htmlNodeChildInnerText) && htmlNodeChildInnerText.Contains(":") ? htmlNodeChildInnerText.Split(new char[] { ':' })[1] : null;
+                                        // The value is the text after the first colon of the row's
+                                        // inner text, leading space included: 'Title: Minutes'
+                                        // yields ' Minutes'. A row without a colon gives null
+                                        // rather than an empty string.
+                                        strTitle = !string.IsNullOrEmpty(htmlNodeChildInnerText) && htmlNodeChildInnerText.Contains(":") ? htmlNodeChildInnerText.Split(new char[] { ':' }, 2)[1] : null;
                                     }
                                     catch (Exception ex)
                                     {
@@ -655,7 +655,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                 {
                                     try
                                     {
-                                        strSummary = !string.IsNullOrEmpty(htmlNodeChildInnerText) && htmlNodeChildInnerText.Contains(":") ? htmlNodeChildInnerText.Split(new char[] { ':' })[1] : null;
+                                        strSummary = !string.IsNullOrEmpty(htmlNodeChildInnerText) && htmlNodeChildInnerText.Contains(":") ? htmlNodeChildInnerText.Split(new char[] { ':' }, 2)[1] : null;
                                     }
                                     catch (Exception ex)
                                     {
@@ -669,7 +669,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                         // Body, owner, dates and modifier also pass through
                                         // Utils.ClearHtmlTags here, while title and summary are
                                         // kept as split.
-                                        strBody = !string.IsNullOrEmpty(htmlNodeChildInnerText) && htmlNodeChildInnerText.Contains(":") ? Utils.ClearHtmlTags(htmlNodeChildInnerText.Split(new char[] { ':' })[1]) : null;
+                                        strBody = !string.IsNullOrEmpty(htmlNodeChildInnerText) && htmlNodeChildInnerText.Contains(":") ? Utils.ClearHtmlTags(htmlNodeChildInnerText.Split(new char[] { ':' }, 2)[1]) : null;
                                     }
                                     catch (Exception ex)
                                     {

@@ -109,8 +109,8 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 // "4.2"; if parsing fails, the value stays 0 and "0" is returned.
                 string versionText = $"{_majorVersion}.{_minorVersion}";
                 float versionNumber = 0f;
-                float.TryParse(versionText, out versionNumber);
-                return versionNumber.ToString();
+                float.TryParse(versionText, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out versionNumber);
+                return versionNumber.ToString(System.Globalization.CultureInfo.InvariantCulture);
             }
         }
         public bool RequiresAuthentication => false;

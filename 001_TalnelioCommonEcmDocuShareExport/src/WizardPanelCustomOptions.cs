@@ -235,8 +235,11 @@ namespace Talnelio.Common.EcmDocuShareExporter
 			options.TimeZoneInfoId = (_comboBoxTimeZones.SelectedItem as TimeZoneInfo)?.Id;
 
 			// Reselects the combo item matching the id just read, so the displayed choice lines up
-			// with the stored id.
-			SetTimeZoneInfo(options.TimeZoneInfoId);
+			// with the stored id; with no zone selected there is nothing to reselect.
+			if (options.TimeZoneInfoId != null)
+			{
+				SetTimeZoneInfo(options.TimeZoneInfoId);
+			}
 
 			options.UseProxy = chkHasProxy.Checked;
 			// The proxy address is copied only when the proxy box is checked, so an unchecked
@@ -353,8 +356,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
 
 			options.DocumentsRepoPath = this.textBoxDocumentRepoPath.Text;
 			var repoCount = 1024;
-			Int32.TryParse(this.textBoxRepoFolderCountArchitecture.Text, out repoCount);
-			options.RepoFolderCountArchitecture = repoCount;
+			options.RepoFolderCountArchitecture = Int32.TryParse(this.textBoxRepoFolderCountArchitecture.Text, out repoCount) ? repoCount : 1024;
 
 			options.DocushareVersion = comboBoxDocushareVersion.SelectedItem?.ToString();
 			// The auto-pause choices are written to the shared Options members rather than the
@@ -477,11 +479,11 @@ namespace Talnelio.Common.EcmDocuShareExporter
 
 			comboBoxDocushareVersion.SelectedItem = customOptions.DocushareVersion;
 
-			// With no stored zone id, the local time zone's standard name is used as the id before
-			// the combo is reselected.
+			// With no stored zone id, the local time zone's id is used before the combo is
+			// reselected.
 			if (string.IsNullOrEmpty(customOptions.TimeZoneInfoId))
 			{
-				customOptions.TimeZoneInfoId = TimeZone.CurrentTimeZone.StandardName;
+				customOptions.TimeZoneInfoId = TimeZoneInfo.Local.Id;
 			}
 			SetTimeZoneInfo(customOptions.TimeZoneInfoId);
 
@@ -577,8 +579,9 @@ namespace Talnelio.Common.EcmDocuShareExporter
 					ClearDomains();
 				}
 			}
-			catch
+			catch (Exception ex)
 			{
+				Log.WriteLine(LogLevel.Error, this, "Failed looking up the domains of the server", ex);
 			}
 			finally
 			{
@@ -2292,9 +2295,9 @@ namespace Talnelio.Common.EcmDocuShareExporter
 		}
 
 		/// <summary>
-		/// Does nothing for the non-API exporter. On the worker thread it re-posts itself to the UI
-		/// thread with the same arguments and returns, so the lookup, list update and warning run
-		/// on the UI thread. The flag is set on both passes and cleared at the end of the UI pass.
+		/// Does nothing for the non-API exporter. The lookup runs on the worker thread; the list
+		/// update, warning, cursor and controls post themselves to the UI thread. The flag is set
+		/// at the start and cleared at the end.
 		/// </summary>
 		private void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
 		{
@@ -2303,11 +2306,6 @@ namespace Talnelio.Common.EcmDocuShareExporter
 				return;
 			}
 			_domainBeingFetched = true;
-			if (InvokeRequired)
-			{
-				BeginInvoke(new EventHandler<DoWorkEventArgs>(backgroundWorker1_DoWork), new[] { sender, e });
-				return;
-			}
 			string message = null;
 			// An empty result clears the list and shows the error text as a warning, rather than
 			// logging it as ShowDomainNames does.
@@ -2320,7 +2318,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
 				}
 				else
 				{
-					comboBoxDomains.Items.Clear();
+					ClearDomains();
 					if (!string.IsNullOrEmpty(message))
 					{
 						ShowWarning(message);
