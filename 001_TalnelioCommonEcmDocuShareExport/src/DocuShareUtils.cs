@@ -215,6 +215,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 var k = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(@"CLSID\" + name + @"\InprocServer32");
                 if (k == null) continue;
                 var val = k.GetValue("", "").ToString().ToLower();
+                k.Close();
 #if DEBUG
                 Log.WriteLine(LogLevel.Info, val);
 #endif
@@ -268,6 +269,11 @@ namespace Talnelio.Common.EcmDocuShareExporter
         {
             string server1Name = GetHostNameOrIPAddress(url1);
             string server2Name = GetHostNameOrIPAddress(url2);
+            // An address without a host would resolve to this machine.
+            if (string.IsNullOrEmpty(server1Name) || string.IsNullOrEmpty(server2Name))
+            {
+                return false;
+            }
 
             IPHostEntry entry1 = Dns.GetHostEntry(server1Name);
             IPHostEntry entry2 = Dns.GetHostEntry(server2Name);
@@ -283,7 +289,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             int isEqualCount = 0;
             for (int i = 0; i < entry1.AddressList.Length; i++)
             {
-                if (entry1.AddressList[i].Equals(entry2.AddressList[i]))
+                if (Array.IndexOf(entry2.AddressList, entry1.AddressList[i]) >= 0)
                     isEqualCount++;
             }
 

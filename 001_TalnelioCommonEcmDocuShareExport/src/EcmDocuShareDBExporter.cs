@@ -1063,6 +1063,8 @@ namespace Talnelio.Common.EcmDocuShareExporter
 
         public bool DownloadAttachments(Item item, string destinationBasePath, string destinationFolder, bool useRealNames)
         {
+            // False when any attachment failed; the others are still downloaded.
+            bool downloaded = true;
             try
             {
                 string fullDestinationFolder = Path.Combine(destinationBasePath, destinationFolder);
@@ -1077,7 +1079,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                     // Each attachment is saved under a new GUID, so attachments with the same
                     // title never overwrite one another on disk.
                     string attachmentName = Guid.NewGuid().ToString();
-                    DownloadAttachment(item.Name, attachment.Id, fullDestinationFolder, attachmentName);
+                    downloaded &= DownloadAttachment(item.Name, attachment.Id, fullDestinationFolder, attachmentName);
                 }
             }
             catch (Exception exc)
@@ -1090,7 +1092,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 _executionReport.AddEntry(ExecutionReportEntryType.Warning, "Failed to download attachments for item '{0}'. See log for details.", item.Name);
                 return false;
             }
-            return true;
+            return downloaded;
         }
 
         public bool DownloadItem(string uniqueId, string destinationPath, string filename)
@@ -1935,9 +1937,9 @@ namespace Talnelio.Common.EcmDocuShareExporter
                     }
                     catch (Exception ex)
                     {
-                        // A write failure is only logged, so the file created above may be left
-                        // partly written and the caller still returns true.
+                        // A write failure is logged and rethrown, so the caller returns false.
                         Log.WriteLine(LogLevel.Normal, LOG_NAME, "Failed to create .aspx file at location {0}", tempPath, ex);
+                        throw;
                     }
                     fileStream.Close();
                 }
@@ -1985,6 +1987,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                     catch (Exception ex)
                     {
                         Log.WriteLine(LogLevel.Normal, LOG_NAME, "Failed to create .aspx file at location {0}", tempPath, ex);
+                        throw;
                     }
                     fileStream.Close();
                 }

@@ -68,7 +68,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                     // file.
                     msg.Save();
                     _executionReport.AddEntry(ExecutionReportEntryType.Success, "Succeeded to update the Msg file '{0}' (Id: {1})'.", item.Name, item.Href);
-                    Log.WriteLine(LogLevel.Error, this, "Succeeded to update the Msg file '{0}' (Id: {1})'.", item.Name, item.Href);
+                    Log.WriteLine(LogLevel.Info, this, "Succeeded to update the Msg file '{0}' (Id: {1})'.", item.Name, item.Href);
                 }
                 catch (Exception ex)
                 {

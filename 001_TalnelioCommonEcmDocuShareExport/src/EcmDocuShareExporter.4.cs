@@ -599,8 +599,8 @@ namespace Talnelio.Common.EcmDocuShareExporter
             // Writes a fixed SharePoint wiki page to tempPath, creating the file or overwriting an
             // existing one. The page holds no content of its own; it shows the item's WikiField
             // field, which ExportAsAspx fills when the library option is 0. Errors while writing
-            // are logged and not rethrown, but a failure of File.Create itself happens outside the
-            // try and reaches the caller.
+            // are logged and rethrown, and a failure of File.Create itself happens outside the try
+            // and reaches the caller too.
             using (FileStream fs = File.Create(tempPath))
             {
                 try
@@ -667,6 +667,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 catch (Exception ex)
                 {
                     Log.WriteLine(LogLevel.Error, "DocuShare Exporter", "Failed to create .aspx file at location {0}", tempPath, ex);
+                    throw;
                 }
                 fs.Close();
             }
@@ -681,8 +682,8 @@ namespace Talnelio.Common.EcmDocuShareExporter
             // Writes a publishing page to tempPath, overwriting any existing file, with the
             // content type 'Enterprise Wiki Page' and the page name as its title. pageName is
             // HTML-encoded, so 'R&D' is written as 'R&amp;D', and a null name leaves the title
-            // empty. As in CreatePageForWikiPageLibrary, writing errors are logged and swallowed,
-            // while a failing File.Create reaches the caller.
+            // empty. As in CreatePageForWikiPageLibrary, writing errors are logged and rethrown,
+            // and a failing File.Create reaches the caller too.
             using (FileStream fs = File.Create(tempPath))
             {
                 try
@@ -713,6 +714,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 catch (Exception ex)
                 {
                     Log.WriteLine(LogLevel.Error, "DocuShare Exporter", "Failed to create .aspx file at location {0}", tempPath, ex);
+                    throw;
                 }
                 fs.Close();
             }

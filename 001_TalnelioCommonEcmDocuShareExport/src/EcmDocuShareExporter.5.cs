@@ -102,6 +102,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                         // document order.
                         int index = 0;
                         int trTag = 0;
+                        int tableStart = routingHtmlString.Length;
                         foreach (Match routingMatch in routingTableMatches)
                         {
                             // Cells are grouped three to a row, except the fourth cell (index 3),
@@ -148,9 +149,9 @@ namespace Talnelio.Common.EcmDocuShareExporter
                         // cells into plain data cells after class="name" was removed and leaving
                         // "<th >".
                         routingHtmlString.Append("</table>").Replace("<th >", "<td>").Replace("</th>", "</td>");
-                        // Indents the Date label with non-breaking spaces and adds a line break so
-                        // consecutive tables do not run together.
-                        routingHtmlString.Replace("Date", "&nbsp;&nbsp;&nbsp;Date").Append("<br/>");
+                        // Indents this table's Date label with non-breaking spaces and adds a line
+                        // break so consecutive tables do not run together.
+                        routingHtmlString.Replace("Date", "&nbsp;&nbsp;&nbsp;Date", tableStart, routingHtmlString.Length - tableStart).Append("<br/>");
                     }
                 }
 

@@ -855,6 +855,11 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                 // handle, and its whole subtree is appended after the subtrees of
                                 // earlier siblings.
                                 EcmExporter.Item[] sub = CreateBulletin(child, parent, objChildItem.Handle);
+                                // A stop inside the nested call gives null, which ends this one too.
+                                if (sub == null)
+                                {
+                                    return null;
+                                }
                                 list.AddRange(sub);
                             }
                             if (child.BaseTypeNum == 3) // attachment

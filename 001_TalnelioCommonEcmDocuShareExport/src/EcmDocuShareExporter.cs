@@ -426,8 +426,8 @@ namespace Talnelio.Common.EcmDocuShareExporter
             lock (_psi)
                 _psi.SignalStop();
             
-            _gateway = null;
-            _server = null;
+            // Completes and releases the gateway, logs off and releases the server; both end null.
+            CloseServer();
 
             // Each clear has its own try block, so a failure in one does not skip the cleanup that
             // follows.
@@ -560,7 +560,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             {
                 // The folder name is the system temp path followed by the current time in the
                 // given format, so each Connect normally gets its own folder.
-                _tempMailAttachmentsFolder = $"{Path.GetTempPath()}{DateTime.Now:dd.MM.HH.MM.ss}";                
+                _tempMailAttachmentsFolder = $"{Path.GetTempPath()}{DateTime.Now:dd.MM.HH.mm.ss}";                
                 Directory.CreateDirectory(_tempMailAttachmentsFolder);
                 if (!Directory.Exists(_tempMailAttachmentsFolder))
                     Directory.CreateDirectory(_tempMailAttachmentsFolder);
