@@ -31,7 +31,7 @@ namespace Talnelio.Tests
             var subFolders = exporter.GetSubFolders(projects);
             Assert.Equal(new[] { "Questions", "Specs", "Team calendar", "Team space" }, subFolders.Select(f => f.Name).OrderBy(n => n));
             var handbook = exporter.GetSubFolders(subFolders.Single(f => f.Name == "Team space")).Single(f => f.Name == "Handbook");
-            Assert.Equal("checklist", exporter.GetFolderItems(handbook, null, false, -1).Single().Attachments.Single().Title);
+            Assert.Equal(new[] { "checklist", "checklist" }, exporter.GetFolderItems(handbook, null, false, -1).Single().Attachments.Select(a => a.Title));
             var topic = exporter.GetFolderItems(subFolders.Single(f => f.Name == "Questions"), null, false, -1);
             Assert.Equal(new[] { "Where is the kickoff?", "Re: Where is the kickoff?" }, topic.Select(i => i.Name));
             Assert.Equal("map", topic[0].Attachments.Single().Title);
@@ -51,6 +51,8 @@ namespace Talnelio.Tests
             string error;
             Assert.True(exporter.DownloadItem(projects, versions[0], output, "plan.txt", out error));
             Assert.Equal("Plan, first draft.\n\n", File.ReadAllText(Path.Combine(output, "plan.txt")));
+            Assert.True(exporter.DownloadItem(projects, items.Single(i => i.Name == "Homepage"), output, "Homepage.aspx", out error));
+            Assert.Contains(">http://localhost/R&amp;D/</mso:URL>", File.ReadAllText(Path.Combine(output, "Homepage.aspx")));
 
             var acl = exporter.GetFolderACL(projects).Entries.ToDictionary(e => e.Entity.Title, e => e.PermissionMask);
             Assert.Equal(7UL, acl["Editors"]);
@@ -93,6 +95,24 @@ namespace Talnelio.Tests
 
             var requirements = exporter.GetFolderItems(subFolders.Single(f => f.Name == "Specs"), null, false, -1).Single();
             Assert.Contains("<tr><td >Bob Brown</td><td >Approved</td><td >2024-01-07</td></tr>", requirements.GetPropertyValue("Routing Information").ToString());
+        }
+
+        [Fact]
+        public void WikiPageAsAspxListsASameTitledAttachmentOnceAndFailsWhereItCantBeWritten()
+        {
+            var exporter = Exporter("ExportWikiPageAsAspx=true");
+            Assert.True(exporter.Connect("", "", "", true));
+            var projects = exporter.GetSubFolders(exporter.GetRootFolders().Single()).Single();
+            var handbook = exporter.GetSubFolders(exporter.GetSubFolders(projects).Single(f => f.Name == "Team space")).Single(f => f.Name == "Handbook");
+            var page = exporter.GetFolderItems(handbook, null, false, -1).Single();
+            var attachments = exporter.GetSubFolders(handbook).Single();
+            Assert.Equal(new[] { "checklist-v2.txt" }, exporter.GetFolderItems(attachments, null, false, -1).Select(i => i.Name));
+
+            var missing = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string error;
+            Assert.False(exporter.DownloadItem(handbook, page, missing, page.Name, out error));
+            Assert.False(exporter.DownloadItem(page.Href, missing, page.Name));
+            Assert.False(exporter.DownloadAttachment(page.Href, "Document-6", missing, "checklist-v2.txt"));
         }
 
         [Fact]
