@@ -249,13 +249,14 @@ namespace Talnelio.Common.EcmDocuShareExporter
             // Entries are gathered under their handle numbers so the output order depends on the
             // handles, not on the order of enumeration.
             var sortedComments = new SortedDictionary<int, StringBuilder>();
+            IItemObj objItem = null;
             try
             {
                 // The object id is built from the handle number; for example, handle 42 gives
                 // "Weblog-42".
                 string odsid = "Weblog-" + weblogHandleNum;
 
-                IItemObj objItem = Server.CreateObject(odsid) as IItemObj;
+                objItem = Server.CreateObject(odsid) as IItemObj;
 
                 objItem.AttachGateway(Gateway, false);
 
@@ -371,6 +372,10 @@ namespace Talnelio.Common.EcmDocuShareExporter
                     "Failed reading child of Weblog-{0}. See logs for details.",
                     weblogHandleNum);
             }
+            finally
+            {
+                NAR(objItem);
+            }
             return sbComments;
         }
 
@@ -382,19 +387,21 @@ namespace Talnelio.Common.EcmDocuShareExporter
         private StringBuilder GetDocumentCommentsonComment(int weblogHandleNum)
         {
             var sbComments = new StringBuilder();
+            IItemObj objItem = null;
+            IEnumObj objEnumObj = null;
             try
             {
                 // Ids here use the "WeblogEntry-" prefix; for example, 7 gives "WeblogEntry-7".
                 string odsid = "WeblogEntry-" + weblogHandleNum;
 
-                IItemObj objItem = Server.CreateObject(odsid) as IItemObj;
+                objItem = Server.CreateObject(odsid) as IItemObj;
 
                 objItem.AttachGateway(Gateway, false);
 
                 long lRet = objItem.DSLoadChildren();
                 if (lRet == 0)
                 {
-                    IEnumObj objEnumObj = objItem.EnumObjects(WeblogEntryTypeNum) as IEnumObj;
+                    objEnumObj = objItem.EnumObjects(WeblogEntryTypeNum) as IEnumObj;
                     objEnumObj.reset();
 
                     // On stop this returns null. In .NET Framework 4.0, StringBuilder.Append takes
@@ -453,6 +460,11 @@ namespace Talnelio.Common.EcmDocuShareExporter
                     ExecutionReportEntryType.Warning,
                     "Failed reading child of Weblog-{0}. See logs for details.",
                     weblogHandleNum);
+            }
+            finally
+            {
+                NAR(objEnumObj);
+                NAR(objItem);
             }
 
             return sbComments;
