@@ -215,7 +215,6 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 var k = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(@"CLSID\" + name + @"\InprocServer32");
                 if (k == null) continue;
                 var val = k.GetValue("", "").ToString().ToLower();
-                k.Close();
 #if DEBUG
                 Log.WriteLine(LogLevel.Info, val);
 #endif
