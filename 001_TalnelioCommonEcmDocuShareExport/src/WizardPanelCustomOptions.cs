@@ -356,7 +356,9 @@ namespace Talnelio.Common.EcmDocuShareExporter
 
 			options.DocumentsRepoPath = this.textBoxDocumentRepoPath.Text;
 			var repoCount = 1024;
-			options.RepoFolderCountArchitecture = Int32.TryParse(this.textBoxRepoFolderCountArchitecture.Text, out repoCount) ? repoCount : 1024;
+			if (Int32.TryParse(this.textBoxRepoFolderCountArchitecture.Text, out int parsedRepoCount))
+				repoCount = parsedRepoCount;
+			options.RepoFolderCountArchitecture = repoCount;
 
 			options.DocushareVersion = comboBoxDocushareVersion.SelectedItem?.ToString();
 			// The auto-pause choices are written to the shared Options members rather than the
