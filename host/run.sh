@@ -3,7 +3,7 @@
 # the DB export (7 and later, and earlier than 7), the gateway export and the options panel.
 set -euo pipefail
 cd "$(dirname "$0")/.."
-bash 001_TalnelioCommonEcmDocuShareExport/sample/load.sh
+bash TalnelioCommonEcmDocuShareExport/sample/load.sh
 rm -rf out
 dotnet build Talnelio.slnx -nologo -v q -c Release >/dev/null
 host=host/bin/Release/net48/Host.exe
