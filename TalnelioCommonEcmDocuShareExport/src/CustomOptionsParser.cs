@@ -150,12 +150,12 @@ namespace Talnelio.Common.EcmDocuShareExporter
                     return int.TryParse(str, out result) ? result : defaultVal;
                 }
             }
-            System.Xml.XmlNode node2 = node.SelectSingleNode(name);
-            if (node2 != null)
+            System.Xml.XmlNode childNode = node.SelectSingleNode(name);
+            if (childNode != null)
             {
                 // int.TryParse uses the current culture and allows surrounding white space, so "
                 // 42 " yields 42. "42.0", "abc" or a value above Int32.MaxValue yields defaultVal.
-                return int.TryParse(node2.InnerText, out result) ? result : defaultVal;
+                return int.TryParse(childNode.InnerText, out result) ? result : defaultVal;
             }
             return defaultVal;
         }
@@ -183,10 +183,10 @@ namespace Talnelio.Common.EcmDocuShareExporter
                     return bool.TryParse(str, out result) ? result : defaultVal;
                 }
             }
-            System.Xml.XmlNode node2 = node.SelectSingleNode(name);
-            if (node2 != null)
+            System.Xml.XmlNode childNode = node.SelectSingleNode(name);
+            if (childNode != null)
             {
-                return bool.TryParse(node2.InnerText, out result) ? result : defaultVal;
+                return bool.TryParse(childNode.InnerText, out result) ? result : defaultVal;
             }
             return defaultVal;
         }

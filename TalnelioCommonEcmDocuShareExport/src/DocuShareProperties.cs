@@ -285,24 +285,24 @@ namespace Talnelio.Common.EcmDocuShareExporter
             // current sets instead of adding to the old ones.
             PropertiesTitles = new List<string>();
             PropertiesIDs = new List<string>();
-            foreach (PropertySet value in DocuSharePropertySets.AllPropertySets.Values)
+            foreach (PropertySet propertySet in DocuSharePropertySets.AllPropertySets.Values)
             {
-                foreach (Property property in value.Properties)
+                foreach (Property property in propertySet.Properties)
                 {
                     // ToLowerInvariant folds case without regard to culture, so Title and title
                     // count as one entry. A property whose Title is null would throw here.
-                    string str = property.Title.ToLowerInvariant();
+                    string title = property.Title.ToLowerInvariant();
                     // List.Contains scans the whole list, so the time to build grows with the
                     // square of the number of distinct names. For example, TitleProperty appearing
                     // in five sets is added once and skipped four times.
-                    if (!PropertiesTitles.Contains(str))
+                    if (!PropertiesTitles.Contains(title))
                     {
-                        PropertiesTitles.Add(str);
+                        PropertiesTitles.Add(title);
                     }
-                    string str2 = property.Id.ToLowerInvariant();
-                    if (!PropertiesIDs.Contains(str2))
+                    string id = property.Id.ToLowerInvariant();
+                    if (!PropertiesIDs.Contains(id))
                     {
-                        PropertiesIDs.Add(str2);
+                        PropertiesIDs.Add(id);
                     }
                 }
             }

@@ -1336,7 +1336,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                         {
                             while (dataReader.Read())
                             {
-                                var sys = Convert.ToInt32(dataReader.GetValue(dataReader.GetOrdinal("IsSystemDefined"))) == 1 ? true : false;
+                                var isSystemDefined = Convert.ToInt32(dataReader.GetValue(dataReader.GetOrdinal("IsSystemDefined"))) == 1 ? true : false;
                                 string className = dataReader.GetValue(dataReader.GetOrdinal("ClassName")).ToString(),
                                        columnName = dataReader.GetValue(dataReader.GetOrdinal("DbColumnName"))?.ToString(),
                                        propertyName = dataReader.GetValue(dataReader.GetOrdinal("PropertyName")).ToString(),
@@ -1364,7 +1364,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                             Type = type,
                                             PropertyName = propertyName,
                                             Label = label,
-                                            IsSystemDefined = sys,
+                                            IsSystemDefined = isSystemDefined,
                                             IsRequired = isRequired,
                                             IsMultiValued = isMultiValued,
                                             DefaultValue = defaultValue

@@ -3115,10 +3115,10 @@ namespace Talnelio.Common.EcmDocuShareExporter
                     string objType = folder.GetPropertyValue("Type").ToString();
                     // Joins the part of the folder Id after its first dash with the type's
                     // zero-padded id, so Id Collection-12 and padded id 0002 give 120002.
-                    string folderID1 = folder.Id.Split('-')[1] + _dbHandler.DocushareClassZeroCombinationIds[objType];
+                    string folderHandleId = folder.Id.Split('-')[1] + _dbHandler.DocushareClassZeroCombinationIds[objType];
                     // A folder without child folders is passed as small.
                     bool issmallfolderSize= (!folder.HasChildFolders);
-                    _dbHandler.GetFoldersize(folderID1, analysisReport, this._majorVersion, issmallfolderSize);
+                    _dbHandler.GetFoldersize(folderHandleId, analysisReport, this._majorVersion, issmallfolderSize);
 
                 }
             }

@@ -390,7 +390,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                     // itself.
                                     AddPropertyValue(document, DocuShareProperties.TypeNumProperty, objChildItem.TypeNum);
                                     AddPropertyValue(document, DocuShareProperties.BaseTypeNumProperty, objChildItem.BaseTypeNum);
-                                    AddPropertyValue(document, DocuShareProperties.RootTypeNumProperty, 3);
+                                    AddPropertyValue(document, DocuShareProperties.RootTypeNumProperty, (int)DocushareApiTypes.File);
                                     AddTypePropertyValue(document, DocuShareProperties.TypeProperty, objChildItem.Type);
                                     AddTypePropertyValue(document, DocuShareProperties.BaseTypeProperty, objChildItem.BaseType);
                                     AddTypePropertyValue(document, DocuShareProperties.RootTypeProperty, "File");
@@ -815,7 +815,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 AddPropertyValue(document, DocuShareProperties.HandleNum, objChildItem.HandleNum);
                 AddPropertyValue(document, DocuShareProperties.TypeNumProperty, objChildItem.TypeNum);
                 AddPropertyValue(document, DocuShareProperties.BaseTypeNumProperty, objChildItem.BaseTypeNum);
-                AddPropertyValue(document, DocuShareProperties.RootTypeNumProperty, 3);
+                AddPropertyValue(document, DocuShareProperties.RootTypeNumProperty, (int)DocushareApiTypes.File);
                 AddTypePropertyValue(document, DocuShareProperties.TypeProperty, objChildItem.Type);
                 AddTypePropertyValue(document, DocuShareProperties.BaseTypeProperty, objChildItem.BaseType);
                 AddTypePropertyValue(document, DocuShareProperties.RootTypeProperty, "File");

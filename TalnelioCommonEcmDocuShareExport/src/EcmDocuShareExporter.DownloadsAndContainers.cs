@@ -227,46 +227,46 @@ namespace Talnelio.Common.EcmDocuShareExporter
                     }
                     // File.Create replaces any existing file with the same name in
                     // destinationPath.
-                    using (FileStream ttt = File.Create(Path.Combine(destinationPath, filename)))
+                    using (FileStream fileStream = File.Create(Path.Combine(destinationPath, filename)))
                     {
-                        using (StreamWriter ww = new StreamWriter(ttt))
+                        using (StreamWriter writer = new StreamWriter(fileStream))
                         {
 
                             // The page header declares the assembly, tag prefix and namespaces
                             // that the redirector control in the body needs.
-                            ww.WriteLine("<%@ Assembly Name='Microsoft.SharePoint, Version=12.0.0.0, " +
+                            writer.WriteLine("<%@ Assembly Name='Microsoft.SharePoint, Version=12.0.0.0, " +
                                          "Culture=neutral, PublicKeyToken=71e9bce111e9429c' %>");
-                            ww.WriteLine("<%@ Register TagPrefix='SharePoint' " +
+                            writer.WriteLine("<%@ Register TagPrefix='SharePoint' " +
                                          "Namespace='Microsoft.SharePoint.WebControls' " +
                                          "Assembly='Microsoft.SharePoint' %>");
-                            ww.WriteLine("<%@ Import Namespace='System.IO' %>");
-                            ww.WriteLine("<%@ Import Namespace='Microsoft.SharePoint' %>");
-                            ww.WriteLine("<%@ Import Namespace='Microsoft.SharePoint.Utilities' %>");
-                            ww.WriteLine("<%@ Import Namespace='Microsoft.SharePoint.WebControls' %>");
-                            ww.WriteLine("<html xmlns:mso=\"urn:schemas-microsoft-com:office:office\" " +
+                            writer.WriteLine("<%@ Import Namespace='System.IO' %>");
+                            writer.WriteLine("<%@ Import Namespace='Microsoft.SharePoint' %>");
+                            writer.WriteLine("<%@ Import Namespace='Microsoft.SharePoint.Utilities' %>");
+                            writer.WriteLine("<%@ Import Namespace='Microsoft.SharePoint.WebControls' %>");
+                            writer.WriteLine("<html xmlns:mso=\"urn:schemas-microsoft-com:office:office\" " +
                                          "xmlns:msdt=\"uuid:C2F41010-65B3-11d1-A29F-00AA00C14882\">");
                             // The progid meta tag and the custom document properties block mark
                             // the page as a link item. The mso:URL value carries the target
                             // address.
-                            ww.WriteLine("<Head> <META Name='progid' Content='SharePoint.Link'>");
-                            ww.WriteLine("<!--[if gte mso 9]><xml><mso:CustomDocumentProperties>");
-                            ww.WriteLine("<mso:ContentType msdt:dt=\"string\">Link to a Document</mso:ContentType>");
+                            writer.WriteLine("<Head> <META Name='progid' Content='SharePoint.Link'>");
+                            writer.WriteLine("<!--[if gte mso 9]><xml><mso:CustomDocumentProperties>");
+                            writer.WriteLine("<mso:ContentType msdt:dt=\"string\">Link to a Document</mso:ContentType>");
                             // HtmlEncode escapes the URL for the markup. For example, "a?b=1&c=2"
                             // is written as "a?b=1&amp;c=2".
-                            ww.WriteLine("<mso:URL msdt:dt=\"string\">{0}</mso:URL>", HttpUtility.HtmlEncode(fullURL));
-                            ww.WriteLine("</mso:CustomDocumentProperties></xml><![endif]-->");
-                            ww.WriteLine("</head><body>");
-                            ww.WriteLine("<form id='Form1' runat='server'>");
+                            writer.WriteLine("<mso:URL msdt:dt=\"string\">{0}</mso:URL>", HttpUtility.HtmlEncode(fullURL));
+                            writer.WriteLine("</mso:CustomDocumentProperties></xml><![endif]-->");
+                            writer.WriteLine("</head><body>");
+                            writer.WriteLine("<form id='Form1' runat='server'>");
                             // The redirector control inside the server form sends the visitor to
                             // the URL stored in the properties block above.
-                            ww.WriteLine("<SharePoint:UrlRedirector id='Redirector1' runat='server' />");
-                            ww.WriteLine("</form>");
-                            ww.WriteLine("</body>");
-                            ww.WriteLine("</html>");
-                            ww.Flush();
-                            ww.Close();
+                            writer.WriteLine("<SharePoint:UrlRedirector id='Redirector1' runat='server' />");
+                            writer.WriteLine("</form>");
+                            writer.WriteLine("</body>");
+                            writer.WriteLine("</html>");
+                            writer.Flush();
+                            writer.Close();
                         }
-                        ttt.Close();
+                        fileStream.Close();
                     }
                 }
                 else if (pItem.Type == "WikiPage" && _customOptions.ExportWikiPageAsAspx)

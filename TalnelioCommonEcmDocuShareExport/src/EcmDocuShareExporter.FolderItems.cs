@@ -765,13 +765,13 @@ namespace Talnelio.Common.EcmDocuShareExporter
 						}
 					}
 				}
-				int tn = (int)item.GetPropertyValue(DocuShareProperties.TypeNumProperty);
-				int rtn = (int)item.GetPropertyValue(DocuShareProperties.RootTypeNumProperty);
-				Log.WriteLine(LogLevel.Info, "DocuShare Exporter", @"Downloading item '{0}' (Handle: {1}). Type: {2}. RootType: {3}. ", item.Name, item.Href, tn, rtn);;
+				int typeNum = (int)item.GetPropertyValue(DocuShareProperties.TypeNumProperty);
+				int rootTypeNum = (int)item.GetPropertyValue(DocuShareProperties.RootTypeNumProperty);
+				Log.WriteLine(LogLevel.Info, "DocuShare Exporter", @"Downloading item '{0}' (Handle: {1}). Type: {2}. RootType: {3}. ", item.Name, item.Href, typeNum, rootTypeNum);
 
 				// Only Document and MailMessage root types are downloaded; any other root type
 				// gets a warning, but the method still returns true at the end.
-				if (rtn == (int)DocushareApiTypes.File || rtn == (int)DocushareApiTypes.Mail)
+				if (rootTypeNum == (int)DocushareApiTypes.File || rootTypeNum == (int)DocushareApiTypes.Mail)
 				{
 					// A fresh COM object is opened by the item's handle, and its Name is set to
 					// the target path so that DSDownload writes the content there.
@@ -801,7 +801,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
 						Log.WriteLine(LogLevel.Info, "DocuShare Exporter", "Failed Adding File Size property for item '{0}'.", item.Name, e);
 					}
 					//2. Process msg emails differently, MSG is only msg email format which has a root type Document,others have root type MailMessage (Ex: EML)
-					if (rtn == (int)DocushareApiTypes.Mail)
+					if (rootTypeNum == (int)DocushareApiTypes.Mail)
 					{
 						//Note: On DownLoad Failure we get item.Name as Null 
 						if (!File.Exists(itemCopy.Name))
@@ -816,7 +816,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
 				}
 				else
 				{
-					Log.WriteLine(LogLevel.Info, "DocuShare Exporter", "Failed downloading item {0}. Unknown root type: {1}", item.Name, rtn, new Exception("Failed to download an item."));
+					Log.WriteLine(LogLevel.Info, "DocuShare Exporter", "Failed downloading item {0}. Unknown root type: {1}", item.Name, rootTypeNum, new Exception("Failed to download an item."));
 					_executionReport.AddEntry(ExecutionReportEntryType.Warning, "Failed downloading item {0}.", item.Name);
 				}
 

@@ -293,7 +293,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             }
 
             AddTypePropertyValue(item, DocuShareProperties.RootTypeProperty, "MailMessage");
-            AddPropertyValue(item, DocuShareProperties.RootTypeNumProperty, 19);
+            AddPropertyValue(item, DocuShareProperties.RootTypeNumProperty, (int)DocushareApiTypes.Mail);
             AddPropertyValue(item, DocuShareProperties.TypeNumProperty, objChildItem.TypeNum);
             AddPropertyValue(item, DocuShareProperties.BaseTypeNumProperty, objChildItem.BaseTypeNum);
             AddTypePropertyValue(item, DocuShareProperties.TypeProperty, objChildItem.Type);
@@ -426,7 +426,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
 
             AddPropertyValue(item, DocuShareProperties.TypeNumProperty, objChildItem.TypeNum);
             AddPropertyValue(item, DocuShareProperties.BaseTypeNumProperty, objChildItem.BaseTypeNum);
-            AddPropertyValue(item, DocuShareProperties.RootTypeNumProperty, 7);
+            AddPropertyValue(item, DocuShareProperties.RootTypeNumProperty, (int)DocushareApiTypes.URL);
             AddTypePropertyValue(item, DocuShareProperties.TypeProperty, objChildItem.Type);
             AddTypePropertyValue(item, DocuShareProperties.BaseTypeProperty, objChildItem.BaseType);
             AddTypePropertyValue(item, DocuShareProperties.RootTypeProperty, "URL");
@@ -538,7 +538,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             // switches the date, time and repeat property names to the wrapped form, such as
             // "__day__" or "__repeat__". Otherwise bare names are used, and "has_time" is always
             // read by its bare name.
-            if (objChildItem.IsCustomType || objChildItem.TypeNum != 10)
+            if (objChildItem.IsCustomType || objChildItem.TypeNum != (int)DocushareApiTypes.Event)
             {
                 if (objChildItem.get_CustomProp("start", 1) == null)
                 {
@@ -616,7 +616,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
 
             AddPropertyValue(item, DocuShareProperties.TypeNumProperty, objChildItem.TypeNum);
             AddPropertyValue(item, DocuShareProperties.BaseTypeNumProperty, objChildItem.BaseTypeNum);
-            AddPropertyValue(item, DocuShareProperties.RootTypeNumProperty, 10);
+            AddPropertyValue(item, DocuShareProperties.RootTypeNumProperty, (int)DocushareApiTypes.Event);
             AddTypePropertyValue(item, DocuShareProperties.TypeProperty, objChildItem.Type);
             AddTypePropertyValue(item, DocuShareProperties.BaseTypeProperty, objChildItem.BaseType);
             AddTypePropertyValue(item, DocuShareProperties.RootTypeProperty, "Event");
@@ -793,7 +793,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
 
             AddPropertyValue(item, DocuShareProperties.TypeNumProperty, objChildItem.TypeNum);
             AddPropertyValue(item, DocuShareProperties.BaseTypeNumProperty, objChildItem.BaseTypeNum);
-            AddPropertyValue(item, DocuShareProperties.RootTypeNumProperty, 8);
+            AddPropertyValue(item, DocuShareProperties.RootTypeNumProperty, (int)DocushareApiTypes.Bulletin);
             AddTypePropertyValue(item, DocuShareProperties.TypeProperty, objChildItem.Type);
             AddTypePropertyValue(item, DocuShareProperties.BaseTypeProperty, objChildItem.BaseType);
             AddTypePropertyValue(item, DocuShareProperties.RootTypeProperty, "Bulletin");
@@ -842,7 +842,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                             child.AttachGateway(Gateway, true);
                             // The two checks are independent, not else-branches, so a child is
                             // handled by whichever tests it passes.
-                            if (child.TypeNum == 8) // docushare bulletin
+                            if (child.TypeNum == (int)DocushareApiTypes.Bulletin) // docushare bulletin
                             {
                                 // When status updates are off, the no-status and
                                 // structure-metadata flags are OR-ed into the child's gateway mode
@@ -862,7 +862,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                 }
                                 list.AddRange(sub);
                             }
-                            if (child.BaseTypeNum == 3) // attachment
+                            if (child.BaseTypeNum == (int)DocushareApiTypes.File) // attachment
                             {
                                 if (!_customOptions.ShowDocushareStatusUpdate)
                                     child.DSGatewayMode |= (int)(_DSGatewayMode.dsgwNoStatus | _DSGatewayMode.dsgwReportStructureMetadata);

@@ -231,7 +231,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             AddPropertyValue(wikipage, DocuShareProperties.TypeNumProperty, objChildItem.TypeNum);
             AddPropertyValue(wikipage, DocuShareProperties.BaseTypeNumProperty, objChildItem.BaseTypeNum);
             // Root type number 34 and root type "WikiPage" are fixed for all wiki pages.
-            AddPropertyValue(wikipage, DocuShareProperties.RootTypeNumProperty, 34);
+            AddPropertyValue(wikipage, DocuShareProperties.RootTypeNumProperty, (int)DocushareApiTypes.WikiPage);
             AddTypePropertyValue(wikipage, DocuShareProperties.TypeProperty, objChildItem.Type);
             AddTypePropertyValue(wikipage, DocuShareProperties.BaseTypeProperty, objChildItem.BaseType);
             AddTypePropertyValue(wikipage, DocuShareProperties.RootTypeProperty, "WikiPage");
@@ -265,7 +265,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                         itemObj = imgEnum.nextItem;
                         itemObj.AttachGateway(Gateway, true);
                         itemObj.ExcludedCoreProps |= 8192;
-                        if (itemObj.BaseTypeNum == 3)
+                        if (itemObj.BaseTypeNum == (int)DocushareApiTypes.File)
                         {
                             // Unless status updates are to be shown, the gateway mode flags are
                             // widened before the child's properties are loaded. The same step
@@ -811,14 +811,14 @@ namespace Talnelio.Common.EcmDocuShareExporter
                     // index is replaced by the choice at that position. One that doesn't parse is
                     // logged and skipped. An index outside Choices throws, and the outer catch
                     // then drops the whole property.
-                    var cpl = propertyValue as IEnumPropValues;
-                    if (cpl != null && property.PropertyType == PropertyType.Choices)
+                    var choiceIndexes = propertyValue as IEnumPropValues;
+                    if (choiceIndexes != null && property.PropertyType == PropertyType.Choices)
                     {
                         //need to take the values back as int and parse it to the right choice
                         var choiceValues = new List<string>();
-                        for (var i = 0; i < cpl.Length; i++)
+                        for (var i = 0; i < choiceIndexes.Length; i++)
                         {
-                            var v = cpl.get_item(i);
+                            var v = choiceIndexes.get_item(i);
                             int valueId;
                             if (int.TryParse(v.value.ToString(), out valueId))
                             {

@@ -115,39 +115,39 @@ namespace Talnelio.Common.EcmDocuShareExporter
 
                 if (o.length >= 2)
                 {
-                    var tag0 = (IHTMLElement)o.item(0);
-                    var tag1 = (IHTMLElement)o.item(1);
+                    var labelCell = (IHTMLElement)o.item(0);
+                    var valueCell = (IHTMLElement)o.item(1);
 
-                    if (tag0 != null && tag1 != null && tag0.innerHTML != null && tag1.innerHTML != null)
+                    if (labelCell != null && valueCell != null && labelCell.innerHTML != null && valueCell.innerHTML != null)
                     {
                         // Labels are compared after trimming and ignoring case, so " Title: "
                         // matches. The title is the inner text of the value cell's first child
                         // node, not of the cell itself, and a cell without children leaves Title
                         // unchanged.
-                        if (string.Compare(tag0.innerText.Trim(), "title:", CultureInfo.CurrentCulture, CompareOptions.IgnoreCase)
+                        if (string.Compare(labelCell.innerText.Trim(), "title:", CultureInfo.CurrentCulture, CompareOptions.IgnoreCase)
                             == 0)
                         {
-                            var tag1Childs = (IHTMLDOMChildrenCollection)((IHTMLDOMNode)tag1).childNodes;
-                            if (tag1Childs.length >= 1)
+                            var valueChildren = (IHTMLDOMChildrenCollection)((IHTMLDOMNode)valueCell).childNodes;
+                            if (valueChildren.length >= 1)
                             {
-                                var tag1A = (IHTMLElement)tag1Childs.item(0);
-                                eventProperties.Title = tag1A.innerText;
+                                var valueFirstChild = (IHTMLElement)valueChildren.item(0);
+                                eventProperties.Title = valueFirstChild.innerText;
                             }
                         }
                         else if (
                             string.Compare(
-                                tag0.innerText.Trim(), "description:", CultureInfo.CurrentCulture, CompareOptions.IgnoreCase) == 0)
+                                labelCell.innerText.Trim(), "description:", CultureInfo.CurrentCulture, CompareOptions.IgnoreCase) == 0)
                         {
                             // The description keeps the cell's raw inner HTML, so formatting
                             // markup inside it survives.
-                            eventProperties.Description = tag1.innerHTML;
+                            eventProperties.Description = valueCell.innerHTML;
                         }
                         else if (
                             string.Compare(
-                                tag0.innerText.Trim(), "repeat interval:", CultureInfo.CurrentCulture, CompareOptions.IgnoreCase)
+                                labelCell.innerText.Trim(), "repeat interval:", CultureInfo.CurrentCulture, CompareOptions.IgnoreCase)
                             == 0)
                         {
-                            eventProperties.RepeatType = tag1.innerText;
+                            eventProperties.RepeatType = valueCell.innerText;
                             // The repeat interval row ends the scan, so any later rows, including
                             // a later title or description, are not read.
                             break;

@@ -854,7 +854,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 {
                     // For base type numbers 3 and 12, the item's Name is appended to its URL with
                     // a '/'; any other base type uses the URL alone.
-                    if (itemRef.BaseTypeNum == 3 || itemRef.BaseTypeNum == 12)
+                    if (itemRef.BaseTypeNum == (int)DocushareApiTypes.File || itemRef.BaseTypeNum == 12)
                     {
                         url = itemRef.URL + "/" + itemRef.Name;
                     }

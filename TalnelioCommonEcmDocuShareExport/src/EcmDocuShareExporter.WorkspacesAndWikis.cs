@@ -96,7 +96,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             AddPropertyValue(newFolder, DocuShareProperties.BaseTypeNumProperty, objChildItem.BaseTypeNum);
             // This constant root type number is written next to the 'Workspace' root type name
             // below; CreateWiki uses 21 with 'Wiki' in the same place.
-            AddPropertyValue(newFolder, DocuShareProperties.RootTypeNumProperty, 20);
+            AddPropertyValue(newFolder, DocuShareProperties.RootTypeNumProperty, (int)DocushareApiTypes.Workspace);
             // Type names go through AddTypePropertyValue, not AddPropertyValue.
             AddTypePropertyValue(newFolder, DocuShareProperties.TypeProperty, objChildItem.Type);
             AddTypePropertyValue(newFolder, DocuShareProperties.BaseTypeProperty, objChildItem.BaseType);
@@ -179,7 +179,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             AddPropertyValue(newFolder, DocuShareProperties.TypeNumProperty, objChildItem.TypeNum);
             AddPropertyValue(newFolder, DocuShareProperties.BaseTypeNumProperty, objChildItem.BaseTypeNum);
             // Root number 21 pairs with the 'Wiki' root type name set below.
-            AddPropertyValue(newFolder, DocuShareProperties.RootTypeNumProperty, 21);
+            AddPropertyValue(newFolder, DocuShareProperties.RootTypeNumProperty, (int)DocushareApiTypes.WikiLanding);
             AddTypePropertyValue(newFolder, DocuShareProperties.TypeProperty, objChildItem.Type);
             AddTypePropertyValue(newFolder, DocuShareProperties.BaseTypeProperty, objChildItem.BaseType);
             AddTypePropertyValue(newFolder, DocuShareProperties.RootTypeProperty, "Wiki");
@@ -262,7 +262,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             AddPropertyValue(newDocument, DocuShareProperties.BaseTypeNumProperty, objChildItem.BaseTypeNum);
             // The page is recorded with base type 'WikiPage' and root type 'File' beside the fixed
             // root number 3, the same root pair that attachments get below.
-            AddPropertyValue(newDocument, DocuShareProperties.RootTypeNumProperty, 3);
+            AddPropertyValue(newDocument, DocuShareProperties.RootTypeNumProperty, (int)DocushareApiTypes.File);
             AddTypePropertyValue(newDocument, DocuShareProperties.TypeProperty, objChildItem.Type);
             AddTypePropertyValue(newDocument, DocuShareProperties.BaseTypeProperty, "WikiPage");
             AddTypePropertyValue(newDocument, DocuShareProperties.RootTypeProperty, "File");
@@ -320,7 +320,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                         attachmentFold = new Folder(parent, attachmentFolder, GetFolderHref(objChildItem.Handle), parent.PropertySet);
                         AddPropertyValue(attachmentFold, DocuShareProperties.TypeNumProperty, objChildItem.TypeNum);
                         AddPropertyValue(attachmentFold, DocuShareProperties.BaseTypeNumProperty, objChildItem.BaseTypeNum);
-                        AddPropertyValue(attachmentFold, DocuShareProperties.RootTypeNumProperty, 34);
+                        AddPropertyValue(attachmentFold, DocuShareProperties.RootTypeNumProperty, (int)DocushareApiTypes.WikiPage);
                         AddPropertyValue(attachmentFold, DocuShareProperties.HandleProperty, objChildItem.Handle);
                         AddTypePropertyValue(attachmentFold, DocuShareProperties.TypeProperty, objChildItem.Type);
                         AddTypePropertyValue(attachmentFold, DocuShareProperties.BaseTypeProperty, objChildItem.BaseType);
@@ -339,7 +339,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                         childObject.ExcludedCoreProps = childObject.ExcludedCoreProps | 0x2000;
                         // Only children with base type number 3 become attachment documents; other
                         // children are passed over without a log entry.
-                        if (childObject.BaseTypeNum == 3)
+                        if (childObject.BaseTypeNum == (int)DocushareApiTypes.File)
                         {
                             /*
                              *  Bugfix:IDSMIGUTIL::ExportDocument() works with this value. DSGatewayMode connection to work mode is set.
@@ -349,15 +349,15 @@ namespace Talnelio.Common.EcmDocuShareExporter
                             childObject.DSLoadProps();
                             // Attachments always use the 'Document' property set, whatever their
                             // own type, plus the parent folder name field when that option is on.
-                            var props1 = GetPropertySet("Document", null);
-                            if (_customOptions.AddParentFolderNameProperty && !props1.Contains(DocuShareProperties.ParentFolderNameProperty))
+                            var attachmentProps = GetPropertySet("Document", null);
+                            if (_customOptions.AddParentFolderNameProperty && !attachmentProps.Contains(DocuShareProperties.ParentFolderNameProperty))
                             {
-                                props1.AddProperty(DocuShareProperties.ParentFolderNameProperty);
+                                attachmentProps.AddProperty(DocuShareProperties.ParentFolderNameProperty);
                             }
                             // The attachment name comes from GetValidName, checked against the
                             // attachment folder. The duplicate handling below may overwrite it
                             // with the child's raw Name.
-                            var newDocument1 = new Document(attachmentFold, GetValidName(childObject.Name, attachmentFold, true), childObject.Handle, props1, null, string.Empty, string.Empty, true, true);
+                            var attachmentDocument = new Document(attachmentFold, GetValidName(childObject.Name, attachmentFold, true), childObject.Handle, attachmentProps, null, string.Empty, string.Empty, true, true);
                             // The first attachment skips all duplicate checks and is added
                             // directly below.
                             if (childItems.Count > 0)
@@ -376,8 +376,8 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                         childItems.RemoveAt(index);
                                         attURL.RemoveAt(index);
                                         string name = childObject.Name;
-                                        newDocument1.Name = name;
-                                        childItems.Add(newDocument1);
+                                        attachmentDocument.Name = name;
+                                        childItems.Add(attachmentDocument);
                                         attURL.Add(childObject.Title);
                                         isExists = true;
                                     }                                
@@ -406,8 +406,8 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                                 childItems.RemoveAt(index);
                                                 attURL.RemoveAt(index);
                                                 string name = childObject.Name;
-                                                newDocument1.Name = name;
-                                                childItems.Add(newDocument1);
+                                                attachmentDocument.Name = name;
+                                                childItems.Add(attachmentDocument);
                                                 attURL.Add(childObject.Title);
                                                 // Both the execution report and the log record that
                                                 // only one of the same-titled attachments is kept.
@@ -426,11 +426,11 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                         {
                                             // Names without a dot, or starting with one, give a
                                             // position of -1 or 0 and are never renumbered.
-                                            int position = newDocument1.Name.LastIndexOf('.');
+                                            int position = attachmentDocument.Name.LastIndexOf('.');
                                             string iCount = string.Empty;
                                             if (position > 0)
                                             {
-                                                string exten = newDocument1.Name.Substring(position);
+                                                string exten = attachmentDocument.Name.Substring(position);
                                                 #region :ForDuplicate
                                                 // Each stored name that contains the current name as
                                                 // a substring triggers a rename to base + i +
@@ -440,11 +440,11 @@ namespace Talnelio.Common.EcmDocuShareExporter
                                                 // with the renamed value.
                                                 foreach (string item in itemDictionary.Values)
                                                 {
-                                                    if (item.Contains(newDocument1.Name))
+                                                    if (item.Contains(attachmentDocument.Name))
                                                     {
-                                                        iCount = newDocument1.Name.Substring(0, position);
+                                                        iCount = attachmentDocument.Name.Substring(0, position);
                                                         iCount = iCount + i + exten;
-                                                        newDocument1.Name = iCount;
+                                                        attachmentDocument.Name = iCount;
                                                         i++;
                                                     }
                                                 }
@@ -485,31 +485,31 @@ namespace Talnelio.Common.EcmDocuShareExporter
                             // keeps the previous attachment's value.
                             if (!isExists)
                             {
-                                childItems.Add(newDocument1);
+                                childItems.Add(attachmentDocument);
                                 attURL.Add(childObject.Title);
                             }
                             // Every processed attachment, kept or not, is recorded with its name
                             // after any rename, so later attachments are compared against it.
-                            itemDictionary.Add(newDocument1, newDocument1.Name);                            
-                            AddPropertyValue(newDocument1, DocuShareProperties.ItemUrlProperty, childObject.URL);
+                            itemDictionary.Add(attachmentDocument, attachmentDocument.Name);                            
+                            AddPropertyValue(attachmentDocument, DocuShareProperties.ItemUrlProperty, childObject.URL);
                             // The child URL serves as both item URL and version URL.
-                            AddPropertyValue(newDocument1, DocuShareProperties.VersionUrlProperty, childObject.URL);
-                            AddPropertyValue(newDocument1, DocuShareProperties.TypeNumProperty, childObject.TypeNum);
-                            AddPropertyValue(newDocument1, DocuShareProperties.BaseTypeNumProperty, childObject.BaseTypeNum);
-                            AddPropertyValue(newDocument1, DocuShareProperties.RootTypeNumProperty, 3);
-                            AddTypePropertyValue(newDocument1, DocuShareProperties.TypeProperty, childObject.Type);
-                            AddTypePropertyValue(newDocument1, DocuShareProperties.BaseTypeProperty, childObject.BaseType);
-                            AddTypePropertyValue(newDocument1, DocuShareProperties.RootTypeProperty, "File");
+                            AddPropertyValue(attachmentDocument, DocuShareProperties.VersionUrlProperty, childObject.URL);
+                            AddPropertyValue(attachmentDocument, DocuShareProperties.TypeNumProperty, childObject.TypeNum);
+                            AddPropertyValue(attachmentDocument, DocuShareProperties.BaseTypeNumProperty, childObject.BaseTypeNum);
+                            AddPropertyValue(attachmentDocument, DocuShareProperties.RootTypeNumProperty, (int)DocushareApiTypes.File);
+                            AddTypePropertyValue(attachmentDocument, DocuShareProperties.TypeProperty, childObject.Type);
+                            AddTypePropertyValue(attachmentDocument, DocuShareProperties.BaseTypeProperty, childObject.BaseType);
+                            AddTypePropertyValue(attachmentDocument, DocuShareProperties.RootTypeProperty, "File");
                             // File size comes from the child's Length, and HandleNum comes from
                             // the wiki page rather than the child.
-                            AddPropertyValue(newDocument1, DocuShareProperties.FileSizeProperty, childObject.Length);
-                            AddPropertyValue(newDocument1, DocuShareProperties.HandleNum, objChildItem.HandleNum);
-                            AddPropertyValue(newDocument1, DocuShareProperties.TimeCreatedProperty, childObject.TimeCreated);
-                            AddPropertyValue(newDocument1, DocuShareProperties.TimeModifiedProperty, childObject.TimeModified);
-                            AddPropertyValue(newDocument1, DocuShareProperties.TdxFolderPath, String.Empty);
+                            AddPropertyValue(attachmentDocument, DocuShareProperties.FileSizeProperty, childObject.Length);
+                            AddPropertyValue(attachmentDocument, DocuShareProperties.HandleNum, objChildItem.HandleNum);
+                            AddPropertyValue(attachmentDocument, DocuShareProperties.TimeCreatedProperty, childObject.TimeCreated);
+                            AddPropertyValue(attachmentDocument, DocuShareProperties.TimeModifiedProperty, childObject.TimeModified);
+                            AddPropertyValue(attachmentDocument, DocuShareProperties.TdxFolderPath, String.Empty);
                             if (_customOptions.AddParentFolderNameProperty)
                             {
-                                AddPropertyValue(newDocument1, DocuShareProperties.ParentFolderNameProperty, parent.Name);
+                                AddPropertyValue(attachmentDocument, DocuShareProperties.ParentFolderNameProperty, parent.Name);
                             }
                         }
                     }
