@@ -2332,8 +2332,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
         public DocushareDefaultClasses GetDBObjectTypeFromAPIBasedTypeId(int apiType)
         {
             var mapping = BaseTypeMappingWithAPI.First(s => s.Value == apiType);
-            var objectType = (DocushareDefaultClasses)Enum.Parse(typeof(DocushareDefaultClasses), mapping.Key.ToString());
-            return objectType;
+            return (DocushareDefaultClasses)Enum.Parse(typeof(DocushareDefaultClasses), mapping.Key);
         }
 
         #region Utils
@@ -2376,8 +2375,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
         public string GetHandleClassIdFromHandleId(string handleId)
         {
             string handleClass = GetHandleClassFromHandle(handleId);
-            var classId = DocushareClassZeroCombinationIds[handleClass].TrimStart('0');
-            return classId;
+            return DocushareClassZeroCombinationIds[handleClass].TrimStart('0');
         }
 
         /// <summary>

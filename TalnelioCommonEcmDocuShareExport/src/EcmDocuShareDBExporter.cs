@@ -1452,8 +1452,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
             try
             {
                 Log.WriteLine(LogLevel.Detailed, LOG_NAME, "Creating wiki page as data item. Handle: '{0}'", handle);
-                DataItem item = CreateDataItemBasedOnHandle(handleId, handle, parent, true);
-                return item;
+                return CreateDataItemBasedOnHandle(handleId, handle, parent, true);
             }
             catch (Exception)
             {
@@ -1754,8 +1753,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                 Log.WriteLine(LogLevel.Detailed, LOG_NAME, "Creating event. Handle: '{0}'", handle);
                 // Events take no attachments but allow recurrence, which the DataItem constructor
                 // receives.
-                DataItem eventItem = CreateDataItemBasedOnHandle(handleId, handle, parent, false, true);
-                return eventItem;
+                return CreateDataItemBasedOnHandle(handleId, handle, parent, false, true);
             }
             catch (Exception)
             {
