@@ -1336,14 +1336,14 @@ namespace Talnelio.Common.EcmDocuShareExporter
                         {
                             while (dataReader.Read())
                             {
-                                var isSystemDefined = Convert.ToInt32(dataReader.GetValue(dataReader.GetOrdinal("IsSystemDefined"))) == 1 ? true : false;
+                                var isSystemDefined = Convert.ToInt32(dataReader.GetValue(dataReader.GetOrdinal("IsSystemDefined"))) == 1;
                                 string className = dataReader.GetValue(dataReader.GetOrdinal("ClassName")).ToString(),
                                        columnName = dataReader.GetValue(dataReader.GetOrdinal("DbColumnName"))?.ToString(),
                                        propertyName = dataReader.GetValue(dataReader.GetOrdinal("PropertyName")).ToString(),
                                        label = dataReader.GetValue(dataReader.GetOrdinal("Label")).ToString();
                                 var type = Convert.ToInt32(dataReader.GetValue(dataReader.GetOrdinal("Type")));
-                                var isRequired = Convert.ToInt32(dataReader.GetValue(dataReader.GetOrdinal("IsRequired"))) == 1 ? true : false;
-                                var isMultiValued = Convert.ToInt32(dataReader.GetValue(dataReader.GetOrdinal("IsMultiValued"))) == 1 ? true : false;
+                                var isRequired = Convert.ToInt32(dataReader.GetValue(dataReader.GetOrdinal("IsRequired"))) == 1;
+                                var isMultiValued = Convert.ToInt32(dataReader.GetValue(dataReader.GetOrdinal("IsMultiValued"))) == 1;
                                 var choiceValues = dataReader.GetValue(dataReader.GetOrdinal("ChoiceValues")).ToString();
                                 string defaultValue = dataReader.GetValue(dataReader.GetOrdinal("DefaultValue"))?.ToString();
 

@@ -188,7 +188,7 @@ namespace Talnelio.Common.EcmDocuShareExporter
                     // The node's outer XML is parsed again into a System.Xml document only to read
                     // the handle attribute of its root element.
                     xmlDoc.LoadXml(xmlChild.xml);
-                    string handle = xmlDoc.DocumentElement.Attributes["handle"].Value.ToString();
+                    string handle = xmlDoc.DocumentElement.Attributes["handle"].Value;
                     // An entry without a displayname child is added with an empty title; if there
                     // are several, the last one wins.
                     string title = string.Empty;
